@@ -1,0 +1,76 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Sizes GridLayoutGroup cells to fill this RectTransform with collumnCount columns and/or rowCount
+/// rows, scaled by the canvas.
+/// </summary>
+public class AutoGridLayout : MonoBehaviour {
+
+	private GridLayoutGroup gridLayoutGroup;
+	private RectTransform rect;
+	public Canvas cv;
+
+	public int paddingX;
+	public int paddingY;
+
+	public int collumnCount;
+	public int rowCount;
+	public float ration = 2.5f;
+
+	void Start () {
+
+		gridLayoutGroup = GetComponent<GridLayoutGroup> ();
+		rect = GetComponent<RectTransform> ();
+
+		if (gridLayoutGroup != null && rect != null) {
+
+			// Both counts set gives width and height per cell. Columns only gives height = width /
+			// ration. Rows only gives square cells. If neither is set, cellSize is left unchanged.
+			if (rowCount > 0 && collumnCount > 0) {
+
+				// Example: width 1000, scaleFactor 1, 4 columns, paddingX 10 gives 1000/4 - 10*3 =
+				// 220. In columns-only mode the height is 220/2.5 = 88.
+				gridLayoutGroup.cellSize = new Vector2 (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1), rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1));
+
+			} else if (rowCount <= 0 && collumnCount > 0) {
+
+				gridLayoutGroup.cellSize = new Vector2 (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1), (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1))/ration);
+
+			} else if (rowCount > 0 && collumnCount <= 0) {
+
+				gridLayoutGroup.cellSize = new Vector2 (rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1), rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1));
+
+			}
+
+			gridLayoutGroup.spacing = new Vector2 (paddingX, paddingY);
+			
+		}
+		
+	}
+
+	/// <summary>
+	/// Recomputes on resize. Calls that arrive before Start has cached the components are skipped.
+	/// </summary>
+	void OnRectTransformDimensionsChange(){
+
+		if (gridLayoutGroup != null && rect != null) {
+
+			if (rowCount > 0 && collumnCount > 0) {
+
+				gridLayoutGroup.cellSize = new Vector2 (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1), rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1));
+
+			} else if (rowCount <= 0 && collumnCount > 0) {
+
+				gridLayoutGroup.cellSize = new Vector2 (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1), (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1))/ration);
+
+			} else if (rowCount > 0 && collumnCount <= 0) {
+
+				gridLayoutGroup.cellSize = new Vector2 (rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1), rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1));
+
+			}
+
+			gridLayoutGroup.spacing = new Vector2 (paddingX, paddingY);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class Rewards {
+    public int Gems;
+    public int Powerup;
+}
