@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Facebook.MiniJSON;
-using Tapjoy;
 using SimpleJSON;
 using UnityEngine.UI;
 

@@ -295,11 +295,6 @@ public partial class LobbyManager : Photon.MonoBehaviour
         }
     }
 
-    private static string EscapeSql(string value)
-    {
-        return value == null ? null : value.Replace("'", "''");
-    }
-
     public void CancelBuyItem()
     {
         Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["Click"]);

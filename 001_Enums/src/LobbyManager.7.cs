@@ -12,11 +12,6 @@ using System.Linq;
 public partial class LobbyManager : Photon.MonoBehaviour
 {
 
-	private static string EscapeSql(string value)
-	{
-		return value == null ? value : value.Replace("'", "''");
-	}
-
 	public void AppointNewLeader()
 	{
 		Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["Click"]);

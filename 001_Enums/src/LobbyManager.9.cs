@@ -11,7 +11,6 @@ using Facebook.Unity;
 using BestHTTP;
 using Req;
 using result;
-using Tapjoy;
 
 public partial class LobbyManager : Photon.MonoBehaviour
 {

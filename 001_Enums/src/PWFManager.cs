@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
+using ExitGames.Client.Photon.Chat;
 
 public class PWFManager : MonoBehaviour {
 

@@ -31,40 +31,40 @@ public class PlayerSkinDisplayer : MonoBehaviour
 		switch (skin) 
 		{
 		case "COW":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.Cow,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.Cow,Enums.LevelSkinType.Classic);
 			break;
 		case "FLAPPY GOAT":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.FlappyBird,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.FlappyBird,Enums.LevelSkinType.Classic);
 			break;
 		case "GARIO":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.Mario,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.Mario,Enums.LevelSkinType.Classic);
 			break;
 		case "GELSA":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.Elsa,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.Elsa,Enums.LevelSkinType.Classic);
 			break;
 		case "GLASH":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.Flash,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.Flash,Enums.LevelSkinType.Classic);
 			break;
 		case "GOAT MAN":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.Batman,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.Batman,Enums.LevelSkinType.Classic);
 			break;
 		case "GONY":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.Pony,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.Pony,Enums.LevelSkinType.Classic);
 			break;
 		case "MOUNTY":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.Classic,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.Classic,Enums.LevelSkinType.Classic);
 			break;
 		case "RICHY":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.Richy,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.Richy,Enums.LevelSkinType.Classic);
 			break;
 		case "SAILOR GOON":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.SailorMoon,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.SailorMoon,Enums.LevelSkinType.Classic);
 			break;
 		case "ULTRA COW":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.UltraCow,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.UltraCow,Enums.LevelSkinType.Classic);
 			break;
 		case "WILL":
-			DisplayNewSkin(SkinEnums.PlayerSkinType.Wil,SkinEnums.LevelSkinType.Classic);
+			DisplayNewSkin(Enums.PlayerSkinType.Wil,Enums.LevelSkinType.Classic);
 			break;
 		}
 	}
@@ -83,7 +83,7 @@ public class PlayerSkinDisplayer : MonoBehaviour
 		Resources.UnloadUnusedAssets ();
 	}
 
-	public void DisplayNewSkin(SkinEnums.PlayerSkinType type, SkinEnums.LevelSkinType level)
+	public void DisplayNewSkin(Enums.PlayerSkinType type, Enums.LevelSkinType level)
 	{
 		_playerSkins.Find(skin =>
 			{
@@ -127,7 +127,7 @@ public class PlayerSkin
 	/// <summary>
 	/// The type of skin..
 	/// </summary>
-	public SkinEnums.PlayerSkinType Type;
+	public Enums.PlayerSkinType Type;
 	/// <summary>
 	/// Collection of LevelLibrary containing the different level skins of our current PlayerSkin.
 	/// </summary>
@@ -143,7 +143,7 @@ public class LevelLibrary
 	/// <summary>
 	/// The type for the level skin.
 	/// </summary>
-	public SkinEnums.LevelSkinType Level;
+	public Enums.LevelSkinType Level;
 	/// <summary>
 	/// The resource string path for our sprite animation library.
 	/// </summary>

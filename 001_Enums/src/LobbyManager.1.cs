@@ -1,0 +1,162 @@
+using System;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+using BestHTTP;
+using TapjoyUnity;
+
+/// <summary>
+/// The lobby's writes to the web service, the offer wall's callbacks and the game-service sign-ins.
+/// </summary>
+public partial class LobbyManager : Photon.MonoBehaviour
+{
+	void Start()
+	{
+		// The chat object comes from the Login scene; it routes its messages to this lobby.
+		pcm = GameObject.Find("PhotonChat").GetComponent<PhotonChatManager>();
+		pcm.lm = this;
+	}
+
+	public void ExecuteQuery(string query)
+	{
+		string data = "{\"writeQuery\":\"" + query + "\",\"typeQuery\":\"\",\"param1\":\"" + StaticInfo.playerName + "\",\"param2\":\"" + StaticInfo.clan + "\"}";
+		HTTPRequest request = new HTTPRequest(new Uri("http://game-server.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, OnRequestFinished);
+		request.SetHeader("Content-Type", "application/json");
+		request.SetHeader("Accept", "application/json");
+		request.RawData = Encoding.UTF8.GetBytes(data);
+		request.Send();
+	}
+
+	#region GAME_SERVICES
+	public void OnGPPlayerConnected()
+	{
+		UM_GameServiceManager.OnPlayerConnected -= OnGPPlayerConnected;
+		StaticInfo.gpID = UM_GameServiceManager.Instance.Player.PlayerId;
+		CheckSocialID("_gpgID", "GP", StaticInfo.gpID, OnGPCheckRespone);
+	}
+
+	public void OnGCPlayerConnected()
+	{
+		UM_GameServiceManager.OnPlayerConnected -= OnGCPlayerConnected;
+		StaticInfo.gcID = UM_GameServiceManager.Instance.Player.PlayerId;
+		CheckSocialID("_gcID", "GC", StaticInfo.gcID, OnGCCheckRespone);
+	}
+
+	void CheckSocialID(string column, string type, string id, OnRequestFinishedDelegate callback)
+	{
+		string writeQuery = "select * from playerInfo where " + column + " ='" + EscapeSqlLiteral(id) + "';";
+		string tempQuery = "{\"writeQuery\":\"" + writeQuery + "\",\"typeQuery\":\"" + type + "\",\"param1\":\"" + id + "\",\"param2\":\"" + StaticInfo.clan + "\"}";
+		HTTPRequest request = new HTTPRequest(new Uri("http://lobby-api.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, callback);
+		request.SetHeader("Content-Type", "application/json");
+		request.SetHeader("Accept", "application/json");
+		request.RawData = Encoding.UTF8.GetBytes(tempQuery);
+		request.Send();
+	}
+	#endregion
+
+	#region TAPJOY_CALLBACK
+	public void HandlePlacementRequestSuccess(TJPlacement placement)
+	{
+		Debug.Log("Tapjoy request success: " + placement.Name);
+	}
+
+	public void HandlePlacementRequestFailure(TJPlacement placement, string error)
+	{
+		Debug.Log("Tapjoy request failure: " + placement.Name + " " + error);
+	}
+
+	public void HandlePlacementContentReady(TJPlacement placement)
+	{
+		if (contentIsReadyForPlacement && placement == offerwallPlacement) {
+			contentIsReadyForPlacement = false;
+			placement.ShowContent();
+		}
+	}
+
+	public void HandlePlacementContentShow(TJPlacement placement)
+	{
+		Debug.Log("Tapjoy content show: " + placement.Name);
+	}
+
+	public void HandlePlacementContentDismiss(TJPlacement placement)
+	{
+		Tapjoy.GetCurrencyBalance();
+	}
+
+	public void HandleOnPurchaseRequest(TJPlacement placement, TJActionRequest request, string productId)
+	{
+		request.Completed();
+	}
+
+	public void HandleOnRewardRequest(TJPlacement placement, TJActionRequest request, string itemId, int quantity)
+	{
+		request.Completed();
+	}
+
+	public void HandleVideoStart(TJPlacement placement)
+	{
+		Debug.Log("Tapjoy video start: " + placement.Name);
+	}
+
+	public void HandleVideoError(TJPlacement placement, string message)
+	{
+		Debug.Log("Tapjoy video error: " + placement.Name + " " + message);
+	}
+
+	public void HandleVideoComplete(TJPlacement placement)
+	{
+		Debug.Log("Tapjoy video complete: " + placement.Name);
+	}
+
+	// The offer wall's balance is turned into gems: spend it all on the wall and add it to the player's gems.
+	public void HandleGetCurrencyBalanceResponse(string currencyName, int balance)
+	{
+		if (balance <= 0) {
+			return;
+		}
+		Tapjoy.SpendCurrency(balance);
+		StaticInfo.gem += balance;
+		playerGem.text = StaticInfo.gem + string.Empty;
+		ExecuteQuery("update playerInfo set _gem = " + StaticInfo.gem + " where _username = '" + EscapeSqlValue(StaticInfo.playerName) + "';");
+
+		notificationCount++;
+		notificationPanel.SetActive(true);
+		GameObject spinMessage = Instantiate(spinMessagePrefab) as GameObject;
+		spinMessage.transform.SetParent(notificationPanel.transform, false);
+		spinMessage.transform.Find("Text").GetComponent<Text>().text = "GRATZ!\nYOU JUST GOT " + balance + " GEMS";
+		spinMessage.transform.Find("Coin").gameObject.SetActive(false);
+		spinMessage.transform.Find("Gem").gameObject.SetActive(true);
+		spinMessage.SetActive(true);
+	}
+
+	public void HandleGetCurrencyBalanceResponseFailure(string error)
+	{
+		Debug.Log("Tapjoy balance failure: " + error);
+	}
+
+	public void HandleSpendCurrencyResponse(string currencyName, int balance)
+	{
+		Debug.Log("Tapjoy spent, balance: " + balance);
+	}
+
+	public void HandleSpendCurrencyResponseFailure(string error)
+	{
+		Debug.Log("Tapjoy spend failure: " + error);
+	}
+
+	public void HandleAwardCurrencyResponse(string currencyName, int balance)
+	{
+		Debug.Log("Tapjoy award, balance: " + balance);
+	}
+
+	public void HandleAwardCurrencyResponseFailure(string error)
+	{
+		Debug.Log("Tapjoy award failure: " + error);
+	}
+
+	public void HandleEarnedCurrency(string currencyName, int amount)
+	{
+		Debug.Log("Tapjoy earned: " + amount + " " + currencyName);
+	}
+	#endregion
+}

@@ -1,0 +1,106 @@
+// The player's input, one command a line: click PATH, type PATH TEXT, tap, wait SECONDS, show [PATH], quit.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using StubEngine;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class Commands
+    {
+        /// <summary>Runs one command; answers the seconds to wait before the next one (wait), or -1 for quit.</summary>
+        public static float Run(string line, TextWriter output)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return 0;
+            int sp = line.IndexOf(' ');
+            string verb = sp < 0 ? line : line.Substring(0, sp);
+            string rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
+            switch (verb)
+            {
+                case "click": output.WriteLine(Click(rest)); return 0;
+                case "type":
+                    {
+                        int s = rest.IndexOf(' ');
+                        output.WriteLine(s < 0 ? Type(rest, "") : Type(rest.Substring(0, s), rest.Substring(s + 1)));
+                        return 0;
+                    }
+                case "tap": Input.Tap(); return 0;
+                case "wait": return float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float w) ? w : 0;
+                case "show": output.Write(Show(rest)); return 0;
+                case "quit": return -1;
+                default: output.WriteLine("unknown command: " + verb + " (click, type, tap, wait, show, quit)"); return 0;
+            }
+        }
+
+        /// <summary>Presses what is at PATH as the player would: a button, a clickable object, or an OnGUI button by its label.</summary>
+        public static string Click(string path)
+        {
+            var go = Engine.FindPath(path, false);
+            if (go == null)
+            {
+                if (GUI.Drawn.Contains("[" + path + "]")) { GUI.Click(path); return "clicked [" + path + "]"; }
+                return "nothing to click at " + path;
+            }
+            var b = go.GetComponent<Button>();
+            if (b != null)
+            {
+                if (!b.interactable) return go.transform.Path() + " is not interactable";
+                b.Press();
+                return "clicked " + go.transform.Path();
+            }
+            if (Engine.SendMessageTo(go, "OnMouseDown", null, false) | Engine.SendMessageTo(go, "OnClick", null, false))
+                return "clicked " + go.transform.Path();
+            return "nothing to click at " + path;
+        }
+
+        /// <summary>Types into an input field, or into the open on-screen keyboard ("keyboard"), which then closes.</summary>
+        public static string Type(string path, string text)
+        {
+            if (path == "keyboard")
+            {
+                var k = TouchScreenKeyboard.Current;
+                if (k == null) return "no keyboard is open";
+                k.Submit(text);
+                return "typed on the keyboard";
+            }
+            var go = Engine.FindPath(path, false);
+            if (go == null) return "nothing to type into at " + path;
+            var f = go.GetComponent<InputField>();
+            if (f != null) { f.Type(text); return "typed into " + go.transform.Path(); }
+            var t = go.GetComponent<Text>();
+            if (t != null) { t.text = text; return "typed into " + go.transform.Path(); }
+            return "nothing to type into at " + path;
+        }
+
+        /// <summary>The active objects (under PATH) with their texts, one a line, indented by depth.</summary>
+        public static string Show(string path)
+        {
+            var sb = new StringBuilder();
+            sb.AppendLine("scene " + Engine.ActiveSceneName);
+            var roots = string.IsNullOrEmpty(path) ? Engine.AllGameObjects(false).Where(g => g.transform.parent == null).ToList()
+                : new[] { Engine.FindPath(path, false) }.Where(g => g != null).ToList();
+            foreach (var r in roots) Describe(r.transform, 0, sb);
+            foreach (var l in GUI.Drawn) sb.AppendLine("gui " + l);
+            return sb.ToString();
+        }
+        static void Describe(Transform t, int depth, StringBuilder sb)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            string line = new string(' ', depth * 2) + t.name;
+            var text = t.GetComponent<Text>();
+            if (text != null && text.text.Length > 0) line += " \"" + text.text.Replace("\n", "\\n") + "\"";
+            var b = t.GetComponent<Button>();
+            if (b != null) line += b.interactable ? " [button]" : " [button, off]";
+            var f = t.GetComponent<InputField>();
+            if (f != null) line += " [input]";
+            var img = t.GetComponent<Image>();
+            if (img != null && img.sprite != null && img.sprite.name != t.name) line += " <" + img.sprite.name + ">";
+            sb.AppendLine(line);
+            foreach (Transform c in t) Describe(c, depth + 1, sb);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// The host's registry: the game's scenes and assets, registered with the engine stand-in.
+using StubEngine;
+
+namespace Host
+{
+    public static class HostGame
+    {
+        /// <summary>Forgets the previous run and registers the assets and every scene the code loads.</summary>
+        public static void Boot()
+        {
+            Engine.Reset();
+            Assets.Register();
+            Engine.RegisterScene("Login", Scenes.Login.Build);
+            Engine.RegisterScene("LobbyAlt", Scenes.LobbyAlt.Build);
+        }
+    }
+}

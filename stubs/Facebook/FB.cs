@@ -1,0 +1,88 @@
+// Stand-in for the Facebook SDK (Facebook.Unity), a sign-in service: init succeeds; a login succeeds only for the user
+// id and name given by the settings FB_USER_ID and FB_USER_NAME, else it is cancelled. The graph answers from that
+// user alone: no friends, no page likes.
+using System;
+using System.Collections.Generic;
+using StubEngine;
+
+namespace Facebook.Unity
+{
+    public delegate void InitDelegate();
+    public delegate void HideUnityDelegate(bool isUnityShown);
+    public delegate void FacebookDelegate<T>(T result) where T : IResult;
+    public enum HttpMethod { GET, POST, DELETE }
+
+    public interface IResult
+    {
+        string RawResult { get; }
+        string Error { get; }
+        bool Cancelled { get; }
+        IDictionary<string, object> ResultDictionary { get; }
+    }
+    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+    public interface IGraphResult : IResult { }
+
+    public class AccessToken
+    {
+        public static AccessToken CurrentAccessToken { get; internal set; }
+        public string UserId { get; internal set; }
+        public string TokenString { get; internal set; }
+    }
+
+    class Result : ILoginResult, IGraphResult
+    {
+        public string RawResult { get; set; }
+        public string Error { get; set; }
+        public bool Cancelled { get; set; }
+        public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
+        public AccessToken AccessToken { get; set; }
+        public override string ToString() => RawResult ?? "";
+    }
+
+    public static class FB
+    {
+        public static bool IsInitialized { get; private set; }
+        public static bool IsLoggedIn { get; private set; }
+        static string UserId => Environment.GetEnvironmentVariable("FB_USER_ID");
+        static string UserName => Environment.GetEnvironmentVariable("FB_USER_NAME");
+
+        public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+        {
+            Engine.Post(() => { IsInitialized = true; onInitComplete?.Invoke(); });
+        }
+        public static void ActivateApp() { }
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+        {
+            Engine.Post(() =>
+            {
+                var r = new Result();
+                if (!string.IsNullOrEmpty(UserId))
+                {
+                    IsLoggedIn = true;
+                    r.AccessToken = AccessToken.CurrentAccessToken = new AccessToken { UserId = UserId, TokenString = "token-" + UserId };
+                    r.RawResult = "{\"user_id\":\"" + UserId + "\"}";
+                }
+                else { r.Cancelled = true; r.RawResult = "{\"cancelled\":true}"; }
+                callback?.Invoke(r);
+            });
+        }
+        public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) => LogInWithReadPermissions(permissions, callback);
+        public static void LogOut() { IsLoggedIn = false; AccessToken.CurrentAccessToken = null; }
+
+        /// <summary>Answers "me" with the signed-in user, lists (friends, likes) as empty data.</summary>
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        {
+            Engine.Post(() =>
+            {
+                var r = new Result();
+                if (!IsLoggedIn) r.Error = "not logged in";
+                else if (query.TrimStart('/').StartsWith("me?") || query.Trim('/') == "me")
+                    r.RawResult = "{\"id\":\"" + UserId + "\",\"name\":\"" + (UserName ?? "") + "\"}";
+                else r.RawResult = "{\"data\":[]}";
+                callback?.Invoke(r);
+            });
+        }
+    }
+}
+
+

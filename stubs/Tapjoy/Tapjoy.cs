@@ -1,0 +1,107 @@
+// Stand-in for the Tapjoy offer-wall SDK: placements never have content to show, so nothing is shown, and the
+// outcomes come back through the SDK's own events. The currency balance is this stand-in's own counter, which only a
+// test's call (Tapjoy.AwardForTest) raises.
+using System;
+using StubEngine;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace TapjoyUnity
+{
+    public class TJActionRequest
+    {
+        public string requestId, token;
+        public void Completed() { }
+        public void Cancelled() { }
+    }
+
+    public class TJPlacement
+    {
+        public delegate void OnRequestSuccessHandler(TJPlacement placement);
+        public delegate void OnRequestFailureHandler(TJPlacement placement, string error);
+        public delegate void OnContentReadyHandler(TJPlacement placement);
+        public delegate void OnContentShowHandler(TJPlacement placement);
+        public delegate void OnContentDismissHandler(TJPlacement placement);
+        public delegate void OnPurchaseRequestHandler(TJPlacement placement, TJActionRequest request, string productId);
+        public delegate void OnRewardRequestHandler(TJPlacement placement, TJActionRequest request, string itemId, int quantity);
+        public delegate void OnVideoStartHandler(TJPlacement placement);
+        public delegate void OnVideoErrorHandler(TJPlacement placement, string message);
+        public delegate void OnVideoCompleteHandler(TJPlacement placement);
+
+        public static event OnRequestSuccessHandler OnRequestSuccess;
+        public static event OnRequestFailureHandler OnRequestFailure;
+        public static event OnContentReadyHandler OnContentReady;
+        public static event OnContentShowHandler OnContentShow;
+        public static event OnContentDismissHandler OnContentDismiss;
+        public static event OnPurchaseRequestHandler OnPurchaseRequest;
+        public static event OnRewardRequestHandler OnRewardRequest;
+        public static event OnVideoStartHandler OnVideoStart;
+        public static event OnVideoErrorHandler OnVideoError;
+        public static event OnVideoCompleteHandler OnVideoComplete;
+
+        public string Name { get; }
+        TJPlacement(string name) { Name = name; }
+        public static TJPlacement CreatePlacement(string name) => new TJPlacement(name);
+        /// <summary>The request succeeds, but there is never content to show.</summary>
+        public void RequestContent() => Engine.Post(() => OnRequestSuccess?.Invoke(this));
+        public bool IsContentReady() => false;
+        public bool IsContentAvailable() => false;
+        public void ShowContent() => Debug.Log("[Tapjoy] no content to show for " + Name);
+    }
+
+    public static class Tapjoy
+    {
+        public delegate void OnAwardCurrencyResponseHandler(string currencyName, int balance);
+        public delegate void OnAwardCurrencyResponseFailureHandler(string error);
+        public delegate void OnSpendCurrencyResponseHandler(string currencyName, int balance);
+        public delegate void OnSpendCurrencyResponseFailureHandler(string error);
+        public delegate void OnGetCurrencyBalanceResponseHandler(string currencyName, int balance);
+        public delegate void OnGetCurrencyBalanceResponseFailureHandler(string error);
+        public delegate void OnEarnedCurrencyHandler(string currencyName, int amount);
+
+        public static event OnAwardCurrencyResponseHandler OnAwardCurrencyResponse;
+        public static event OnAwardCurrencyResponseFailureHandler OnAwardCurrencyResponseFailure;
+        public static event OnSpendCurrencyResponseHandler OnSpendCurrencyResponse;
+        public static event OnSpendCurrencyResponseFailureHandler OnSpendCurrencyResponseFailure;
+        public static event OnGetCurrencyBalanceResponseHandler OnGetCurrencyBalanceResponse;
+        public static event OnGetCurrencyBalanceResponseFailureHandler OnGetCurrencyBalanceResponseFailure;
+        public static event OnEarnedCurrencyHandler OnEarnedCurrency;
+
+        const string Currency = "GEMS";
+        static int balance;
+
+        /// <summary>Only a test raises the balance (as if the player had completed an offer).</summary>
+        public static void AwardForTest(int amount) { balance += amount; OnEarnedCurrency?.Invoke(Currency, amount); }
+        public static void GetCurrencyBalance() => Engine.Post(() => OnGetCurrencyBalanceResponse?.Invoke(Currency, balance));
+        public static void SpendCurrency(int amount) => Engine.Post(() =>
+        {
+            if (amount > balance) { OnSpendCurrencyResponseFailure?.Invoke("balance too low"); return; }
+            balance -= amount; OnSpendCurrencyResponse?.Invoke(Currency, balance);
+        });
+        public static void AwardCurrency(int amount) => Engine.Post(() => OnAwardCurrencyResponseFailure?.Invoke("awarding is done by the offer wall"));
+        public static void ShowDefaultEarnedCurrencyAlert() { }
+        public static bool IsConnected => true;
+    }
+
+    public abstract class TapjoyRuntimeCallbacks : MonoBehaviour
+    {
+        public virtual string GetFyberUserId() => string.Empty;
+    }
+}
+
+namespace TapjoyUnity.Internal
+{
+    public static class ApiBindingAndroid
+    {
+        public static bool Installed { get; private set; }
+        public static void Install() => Installed = true;
+    }
+    public static class UnityDependency
+    {
+        public static Func<int> sceneCount;
+        public static Func<int, Scene> GetSceneAt;
+        public static Func<object, string> ToJson;
+        public static void OnSceneLoaded(Scene scene, int buildIndex, string name, string path, int mode) { }
+        public static void OnSceneUnloaded(Scene scene, int buildIndex, string name, string path) { }
+    }
+}
