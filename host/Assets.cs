@@ -29,6 +29,13 @@ namespace Host
             foreach (var m in Maps) Resources.Register("UI/MapThumbnails/" + m, Sprite.Blank(m));
             for (int i = 1; i <= Emblems; i++) Resources.Register("UI/Emblems/" + i, Sprite.Blank(i.ToString()));
             Resources.Register("UI/TrollItems/TELE", Sprite.Blank("TELE"));
+            foreach (Enums.PlayerSkinType skin in Enum.GetValues(typeof(Enums.PlayerSkinType)))
+            {
+                var library = new GameObject(skin.ToString());
+                var clips = new[] { "Idle", "Run", "Jump", "Fall", "Die" };
+                library.AddComponent<tk2dSpriteAnimation>().clips = Array.ConvertAll(clips, c => new tk2dSpriteAnimationClip { name = c });
+                Resources.Register("AnimationLibraries/" + skin, library);
+            }
             foreach (var (type, name) in Catalogue())
             {
                 if (type == "Character") Resources.Register("UI/Characters/" + name, Sprite.Blank(name));

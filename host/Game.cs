@@ -12,6 +12,7 @@ namespace Host
             Assets.Register();
             Engine.RegisterScene("Login", Scenes.Login.Build);
             Engine.RegisterScene("LobbyAlt", Scenes.LobbyAlt.Build);
+            Engine.RegisterScene("PWF", Scenes.PWF.Build);
         }
     }
 }

@@ -80,5 +80,28 @@ namespace Host
             go.AddComponent<Canvas>();
             return go;
         }
+        /// <summary>A scene PhotonView with its fixed id (ids 1-999, one a view across the scenes).</summary>
+        public static PhotonView View(GameObject go, int id)
+        {
+            var v = go.AddComponent<PhotonView>();
+            v.viewID = id;
+            return v;
+        }
+
+        /// <summary>A character's look: a sprite animator and a skin displayer that knows the skin libraries.</summary>
+        public static PlayerSkinDisplayer SkinDisplayer(GameObject go)
+        {
+            var animator = go.AddComponent<tk2dSpriteAnimator>();
+            var psd = go.AddComponent<PlayerSkinDisplayer>();
+            psd._goatAnimator = animator;
+            psd._playerSkins = new System.Collections.Generic.List<PlayerSkin>();
+            foreach (Enums.PlayerSkinType type in Enum.GetValues(typeof(Enums.PlayerSkinType)))
+                psd._playerSkins.Add(new PlayerSkin
+                {
+                    Description = type.ToString(), Type = type,
+                    Levels = new System.Collections.Generic.List<LevelLibrary> { new LevelLibrary { Level = Enums.LevelSkinType.Classic, AnimationLibrary = type.ToString() } }
+                });
+            return psd;
+        }
     }
 }

@@ -65,7 +65,8 @@ public static class PhotonNetwork
     public static float BackgroundTimeout { get; set; } = 60f;
 
     public static bool connected => state != State.Disconnected && state != State.Connecting;
-    public static bool insideLobby => state == State.InLobby;
+    /// <summary>As in PUN, the client counts as in the lobby until the relay has answered a create or join.</summary>
+    public static bool insideLobby => state == State.InLobby || (state == State.Joining && joinedFromLobby);
     public static PhotonPlayer player => localPlayer;
     public static Room room => state == State.Joined ? currentRoom : null;
     public static PhotonPlayer[] playerList => state == State.Joined ? actors.Values.ToArray() : new PhotonPlayer[0];
@@ -218,7 +219,7 @@ public static class PhotonNetwork
     /// then Friends holds the answer. Only outside rooms.</summary>
     public static bool FindFriends(string[] friendsToFind)
     {
-        if (state != State.OnMaster && state != State.InLobby) { Debug.LogError("FindFriends: only possible from the lobby, not now (" + state + ")."); return false; }
+        if (state != State.OnMaster && !insideLobby) { Debug.LogError("FindFriends: only possible from the lobby, not now (" + state + ")."); return false; }
         if (friendsToFind == null || friendsToFind.Length == 0) return false;
         var names = new JsonArray();
         foreach (string n in friendsToFind) names.Add(n);

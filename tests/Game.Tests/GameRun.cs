@@ -77,6 +77,26 @@ namespace Game.Tests
         }
         public void Frames(int n) { for (int i = 0; i < n; i++) { Engine.Step(1f / 30f); Thread.Sleep(2); } }
 
+        public const string Panel = "Canvas/CreateAccountPanel";
+
+        /// <summary>Creates the account NAME on the current device through the create-account panel.</summary>
+        public void CreateAccount(string name)
+        {
+            Load("Login");
+            Assert.True(RunUntil(() => Find(Panel) != null), "the create-account panel shows");
+            Do("type " + Panel + "/Username " + name);
+            Do("click " + Panel + "/CreateBTN");
+            Assert.True(RunUntil(() => Scene("LobbyAlt")), "the lobby loads");
+        }
+
+        /// <summary>Starts the device's session again at Login and waits for the lobby.</summary>
+        public void LogIn(string device = "device-1")
+        {
+            Device(device);
+            Load("Login");
+            Assert.True(RunUntil(() => Scene("LobbyAlt")), "the lobby loads");
+        }
+
         public string Do(string command) { var w = new StringWriter(); Commands.Run(command, w); Frames(2); return w.ToString(); }
         public GameObject Find(string path) => Engine.FindPath(path, false);
         public string TextAt(string path) => Find(path)?.GetComponent<UnityEngine.UI.Text>()?.text;

@@ -9,27 +9,9 @@ namespace Game.Tests
 {
     public class LoginTests
     {
-        const string Panel = "Canvas/CreateAccountPanel";
+        const string Panel = GameRun.Panel;
 
         static JArray Bundle(GameRun run, string device) => JArray.Parse(run.Get(device + "/_/DeviceID"));
-
-        /// <summary>Creates the account NAME on the current device through the create-account panel.</summary>
-        static void CreateAccount(GameRun run, string name)
-        {
-            run.Load("Login");
-            Assert.True(run.RunUntil(() => run.Find(Panel) != null), "the create-account panel shows");
-            run.Do("type " + Panel + "/Username " + name);
-            run.Do("click " + Panel + "/CreateBTN");
-            Assert.True(run.RunUntil(() => run.Scene("LobbyAlt")), "the lobby loads");
-        }
-
-        /// <summary>Starts the device's session again at Login and waits for the lobby.</summary>
-        static void LogIn(GameRun run, string device = "device-1")
-        {
-            run.Device(device);
-            run.Load("Login");
-            Assert.True(run.RunUntil(() => run.Scene("LobbyAlt")), "the lobby loads");
-        }
 
         [Fact]
         public void LoginSceneStartsTheGame()
@@ -50,7 +32,7 @@ namespace Game.Tests
         public void CreateAccountMakesThePlayerAndOpensTheLobby()
         {
             using var run = new GameRun();
-            CreateAccount(run, "Racer1");
+            run.CreateAccount("Racer1");
             var bundle = Bundle(run, "device-1");
             var player = bundle[0][0];
             Assert.Equal("Racer1", (string)player["_username"]);
@@ -98,11 +80,11 @@ namespace Game.Tests
         public void LogInAgainLoadsThePlayer()
         {
             using var run = new GameRun();
-            CreateAccount(run, "Racer1");
+            run.CreateAccount("Racer1");
             run.Post("update playerInfo set _clan = 'TEAM', _gold = 1234 where _username = 'Racer1';" +
                 "insert into playerItem (_username,_item,_type) values('Racer1','COW','Character');" +
                 "insert into clanInfo (_name,_leader,_emblem,_league) values('TEAM','Racer1','2',0);");
-            LogIn(run);
+            run.LogIn();
             Assert.Equal("Racer1", StaticInfo.playerName);
             Assert.Equal(1234, StaticInfo.gold);
             Assert.Equal("TEAM", StaticInfo.clan);
@@ -120,9 +102,9 @@ namespace Game.Tests
         public void AnAccountOnlineOnAnotherDeviceIsRefused()
         {
             using var run = new GameRun();
-            CreateAccount(run, "Racer1");
+            run.CreateAccount("Racer1");
             run.Post("update playerInfo set _gpgID = 'gp-1' where _username = 'Racer1';");
-            LogIn(run);
+            run.LogIn();
             Assert.True(run.RunUntil(() => (string)Bundle(run, "device-1")[0][0]["_status"] == "device-1Racer1"), "the heartbeat marks the account online");
 
             run.Device("device-2");
@@ -139,10 +121,10 @@ namespace Game.Tests
         public void ANewDayRenewsTheDailyMissions()
         {
             using var run = new GameRun();
-            CreateAccount(run, "Racer1");
+            run.CreateAccount("Racer1");
             run.Post("update playerTask set _progress = 3, _claimCheck = 'YES' where _resetTime <> 'LIFETIME';" +
                 "update playerInfo set _taskDay = date(current_date, '-1 day');");
-            LogIn(run);
+            run.LogIn();
             Assert.True(run.RunUntil(() => Bundle(run, "device-1")[1].Where(t => (string)t["_resetTime"] == "DAY").All(t => (int)t["_progress"] == 0)));
             var bundle = Bundle(run, "device-1");
             Assert.Equal("NO", (string)bundle[0][0]["_isNewDay"]);
@@ -158,10 +140,10 @@ namespace Game.Tests
         public void ANewWeekRenewsTheWeeklyMissions()
         {
             using var run = new GameRun();
-            CreateAccount(run, "Racer1");
+            run.CreateAccount("Racer1");
             run.Post("update playerTask set _progress = 3 where _resetTime = 'WEEK';" +
                 "update playerInfo set _taskDay = date(current_date, '-8 day');");
-            LogIn(run);
+            run.LogIn();
             Assert.True(run.RunUntil(() => Bundle(run, "device-1")[1].Where(t => (string)t["_resetTime"] == "WEEK").All(t => (int)t["_progress"] == 0)));
             Assert.Equal(Bundle(run, "device-1")[1].Where(t => (string)t["_resetTime"] == "WEEK").Select(t => (int)t["_id"]).OrderBy(i => i),
                 StaticInfo.weeklyTaskList.Select(t => t.id).OrderBy(i => i));

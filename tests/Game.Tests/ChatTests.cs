@@ -1,0 +1,106 @@
+// The chat jobs: the chat session after login, private messages routed to the lobby, friends' status in the
+// play-with-friends room, and logging out. The other player is a chat client of the test's own (Peer).
+using System.Collections.Generic;
+using ExitGames.Client.Photon;
+using ExitGames.Client.Photon.Chat;
+using StubEngine;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ChatTests
+    {
+        /// <summary>Another player's chat client, serviced by the test's frame loop.</summary>
+        sealed class Peer : IChatClientListener
+        {
+            public readonly ChatClient Client;
+            public readonly Dictionary<string, int> Status = new Dictionary<string, int>();
+            public bool Connected;
+            public Peer(string name)
+            {
+                Client = new ChatClient(this);
+                Client.Connect("YOUR_PHOTON_CHAT_APP_ID", "v1.0.1", new AuthenticationValues(name));
+            }
+            public void DebugReturn(DebugLevel level, string message) { }
+            public void OnDisconnected() { Connected = false; }
+            public void OnConnected() { Connected = true; }
+            public void OnChatStateChange(ChatState state) { }
+            public void OnGetMessages(string channelName, string[] senders, object[] messages) { }
+            public void OnPrivateMessage(string sender, object message, string channelName) { }
+            public void OnSubscribed(string[] channels, bool[] results) { }
+            public void OnUnsubscribed(string[] channels) { }
+            public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { Status[user] = status; }
+        }
+
+        static Peer Join(GameRun run, string name)
+        {
+            var peer = new Peer(name);
+            Engine.AddFrameHook(peer.Client.Service);
+            Assert.True(run.RunUntil(() => peer.Connected), "the other player's chat connects");
+            return peer;
+        }
+
+        [Fact]
+        public void ChatSessionJoinsTheClanChannel()
+        {
+            using var run = new GameRun();
+            run.CreateAccount("Racer1");
+            run.Post("update playerInfo set _clan = 'TEAM' where _username = 'Racer1';");
+            run.LogIn();
+            var mate = Join(run, "Mate1");
+            mate.Client.Subscribe(new[] { "TEAM" });
+            run.Frames(5);
+            mate.Client.PublishMessage("TEAM", "hello team");
+            Assert.True(run.RunUntil(() => run.Log.ToString().Contains("CLAN CHAT SENDER : Mate1")), "the clan message reaches the lobby");
+        }
+
+        [Fact]
+        public void PrivateMessagesReachTheLobby()
+        {
+            using var run = new GameRun();
+            run.CreateAccount("Racer1");
+            var other = Join(run, "Other1");
+            other.Client.SendPrivateMessage("Racer1", "#ClanInvite-Someone-NOPE");
+            other.Client.SendPrivateMessage("Racer1", "#ClanInvite-Racer1-TEAM");
+            Assert.True(run.RunUntil(() => run.Find("Canvas/NotificationPanel/CLAN-INVITE-TEAM") != null), "the clan invite shows");
+            Assert.Null(run.Find("Canvas/NotificationPanel/CLAN-INVITE-NOPE"));
+            Assert.Equal("TEAM", run.TextAt("Canvas/NotificationPanel/CLAN-INVITE-TEAM/RequestName"));
+        }
+
+        [Fact]
+        public void FriendsStatusReachesThePrivateRoom()
+        {
+            using var run = new GameRun();
+            run.CreateAccount("Racer1");
+            StaticInfo.friendList = new List<string> { "Buddy1" };
+            run.Load("PWF");
+            const string row = "Canvas/FriendPanel/ListContainer/Content/Buddy1";
+            Assert.True(run.RunUntil(() => run.TextAt(row + "/StatusText") == "OFFLINE"), "the friend list shows the friend");
+            var buddy = Join(run, "Buddy1");
+            buddy.Client.SetOnlineStatus(ChatUserStatus.Online);
+            Assert.True(run.RunUntil(() => run.TextAt(row + "/StatusText") == "AVAILABLE"));
+            Assert.NotNull(run.Find(row + "/InviteBTN"));
+            buddy.Client.SetOnlineStatus(ChatUserStatus.Playing);
+            Assert.True(run.RunUntil(() => run.TextAt(row + "/StatusText") == "BUSY"));
+            Assert.Null(run.Find(row + "/InviteBTN"));
+        }
+
+        [Fact]
+        public void QuittingSetsThePlayerOffline()
+        {
+            using var run = new GameRun();
+            run.CreateAccount("Racer1");
+            var buddy = Join(run, "Buddy1");
+            buddy.Client.AddFriends(new[] { "Racer1" });
+            StaticInfo.friendList = new List<string> { "Buddy1" };
+            run.Load("PWF");
+            Assert.True(run.RunUntil(() => buddy.Status.TryGetValue("Racer1", out int s) && s == ChatUserStatus.Playing), "the friend sees the player playing");
+            var chat = GameObject.Find("PhotonChat").GetComponent<PhotonChatManager>();
+            Engine.Quit();
+            Assert.True(run.RunUntil(() => buddy.Status["Racer1"] == ChatUserStatus.Offline), "the friend sees the player offline");
+            Assert.False(PhotonNetwork.connected);
+            Assert.Equal(ChatState.Disconnected, chat.cc.State);
+        }
+    }
+}
