@@ -3,6 +3,7 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using BestHTTP;
+using ExitGames.Client.Photon.Chat;
 using TapjoyUnity;
 
 /// <summary>
@@ -15,6 +16,52 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		// The chat object comes from the Login scene; it routes its messages to this lobby.
 		pcm = GameObject.Find("PhotonChat").GetComponent<PhotonChatManager>();
 		pcm.lm = this;
+
+		// The matches set these to not available / playing; back in the lobby friends can invite the player again.
+		StaticInfo.isAvailable = true;
+		pcm.cc.SetOnlineStatus(ChatUserStatus.Online);
+
+		playerCoin.text = StaticInfo.gold + string.Empty;
+		playerGem.text = StaticInfo.gem + string.Empty;
+
+		// Social buttons: "CONNECTED" for an id linked on this device, else the label the actions log in from.
+		fbBTN.transform.Find("Text").GetComponent<Text>().text = PlayerPrefs.GetString("FBID").Equals(string.Empty) ? "CONNECT WITH FB" : "CONNECTED";
+		twBTN.transform.Find("Text").GetComponent<Text>().text = PlayerPrefs.GetString("TWID").Equals(string.Empty) ? "CONNECT WITH TW" : "CONNECTED";
+		gpBTN.transform.Find("Text").GetComponent<Text>().text = PlayerPrefs.GetString("GPID").Equals(string.Empty) ? "CONNECT WITH GP" : "CONNECTED";
+		gcBTN.transform.Find("Text").GetComponent<Text>().text = PlayerPrefs.GetString("GCID").Equals(string.Empty) ? "CONNECT WITH GC" : "CONNECTED";
+
+		// Sound buttons show the saved settings; with the sounds off the lobby's sounds are muted.
+		bgmBTN.transform.Find("Text").GetComponent<Text>().text = PlayerPrefs.GetString("BGM").Equals("OFF") ? "BGM OFF" : "BGM ON";
+		sfxBTN.transform.Find("Text").GetComponent<Text>().text = PlayerPrefs.GetString("SFX").Equals("OFF") ? "SFX OFF" : "SFX ON";
+		if (PlayerPrefs.GetString("SFX").Equals("OFF")) {
+			Camera.main.GetComponent<AudioSource>().volume = 0;
+		}
+
+		LoadItemInfo();
+		LoadAllMission();
+
+		if (!StaticInfo.clan.Equals("$NA") && !StaticInfo.clan.Contains("@") && !StaticInfo.clan.Contains("#")) {
+			StartCoroutine(LoadClanData());
+		}
+		StartCoroutine("LoadHOFData");
+		LoadFBFriendList();
+		StartCoroutine(DailyTaskTimer());
+
+		offerwallPlacement = TJPlacement.CreatePlacement(placementName);
+		offerwallPlacement.RequestContent();
+		StartCoroutine("CheckForBalanceLoop");
+	}
+
+	void Update()
+	{
+		// The on-screen keyboard: once closed, its text goes to the chosen text and the chosen button confirms it.
+		if (tsk != null) {
+			if (tsk.done) {
+				inputTXT.text = tsk.text;
+				confirmBTN.onClick.Invoke();
+				tsk = null;
+			}
+		}
 	}
 
 	public void ExecuteQuery(string query)

@@ -20,7 +20,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 	}
 
 	public IEnumerator LoadServerTime(bool type){
-		string url = "http://game-server.example/LIG2WS/api/IO/"+ StaticInfo.playerName +"/"+StaticInfo.clan+"/Time";
+		string url = "http://game-server.example/LIG2WS/api/IO/"+ StaticInfo.playerName +"/"+WWW.EscapeURL(StaticInfo.clan)+"/Time";
 		WWW www = new WWW(url);
 		yield return www;
 		if (www.error == null) {

@@ -135,7 +135,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 	}
 
 	public IEnumerator LoadClanData(){
-		string url = "http://game-api.example/GameWS/api/IO/" + StaticInfo.playerName + "/" + StaticInfo.clan + "/ClanInfo";
+		string url = "http://game-api.example/GameWS/api/IO/" + StaticInfo.playerName + "/" + WWW.EscapeURL(StaticInfo.clan) + "/ClanInfo";
 		WWW www = new WWW(url);
 		yield return www;
 

@@ -65,7 +65,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
 	public IEnumerator LoadHOFData()
 	{
-		string url = "http://lobby.example/LIG2WS/api/IO/" + StaticInfo.playerName + "/"+ (StaticInfo.clan.Equals("$NA") ? "NA" : StaticInfo.clan)+ "/HOFInfo";
+		string url = "http://lobby.example/LIG2WS/api/IO/" + StaticInfo.playerName + "/"+ (StaticInfo.clan.Equals("$NA") ? "NA" : WWW.EscapeURL(StaticInfo.clan))+ "/HOFInfo";
 
 		Debug.Log(url);
 

@@ -609,7 +609,6 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	    StopCoroutine("LoadHOFData");
 	    StartCoroutine("LoadHOFData");
 
-	    StaticInfo.gold -= 500;
 	    StaticInfo.clan = createClanName.text;
 	    StaticInfo.isClanMaster = true;
 

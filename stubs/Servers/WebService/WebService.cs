@@ -78,17 +78,14 @@ namespace StubServers
 
         (int, string) Handle(string method, string target, Dictionary<string, string> headers, string body)
         {
-            // Absolute form (through the proxy) or origin form; host and path prefix are ignored except to guess a lost Type (below).
-            headers.TryGetValue("Host", out string host);
+            // Absolute form (through the proxy) or origin form; host and path prefix are ignored.
             string path = target;
             int scheme = target.IndexOf("://", StringComparison.Ordinal);
             if (scheme >= 0)
             {
                 int slash = target.IndexOf('/', scheme + 3);
-                host = slash < 0 ? target.Substring(scheme + 3) : target.Substring(scheme + 3, slash - scheme - 3);
                 path = slash < 0 ? "/" : target.Substring(slash);
             }
-            host = (host ?? "").Split(':')[0];
             int cut = path.IndexOfAny(new[] { '?', '#' });
             if (cut >= 0) path = path.Substring(0, cut);
             int at = path.IndexOf("/api/IO/", StringComparison.OrdinalIgnoreCase);
@@ -103,14 +100,6 @@ namespace StubServers
                     string[] seg = rest.Split('/');
                     if (seg.Length >= 3)
                         return Get(Uri.UnescapeDataString(seg[0]), Uri.UnescapeDataString(string.Join("/", seg, 1, seg.Length - 2)), Uri.UnescapeDataString(seg[seg.Length - 1]));
-                    // A clan such as "#X" in the URL turns "#X/Type" into a fragment the client never sends: "{player}/" is all that arrives.
-                    // The three calls that put the clan there use different hosts/prefixes, so the Type is taken from those.
-                    if (seg.Length == 2 && seg[1].Length == 0)
-                    {
-                        string type = path.Substring(0, at).IndexOf("GameWS", StringComparison.OrdinalIgnoreCase) >= 0 ? "ClanInfo"
-                            : host.Equals("lobby.example", StringComparison.OrdinalIgnoreCase) ? "HOFInfo" : "Time";
-                        return Get(Uri.UnescapeDataString(seg[0]), "", type);
-                    }
                     return (404, Error("not found"));
                 }
             }
