@@ -102,5 +102,24 @@ namespace Game.Tests
             Assert.False(PhotonNetwork.connected);
             Assert.Equal(ChatState.Disconnected, chat.cc.State);
         }
+
+        [Fact]
+        public void RoomInvitesReachOnlyAnAvailablePlayer()
+        {
+            using var run = new GameRun();
+            run.CreateAccount("Racer1");
+            Assert.True(run.RunUntil(() => StaticInfo.friendList != null), "the lobby loads the friends");
+            var other = Join(run, "Other1");
+            run.Load("PWF");
+            Assert.True(run.RunUntil(() => PhotonNetwork.room != null), "the private room opens");
+            other.Client.SendPrivateMessage("Racer1", "#RoomInvite-Racer1-Busy:Room");
+            run.Frames(20);
+            run.Do("click Canvas/QuitBTN");
+            Assert.True(run.RunUntil(() => run.Scene("LobbyAlt")), "back in the lobby");
+            run.Frames(5);
+            Assert.Null(run.Find("Canvas/NotificationPanel/ROOM-REQUEST-Other1"));
+            other.Client.SendPrivateMessage("Racer1", "#RoomInvite-Racer1-Open:Room");
+            Assert.True(run.RunUntil(() => run.TextAt("Canvas/NotificationPanel/ROOM-REQUEST-Other1/RoomName") == "Open:Room"), "the invite shows in the lobby");
+        }
     }
 }
