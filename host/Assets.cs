@@ -41,6 +41,8 @@ namespace Host
                 if (type == "Character") Resources.Register("UI/Characters/" + name, Sprite.Blank(name));
                 else Resources.Register("UI/TrollItems/" + name, Sprite.Blank(name));
             }
+            Prefabs.Register();
+            RunnerAssets.Register();
         }
     }
 }

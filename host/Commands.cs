@@ -36,7 +36,7 @@ namespace Host
             }
         }
 
-        /// <summary>Presses what is at PATH as the player would: a button, a clickable object, or an OnGUI button by its label.</summary>
+        /// <summary>Presses what is at PATH as the player would: a button (uGUI, NGUI, 2D Toolkit), a toggle, a clickable object, or an OnGUI button by its label.</summary>
         public static string Click(string path)
         {
             var go = Engine.FindPath(path, false);
@@ -51,6 +51,15 @@ namespace Host
                 if (!b.interactable) return go.transform.Path() + " is not interactable";
                 b.Press();
                 return "clicked " + go.transform.Path();
+            }
+            // NGUI buttons and toggles, and 2D Toolkit items, are pressed through their stand-ins.
+            var ngui = (Component)go.GetComponent<UIButton>() ?? go.GetComponent<UIToggle>();
+            var item = go.GetComponent<tk2dUIItem>();
+            if (ngui != null || item != null)
+            {
+                bool pressed = ngui is UIButton nb ? nb.Press() : ngui is UIToggle nt ? nt.Press() : false;
+                if (item != null) pressed |= item.SimulateClick();
+                return pressed ? "clicked " + go.transform.Path() : go.transform.Path() + " is not pressable";
             }
             if (Engine.SendMessageTo(go, "OnMouseDown", null, false) | Engine.SendMessageTo(go, "OnClick", null, false))
                 return "clicked " + go.transform.Path();

@@ -13,6 +13,11 @@ namespace Host
             Engine.RegisterScene("Login", Scenes.Login.Build);
             Engine.RegisterScene("LobbyAlt", Scenes.LobbyAlt.Build);
             Engine.RegisterScene("PWF", Scenes.PWF.Build);
+            Engine.RegisterScene("QuickPlay", Scenes.QuickPlay.Build);
+            foreach (var map in Assets.Maps) Engine.RegisterScene(map, () => Scenes.Race.Build(map));
+            Engine.RegisterScene("ParseTest", Scenes.ParseTest.Build);
+            Engine.RegisterScene(Scenes.Runner.BootScene, Scenes.Runner.Boot);
+            Engine.RegisterScene(Scenes.Runner.GameScene, Scenes.Runner.Game);
         }
     }
 }

@@ -443,7 +443,7 @@ public class DeadlyObstacle : MonoBehaviour
     public virtual void OnTriggerEnter2D(Collider2D other)
     {
 
-        if ((_deathType != DeathType.none))
+        if ((_deathType != DeathType.None))
         {
                 Player player = other.GetComponent<Player>();
                 if(player != null)

@@ -9,7 +9,7 @@ public class FirstSpike : DeadlyObstacle
 {
     public override void OnTriggerEnter2D(Collider2D other)
     {
-        if (!(ObstacleDeathType == DeathType.none))
+        if (!(ObstacleDeathType == DeathType.None))
         {
             LocalPlayer player;
             if ((player = other.GetComponent<LocalPlayer>()) != null)

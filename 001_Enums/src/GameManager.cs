@@ -189,7 +189,7 @@ public class GameManager : Photon.MonoBehaviour
             {
                 continue;
             }
-            miniMapList[0].transform.Find("Image").GetComponent<Image>().sprite = Resources.Load<Sprite>("UI/Characters/" + PhotonNetwork.playerList[i].CustomProperties["Character"]);
+            miniMapList[i].transform.Find("Image").GetComponent<Image>().sprite = Resources.Load<Sprite>("UI/Characters/" + PhotonNetwork.playerList[i].CustomProperties["Character"]);
         }
 
         canvasInGame.transform.Find("Guide").gameObject.SetActive(true);
@@ -709,7 +709,7 @@ public class GameManager : Photon.MonoBehaviour
                 }
                 GameObject go = Instantiate(chatPrefab);
                 go.transform.SetParent(chatPrefab.transform.parent, false);
-                go.GetComponent<Text>().text = sender.NickName + " : " + arr[1];
+                go.GetComponent<Text>().text = sender.NickName + " : " + cmd.Substring(cmd.IndexOf('-') + 1);
                 go.SetActive(true);
                 StartCoroutine(AutoScroll(go));
                 break;
@@ -844,7 +844,6 @@ public class GameManager : Photon.MonoBehaviour
                 {
                     StaticInfo.tp_kill++;
                     StaticInfo.kill++;
-                    StaticInfo.gold += 3;
                     player.GetComponent<PlayerController>().goldEarned += 3;
                     if (StaticInfo.gameMode.Equals("QUICKPLAY"))
                     {

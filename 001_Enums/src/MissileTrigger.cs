@@ -18,7 +18,7 @@ public class MissileTrigger : MonoBehaviour
 
 	private void OnTriggerEnter2D(Collider2D other)
 	{
-        if (other.gameObject.tag == "Player" && other.GetComponent<Player>().Type == Enums.PlayerType.Local &&
+        if (other.gameObject.tag == "Player" && other.GetComponent<Player>().Type == PlayerType.Local &&
             !_triggered)
 		{
 			_triggered = true;

@@ -29,7 +29,7 @@ public class ObmeLorLoginManager : MonoBehaviour {
 	void Awake()
 	{
 		Instance = this;
-		ValraNixManager.Initialize( GameId.LetItGoat );
+		ValraNixManager.Initialize( GameId.Goat );
 		FacebookCombo.init();
 		DontDestroyOnLoad(gameObject);
 	}
@@ -44,7 +44,7 @@ public class ObmeLorLoginManager : MonoBehaviour {
 
 	public void FetchUserInfo()
 	{
-		Facebook.instance.getMe((text, result) =>
+		Prime31.Facebook.instance.getMe((text, result) =>
         {
 			GetFacebookResults(text, result);
         });

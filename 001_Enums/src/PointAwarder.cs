@@ -79,7 +79,7 @@ public class PointAwarder : MonoBehaviour
                         {
                             // Day obstacles are tinted. At night a missile gives a second point
                             // and is greyed, while spikes pulse in the combo colour.
-                            case (NightType.None):
+                            case (NightType.NA):
                                 if (_obstacle.ObstacleDeathType == DeathType.Missile)
                                 {
 

@@ -79,7 +79,7 @@ public class PowerUpSetup
 
         // The idle animation is forced only while the player is idle; in other states the run and
         // jump names take effect on their next play.
-        if (GoatIdleAnimation != null && player.CurrentPlayerState == Player.PlayerState.Idle)
+        if (GoatIdleAnimation != null && player.CurrentPlayerState == Enums.PlayerState.Idle)
         {
             tk2dSpriteAnimator anim = goat.GetComponent<tk2dSpriteAnimator>();
             anim.StopAndResetFrame();

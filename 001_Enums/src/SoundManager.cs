@@ -51,6 +51,7 @@ public class SoundManager : MonoBehaviour {
 
 	//events for subscriptions
     void OnEnable() {
+        if (Instance != this) return;
         // Both death handlers run on the same event; the order only decides whether the death clip
         // starts before music stops.
         EventManager.OnLocalPlayerDeath += PlayDeathSound;
@@ -268,7 +269,7 @@ public class SoundManager : MonoBehaviour {
     void PlayPassSound(PointComboLevel level, DeadlyObstacle obstacle) {
         // Day obstacles play the combo level's own clip; other obstacles pick from the night-pass
         // groups by their death type.
-        if (obstacle.Night == Enums.NightType.Day)
+        if (obstacle.Night == NightType.NA)
             Play(level.Sound);
         else
             PlayLevelSounds(obstacle.ObstacleDeathType, _levelNightPassSounds);

@@ -23,7 +23,7 @@ public class UIMenuItem : MonoBehaviour {
 		_iconSprite.spriteName = _unlockable.SpriteName;
 		_unlockable.MenuItem = this;
 
-		if(_unlockable.Type == Enums.UnlockType.Power) {
+		if(_unlockable.Type == Enums.UnlockType.Powerup) {
 			_CircleSprite.SetActive(true);
 			UpdateAmount();
 		} else {
@@ -50,7 +50,7 @@ public class UIMenuItem : MonoBehaviour {
 
 	public void CheckUnlocked() {
 		if(_unlockable.Unlocked) {
-			if(_unlockable.Type != Enums.UnlockType.Power) {
+			if(_unlockable.Type != Enums.UnlockType.Powerup) {
 				_disableCollider.SetActive(false);
 				_buyButton.SetActive(false);
 				_price.gameObject.SetActive(false);
@@ -62,7 +62,7 @@ public class UIMenuItem : MonoBehaviour {
 				_UIGrid.Reposition();
 			} 
 		} else {
-			if(_unlockable.Type != Enums.UnlockType.Power) {
+			if(_unlockable.Type != Enums.UnlockType.Powerup) {
 				_disableCollider.SetActive(true);
 				_buyButton.SetActive(true);
 				_price.gameObject.SetActive(true);

@@ -82,7 +82,7 @@ namespace ValraNix
 				failureCallback.InvokeInMainUnityThread();
 				return;
 			}
-			var query = new ParseQuery<T> ().WhereEqualTo ("User", ParseUser.CurrentUser);
+			var query = new ParseQuery<T> ().WhereEqualTo ("User", ParseUser.CurrentUser).WhereEqualTo ("LevelNumber", levelNumber);
 			ValraNixManager.PerformFirstAsync (query, level => FetchLevelSuccess (level, successCallback), failureCallback);
 		}
 

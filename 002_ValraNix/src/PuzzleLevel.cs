@@ -53,7 +53,7 @@ namespace ValraNix {
 		/// </summary>
 		public void CopyValuesFromLevel(PuzzleLevel level) {
 			User = level.User;
-			ObjectId = level.ObjectId;
+			ObjectId = level.ObjectId ?? ObjectId;
 			LevelNumber = level.LevelNumber;
 			Stars = level.Stars;
 			Score = level.Score;

@@ -114,12 +114,12 @@ namespace ValraNix {
 		}
 
 		/// <summary>
-		/// Reading Result blocks until the task finishes and rethrows its exception if it failed,
-		/// so this returns true whenever it returns at all.
+		/// Reading Result of a failed task would rethrow its exception, so a failed task gives false
+		/// and its caller reports the failure.
 		/// </summary>
 		private static bool GetResult<T>(Task<T> task, out T fetchedResult) {
-			fetchedResult = task.Result;
-			return true;
+			fetchedResult = task.WasSuccessful() ? task.Result : default(T);
+			return task.WasSuccessful();
 		}
 
 		/// <summary>

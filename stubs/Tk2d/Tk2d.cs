@@ -1,4 +1,5 @@
-// Stand-in for the 2D Toolkit (tk2d) sprite and animation components: they keep their state only; nothing is drawn.
+// Stand-in for the 2D Toolkit (tk2d) sprite, text and animation components: they keep their state only; nothing is drawn.
+// A tk2dUIItem is pressed by the host (SimulateClick), which raises its events.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -50,4 +51,39 @@ public class tk2dSpriteAnimator : MonoBehaviour
     public bool IsPlaying(string name) => Playing && CurrentClip != null && CurrentClip.name == name;
     public void Stop() => Playing = false;
     public void StopAndResetFrame() { Playing = false; CurrentFrame = 0; }
+}
+
+public class tk2dTiledSprite : tk2dBaseSprite { }
+
+public class tk2dTextMesh : MonoBehaviour
+{
+    string mText = "";
+    public string text { get => mText; set => mText = value ?? ""; }
+    public Color color { get; set; } = Color.white;
+    public void Commit() { }
+}
+
+/// <summary>A touchable item: the host presses it (SimulateClick), which raises OnDown, OnUp, OnClick and OnRelease.</summary>
+public class tk2dUIItem : MonoBehaviour
+{
+    // Handlers belong to this instance only: a copy made by Instantiate starts with none.
+    sealed class Handlers { public tk2dUIItem owner; public Action down, up, click, release; }
+    Handlers h;
+    Handlers H => h != null && h.owner == this ? h : (h = new Handlers { owner = this });
+
+    public event Action OnDown { add => H.down += value; remove => H.down -= value; }
+    public event Action OnUp { add => H.up += value; remove => H.up -= value; }
+    public event Action OnClick { add => H.click += value; remove => H.click -= value; }
+    public event Action OnRelease { add => H.release += value; remove => H.release -= value; }
+
+    /// <summary>The host's tap; an inactive item, or one whose collider is disabled, ignores it.</summary>
+    public bool SimulateClick()
+    {
+        if (!enabled || !gameObject.activeInHierarchy || (collider != null && !collider.enabled)) return false;
+        H.down?.Invoke();
+        H.up?.Invoke();
+        H.click?.Invoke();
+        H.release?.Invoke();
+        return true;
+    }
 }

@@ -49,6 +49,11 @@ namespace UnityEngine
         public Vector3 ViewportToScreenPoint(Vector3 v) => new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
         public Vector3 ScreenToViewportPoint(Vector3 s) => new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
         public Ray ScreenPointToRay(Vector3 s) => new Ray(ScreenToWorldPoint(s), Vector3.forward);
+        internal bool Sees(Bounds b)
+        {
+            Vector3 c = transform.position; float h = orthographicSize, w = h * aspect;
+            return b.max.x >= c.x - w && b.min.x <= c.x + w && b.max.y >= c.y - h && b.min.y <= c.y + h;
+        }
     }
     public struct Ray { public Vector3 origin, direction; public Ray(Vector3 o, Vector3 d) { origin = o; direction = d; } }
 
@@ -152,6 +157,21 @@ namespace UnityEngine
         public string sortingLayerName { get; set; } = "Default";
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
+        bool seen;
+        /// <summary>Once a frame: OnBecameVisible / OnBecameInvisible as a renderer enters or leaves a camera's (orthographic) view.</summary>
+        internal static void SendVisibility()
+        {
+            var cams = Object.FindObjectsOfType<Camera>();
+            foreach (var r in StubEngine.Engine.AllComponents(false).OfType<Renderer>().ToList())
+            {
+                if (r.destroyed) continue;
+                Bounds b = r.bounds;
+                bool visible = r.enabled && cams.Any(c => c.Sees(b));
+                if (visible == r.seen) continue;
+                r.seen = visible;
+                StubEngine.Engine.SendMessageTo(r.gameObject, visible ? "OnBecameVisible" : "OnBecameInvisible", null, false);
+            }
+        }
     }
     public class SpriteRenderer : Renderer
     {

@@ -509,6 +509,7 @@ namespace StubEngine
             RunInvokes();
             RunCoroutines(Phase.Frame);
             Each("LateUpdate", b => true);
+            Renderer.SendVisibility();
             GUI.BeginFrame();
             Each("OnGUI", b => true);
             GUI.EndFrame();
@@ -542,6 +543,8 @@ namespace StubEngine
             Time.Reset();
             Input.EndFrame();
             Resources.Clear();
+            Physics2D.Reset();
+            SceneManager.ClearEvents();
         }
         public static string PendingScene => pendingScene;
         public static string ActiveSceneName => active.name;

@@ -153,7 +153,9 @@ namespace UnityEngine
             for (int i = 0; i < cols.Count; i++)
                 for (int j = i + 1; j < cols.Count; j++)
                 {
+                    // A pair keeps its order from step to step (objects move in the hierarchy when they are re-parented).
                     Collider2D a = cols[i], b = cols[j];
+                    if (a.instanceId > b.instanceId) { a = cols[j]; b = cols[i]; }
                     Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
                     if (ra == null && rb == null) continue;
                     if (ra != null && ra == rb) continue;

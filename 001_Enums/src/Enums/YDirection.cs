@@ -9,6 +9,7 @@ namespace Enums
 		Rising,
 		Falling,
 		Constant,
+		MaintainVelocity,
 	}
 
 }

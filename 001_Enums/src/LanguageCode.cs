@@ -1,0 +1,7 @@
+/// <summary>
+/// The languages of the game's texts.
+/// </summary>
+public enum LanguageCode
+{
+	EN
+}

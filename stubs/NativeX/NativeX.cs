@@ -1,0 +1,62 @@
+// Stand-in for the NativeX ads and offers SDK: initialization succeeds, but no ad ever loads, so a fetch or show
+// reports e_noAdLoaded for its placement. The offer currency is this stand-in's own balance, which only a test's call
+// (NativeXCore.EarnCurrencyForTest) raises; it is handed to the game through e_balanceTransfered.
+using System;
+using System.Collections.Generic;
+using StubEngine;
+using UnityEngine;
+
+public class NativeXAndroid
+{
+    public string appId;
+    public NativeXAndroid(string appId, object options) { this.appId = appId; }
+}
+
+public class NativeXiOS
+{
+    public string appId;
+    public NativeXiOS(string appId, object options) { this.appId = appId; }
+}
+
+public class NativeXCurrencyBalance
+{
+    public string ExternalCurrencyId = "";
+    public int Amount;
+}
+
+public class NativeXCurrencyData
+{
+    public List<NativeXCurrencyBalance> balances = new List<NativeXCurrencyBalance>();
+}
+
+public static class NativeXHandler
+{
+    public static event Action<bool> e_didSDKinitialize;
+    public static event Action<string> e_didAdLoad;
+    public static event Action<string> e_noAdLoaded;
+    public static event Action<string> e_actionCompleted;
+    public static event Action<NativeXCurrencyData> e_balanceTransfered;
+    internal static void Initialized(bool ok) => e_didSDKinitialize?.Invoke(ok);
+    internal static void NoAdLoaded(string placement) => e_noAdLoaded?.Invoke(placement);
+    internal static void BalanceTransfered(NativeXCurrencyData data) => e_balanceTransfered?.Invoke(data);
+}
+
+public static class NativeXCore
+{
+    public static void initialization(NativeXAndroid androidOptions, NativeXiOS iosOptions) => Engine.Post(() => NativeXHandler.Initialized(true));
+    public static void fetchAd(string placement) => Engine.Post(() => NativeXHandler.NoAdLoaded(placement));
+    public static void showAd(string placement)
+    {
+        Debug.Log("[NativeX] nothing to show for " + placement);
+        Engine.Post(() => NativeXHandler.NoAdLoaded(placement));
+    }
+
+    /// <summary>Test hook: the player has earned this much of a currency (as if an offer were completed); the amount
+    /// is transferred to the game next frame.</summary>
+    public static void EarnCurrencyForTest(string currencyId, int amount)
+    {
+        var data = new NativeXCurrencyData();
+        data.balances.Add(new NativeXCurrencyBalance { ExternalCurrencyId = currencyId, Amount = amount });
+        Engine.Post(() => NativeXHandler.BalanceTransfered(data));
+    }
+}
