@@ -619,5 +619,22 @@ namespace Game.Tests
             Assert.True(Live(() => PhotonNetwork.room == null, 2), "out of the room");
             Assert.False(Me.GetComponent<NetworkSync>().enabled);
         }
+
+        [Fact]
+        public void TheSoundButtonMutesTheRaceAndTheWinnerCanShareIt()
+        {
+            using var run = new GameRun();
+            SoloRace(run);
+            run.Do("click Canvas/ToggleSoundBTN");
+            Assert.NotNull(run.Find("Canvas/ToggleSoundBTN/Off"));
+            Assert.Equal(0f, Camera.main.GetComponent<AudioSource>().volume);
+            Assert.Equal(0f, Me.aSource.volume);
+            run.Do("click Canvas/ToggleSoundBTN");
+            Assert.NotNull(run.Find("Canvas/ToggleSoundBTN/On"));
+            Assert.Equal(1f, Me.aSource.volume);
+            Assert.True(RunUntil(() => run.Find("Canvas/ShareBTN") != null), "the finish offers to share");
+            run.Do("click Canvas/ShareBTN");
+            Assert.Contains("[share] ", run.Log.ToString());
+        }
     }
 }
