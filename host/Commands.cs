@@ -1,4 +1,4 @@
-// The player's input, one command a line: click PATH, type PATH TEXT, tap, wait SECONDS, show [PATH], quit.
+// The player's input, one command a line: click PATH, type PATH TEXT, tap, back, wait SECONDS, show [PATH], quit.
 using System;
 using System.IO;
 using System.Linq;
@@ -29,10 +29,11 @@ namespace Host
                         return 0;
                     }
                 case "tap": Input.Tap(); return 0;
+                case "back": Input.PressKey(KeyCode.Escape); return 0;
                 case "wait": return float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float w) ? w : 0;
                 case "show": output.Write(Show(rest)); return 0;
                 case "quit": return -1;
-                default: output.WriteLine("unknown command: " + verb + " (click, type, tap, wait, show, quit)"); return 0;
+                default: output.WriteLine("unknown command: " + verb + " (click, type, tap, back, wait, show, quit)"); return 0;
             }
         }
 
@@ -82,6 +83,13 @@ namespace Host
             if (f != null) { f.Type(text); return "typed into " + go.transform.Path(); }
             var t = go.GetComponent<Text>();
             if (t != null) { t.text = text; return "typed into " + go.transform.Path(); }
+            var n = go.GetComponent<UIInput>();
+            if (n != null)
+            {
+                if (!n.enabled || (n.collider != null && !n.collider.enabled)) return go.transform.Path() + " is locked";
+                n.value = text;
+                return "typed into " + go.transform.Path();
+            }
             return "nothing to type into at " + path;
         }
 
@@ -106,6 +114,17 @@ namespace Host
             if (b != null) line += b.interactable ? " [button]" : " [button, off]";
             var f = t.GetComponent<InputField>();
             if (f != null) line += " [input]";
+            // NGUI and 2D Toolkit: texts, input fields, buttons and toggles.
+            var label = t.GetComponent<UILabel>();
+            if (label != null && label.enabled && label.text.Length > 0) line += " \"" + label.text.Replace("\n", "\\n") + "\"";
+            var mesh = t.GetComponent<tk2dTextMesh>();
+            if (mesh != null && mesh.text.Length > 0) line += " \"" + mesh.text.Replace("\n", "\\n") + "\"";
+            var input = t.GetComponent<UIInput>();
+            if (input != null) line += " [input \"" + input.value + "\"" + (input.collider != null && !input.collider.enabled ? ", locked]" : "]");
+            var toggle = t.GetComponent<UIToggle>();
+            if (toggle != null) line += toggle.value ? " [x]" : " [ ]";
+            else if (t.GetComponent<UIButton>() is UIButton nb) line += nb.enabled && (nb.collider == null || nb.collider.enabled) ? " [button]" : " [button, off]";
+            else if (t.GetComponent<tk2dUIItem>() != null) line += " [button]";
             var img = t.GetComponent<Image>();
             if (img != null && img.sprite != null && img.sprite.name != t.name) line += " <" + img.sprite.name + ">";
             sb.AppendLine(line);

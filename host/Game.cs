@@ -14,6 +14,7 @@ namespace Host
             Engine.RegisterScene("LobbyAlt", Scenes.LobbyAlt.Build);
             Engine.RegisterScene("PWF", Scenes.PWF.Build);
             Engine.RegisterScene("QuickPlay", Scenes.QuickPlay.Build);
+            Engine.RegisterScene("Guide", Scenes.Guide.Build);
             foreach (var map in Assets.Maps) Engine.RegisterScene(map, () => Scenes.Race.Build(map));
             Engine.RegisterScene("ParseTest", Scenes.ParseTest.Build);
             Engine.RegisterScene(Scenes.Runner.BootScene, Scenes.Runner.Boot);

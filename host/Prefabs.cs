@@ -13,7 +13,8 @@ namespace Host
 {
     public static class Prefabs
     {
-        /// <summary>Layers: the local runner (NetworkSync puts it on 9), item bodies, and the hazards that pop a bubble.</summary>
+        /// <summary>Layers: the local runner (NetworkSync puts it on 9; the bot race's runners are on it too), item bodies,
+        /// and the hazards that pop a bubble.</summary>
         public const int RunnerLayer = 9, ItemLayer = 10, HazardLayer = 17;
         /// <summary>A runner's mass: with the default gravity a jump clears about 1.5 units.</summary>
         public const float RunnerMass = 8f;
@@ -23,6 +24,8 @@ namespace Host
         {
             // Item bodies roll and rest on the ground but do not push the local runner; their hazard parts still hit it.
             Physics2D.IgnoreLayerCollision(RunnerLayer, ItemLayer);
+            // The runners of the race against bots pass through each other (online, the others' runners are triggers).
+            Physics2D.IgnoreLayerCollision(RunnerLayer, RunnerLayer);
             using (Engine.Building())
             {
                 foreach (var (type, name) in Assets.Catalogue())
@@ -59,16 +62,18 @@ namespace Host
             return go;
         }
 
-        /// <summary>The runner of the race against bots (the player and the bots alike).</summary>
+        /// <summary>The runner of the race against bots (the player and the bots alike); still until the race starts.</summary>
         static GameObject BotRunner()
         {
             var go = Body("Player2", out var rb, out var circle);
+            go.layer = RunnerLayer;
             rb.isKinematic = false;
             var ai = go.AddComponent<PlayerAIController>();
             ai.rb2d = rb;
             ai.bc2d = circle;
             ai.aSource = go.GetComponent<AudioSource>();
             ai.normalShader = Shader.Find("tk2d/Blend2TexVertexColor");
+            ai.isPausing = true;
             var normal = Look(go, "MOUNTY");
             ai.psd = normal.GetComponent<PlayerSkinDisplayer>();
             normal.GetComponent<PlayerStretcher>().playerAIController = ai;
@@ -79,7 +84,7 @@ namespace Host
 
         /// <summary>A runner's body: tag Player, a kinematic trigger circle (the owner's script makes it solid), a sound
         /// source, and the marks the items attach to.</summary>
-        static GameObject Body(string name, out Rigidbody2D rb, out CircleCollider2D circle)
+        public static GameObject Body(string name, out Rigidbody2D rb, out CircleCollider2D circle)
         {
             var go = new GameObject(name) { tag = "Player" };
             rb = go.AddComponent<Rigidbody2D>();
@@ -97,7 +102,7 @@ namespace Host
         }
 
         /// <summary>The look: the character's animation library, the squash and stretch, a renderer.</summary>
-        static GameObject Look(GameObject go, string character)
+        public static GameObject Look(GameObject go, string character)
         {
             var normal = Obj("_Normal", go);
             normal.AddComponent<MeshRenderer>();
@@ -110,7 +115,7 @@ namespace Host
         }
 
         /// <summary>The feet: a thin trigger under the body that meets the ground before the body does.</summary>
-        static GameObject Feet(GameObject go)
+        public static GameObject Feet(GameObject go)
         {
             var feet = Obj("GroundDetection", go);
             feet.transform.localPosition = new Vector3(0, -0.5f, 0);
@@ -180,8 +185,9 @@ namespace Host
             var saw = go.AddComponent<SawBehaviour>();
             go.GetComponent<PhotonView>().ObservedComponents = new List<Component> { saw };
             ItemBody(go);
-            // Dropped three units over its target's track, it lands before it catches up with the target.
-            go.GetComponent<Rigidbody2D>().gravityScale = 5f;
+            // Dropped three units over its target's track, it lands before it catches up with a running target and
+            // comes down onto a standing one as it reaches it.
+            go.GetComponent<Rigidbody2D>().gravityScale = 8f;
             go.AddComponent<CircleCollider2D>().radius = 0.5f;
             var blade = Hazard("SawDetection", go).AddComponent<CircleCollider2D>();
             blade.radius = 0.5f;

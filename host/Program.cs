@@ -36,7 +36,8 @@ namespace Host
                 Engine.Step((float)Math.Min(0.1, now - last));
                 last = now;
                 bool quit = Application.QuitRequested;
-                while (!quit && now >= resumeAt && commands.TryTake(out var cmd))
+                // One command a frame, as a player acts: what a click opens has started before the next click.
+                if (!quit && now >= resumeAt && commands.TryTake(out var cmd))
                 {
                     float r = Commands.Run(cmd, Console.Out);
                     if (r < 0) quit = true;

@@ -63,6 +63,8 @@ public class CachedDataManager : MonoBehaviour
 			LocalPlayerData = LitJson.JsonMapper.ToObject<GoatPlayerData>(playerData.Data);
 			if (LocalPlayerData.Unlocks == null) LocalPlayerData.Unlocks = new Dictionary<string, int>();
 			SavePlayerData();
+			// The wallet shown is the server's now.
+			if (Interface.Instance != null) Interface.Instance.GemScore = LocalPlayerData.Currency;
 		}
 		if (leaderboards != null)
 		{

@@ -78,10 +78,10 @@ public class Guide : MonoBehaviour
         guideText.SetActive(false);
         aSource = GetComponent<AudioSource>();
         isJumpDisabled = true;
-        // A stored value of exactly "NO" mutes. Any other value, including unset, leaves the
+        // A stored value of exactly "OFF" mutes. Any other value, including unset, leaves the
         // volume as is.
-        if (PlayerPrefs.GetString("Music").Equals("NO")) Camera.main.GetComponent<AudioSource>().volume = 0;
-        if (PlayerPrefs.GetString("SFX").Equals("NO")) aSource.volume = 0;
+        if (PlayerPrefs.GetString("BGM").Equals("OFF")) Camera.main.GetComponent<AudioSource>().volume = 0;
+        if (PlayerPrefs.GetString("SFX").Equals("OFF")) aSource.volume = 0;
 
         Camera.main.GetComponent<AudioSource>().loop = true;
         // Random.Range with ints excludes the upper bound, so this picks BG1 to BG4.

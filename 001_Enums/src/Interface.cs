@@ -7,8 +7,8 @@ using CodeStage.AntiCheat.ObscuredTypes;
 /// <summary>
 /// The game scene's hub: the game state (entering a run raises EventManager.OnStartGame, or OnStartJumpTutorial on
 /// the first run), the run's score and the gem wallet with their labels, the blocks on screen, the popups other
-/// scripts open, the end-of-run flow (HandleDeath) and the player's counters and settings that are kept on the
-/// device.
+/// scripts open, the daily bonus screen and the back key, the end-of-run flow (HandleDeath) and the player's
+/// counters and settings that are kept on the device.
 /// </summary>
 public class Interface : MonoBehaviour
 {
@@ -77,6 +77,14 @@ public class Interface : MonoBehaviour
 	[SerializeField]
 	private int _minimumScoreToPost = 10;
 
+	/// <summary>The daily login bonus screen, shown when the scene starts while today's reward is not collected.</summary>
+	[SerializeField]
+	private GameObject _dailyReward;
+
+	/// <summary>The exit question, shown by the back key when no popup is left to close.</summary>
+	[SerializeField]
+	private GameObject _exitGameMenu;
+
 	#endregion
 
 	#region Private Fields
@@ -107,7 +115,12 @@ public class Interface : MonoBehaviour
 
 			if (value == Enums.GameState.InSession || value == Enums.GameState.JumpTutorial)
 			{
-				if (previous == Enums.GameState.StandBy) _runStartTime = Time.time;
+				if (previous == Enums.GameState.StandBy)
+				{
+					_runStartTime = Time.time;
+					// The power-up taken into the run is one of the player's stock.
+					if (UnlockManager.Instance != null && LocalPlayer.Instance != null) UnlockManager.Instance.UsePowerup(LocalPlayer.Instance.CurrentPowerUp);
+				}
 				_runEnded = false;
 			}
 
@@ -319,6 +332,19 @@ public class Interface : MonoBehaviour
 		if (UnlockManager.Instance != null) ShowPlayerSkin(UnlockManager.Instance.CurrentPlayerSkin, UnlockManager.Instance.CurrentLevelSkin);
 		UpdateScoreLabel();
 		UpdateGemLabel();
+		if (_dailyReward != null && !CollectedDailyReward)
+		{
+			Instantiate(_dailyReward, new Vector3(-50.5f, 0f, 0f), Quaternion.identity);
+		}
+	}
+
+	/// <summary>The back key closes the top popup; with none left it asks whether to leave the game.</summary>
+	private void Update()
+	{
+		if (Input.GetKeyDown(KeyCode.Escape) && !UIPopup.TryClosePopup() && !UIExitGameMenu.IsActive && _exitGameMenu != null)
+		{
+			Instantiate(_exitGameMenu, new Vector3(-50.5f, 0f, 0f), Quaternion.identity);
+		}
 	}
 
 	#endregion
@@ -469,9 +495,13 @@ public class Interface : MonoBehaviour
 		if (_playerSkin != null) _playerSkin.DisplayNewSkin(skin, level);
 	}
 
-	/// <summary>Points at the tutorial's next button and locks the buttons it is not about.</summary>
+	/// <summary>
+	/// In the submit-run tutorial, points at its next button and locks the buttons it is not about. A button that is
+	/// not shown (a score too low to post hides the post buttons) leads nowhere, so nothing is locked then.
+	/// </summary>
 	private void AdvanceSubmitTutorial(GameObject target, UIButton[] locked, GameObject unused)
 	{
+		if (CurrentGameState != Enums.GameState.SubmitRunTutorial || (target != null && !target.activeInHierarchy)) return;
 		if (_submitTutorialPointer != null && target != null)
 		{
 			_submitTutorialPointer.SetActive(true);

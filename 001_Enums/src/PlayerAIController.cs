@@ -194,11 +194,11 @@ public class PlayerAIController : MonoBehaviour {
     }
 
 	public void HitByThunder(){
-		// A shield child named Bubble absorbs one hit. It is destroyed and grants the 2 s
+		// A shield child named Bubble (in any case) absorbs one hit. It is destroyed and grants the 2 s
 		// invincibility instead of death. Children whose name also contains "Mark" are not treated
 		// as shields.
 		foreach(Transform t in transform){
-			if (t.name.Contains ("Bubble")&&!t.name.Contains("Mark")) {
+			if (t.name.ToUpper ().Contains ("BUBBLE")&&!t.name.Contains("Mark")) {
 				PhotonNetwork.Destroy (t.gameObject);
 				StartCoroutine ("Invincible");
 				isInvincible = true;

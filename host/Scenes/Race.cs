@@ -68,14 +68,14 @@ namespace Host.Scenes
             for (int i = 0; i < 4; i++) Obj(places[i], pedestal).transform.position = new Vector3(PedestalX + dx[i], height[i], 0);
         }
 
-        static GameObject Solid(string name, GameObject parent, Vector2 center, Vector2 size)
+        internal static GameObject Solid(string name, GameObject parent, Vector2 center, Vector2 size)
         {
             var go = Obj(name, parent);
             go.transform.position = center;
             go.AddComponent<BoxCollider2D>().size = size;
             return go;
         }
-        static GameObject Zone(string name, GameObject parent, Vector2 center, Vector2 size)
+        internal static GameObject Zone(string name, GameObject parent, Vector2 center, Vector2 size)
         {
             var go = Solid(name, parent, center, size);
             go.GetComponent<BoxCollider2D>().isTrigger = true;

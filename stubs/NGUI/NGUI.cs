@@ -92,6 +92,8 @@ public class UIToggle : MonoBehaviour
     public static List<UIToggle> list = new List<UIToggle>();
     /// <summary>Toggles sharing a non-zero group are radio buttons: checking one unchecks the others.</summary>
     public int group;
+    /// <summary>A radio button that a click may also uncheck (leaving none of its group checked).</summary>
+    public bool optionCanBeNone;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     bool mValue;
 
@@ -112,11 +114,11 @@ public class UIToggle : MonoBehaviour
         }
     }
 
-    /// <summary>The host's click: flips the toggle (a radio button only checks itself).</summary>
+    /// <summary>The host's click: flips the toggle (a radio button only checks itself, unless it may be unchecked).</summary>
     public bool Press()
     {
         if (!EventDelegate.CanPress(this)) return false;
-        value = group != 0 || !value;
+        value = (group != 0 && !optionCanBeNone) || !value;
         return true;
     }
 

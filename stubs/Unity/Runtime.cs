@@ -139,7 +139,9 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static string version => "1.0";
         public static string persistentDataPath => Path.GetFullPath(".");
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        /// <summary>The device's connection: reachable, or none with the setting GAME_OFFLINE=1 (a test may set it).</summary>
+        public static NetworkReachability internetReachability { get; set; } =
+            Environment.GetEnvironmentVariable("GAME_OFFLINE") == "1" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
         public static bool runInBackground { get; set; }
         public static int loadedLevel => Engine.ActiveScene.buildIndex;
         public static string loadedLevelName => Engine.ActiveScene.name;
