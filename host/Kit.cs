@@ -88,6 +88,21 @@ namespace Host
             return v;
         }
 
+        /// <summary>A room's four player slots: Player1-4 (inactive), each with Name, Username and the look _Normal.</summary>
+        public static System.Collections.Generic.List<GameObject> PlayerSlots(GameObject ground)
+        {
+            var slots = new System.Collections.Generic.List<GameObject>();
+            for (int i = 1; i <= 4; i++)
+            {
+                var slot = Ui("Player" + i, ground, false);
+                Text("Name", slot);
+                Text("Username", slot);
+                SkinDisplayer(Obj("_Normal", slot));
+                slots.Add(slot);
+            }
+            return slots;
+        }
+
         /// <summary>A character's look: a sprite animator and a skin displayer that knows the skin libraries.</summary>
         public static PlayerSkinDisplayer SkinDisplayer(GameObject go)
         {

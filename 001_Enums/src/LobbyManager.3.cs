@@ -314,6 +314,9 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		CloseAllPanel();
 		shopPanel.SetActive(true);
 		itemPanel.SetActive(true);
+		itemPanel.transform.GetChild(currentItemCategory).gameObject.SetActive(false);
+		currentItemCategory = 0;
+		itemPanel.transform.GetChild(currentItemCategory).gameObject.SetActive(true);
 
 		//Move usingitemindicator
 		usingItemIndicator.transform.SetParent(itemPanel.transform.GetChild(currentItemCategory).Find("Content").Find(PlayerPrefs.GetString(StaticInfo.playerName+"_Saw")),false);

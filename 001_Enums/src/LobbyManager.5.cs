@@ -21,8 +21,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 	public void NextItemCategory(){
 		Camera.main.GetComponent<AudioSource> ().PlayOneShot (StaticInfo.clipDict ["Click"]);
 
-		// Category 6 is the last one reachable; later clicks only play the click sound.
-		if (currentItemCategory.Equals (6))
+		// Category 7 (SPIKE) is the last one; later clicks only play the click sound.
+		if (currentItemCategory.Equals (7))
 			return;
 
 		currentItemCategory++;

@@ -42,7 +42,6 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	    {
 		notificationCount++;
 
-	    }
 
 	    Debug.Log("RECEIVE BY LOAD REQUEST");
 	    notificationPanel.SetActive(true);
@@ -51,6 +50,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	    FR.transform.SetParent(notificationPanel.transform, false);
 	    FR.transform.Find("RequestName").GetComponent<Text>().text = jd[i]["_sender"] + string.Empty;
 	    FR.name = "FRIEND-REQUEST-" + jd[i]["_sender"];
+	    }
 	}
 	Debug.Log("END LOADING FRIEND REQUEST");
     }
@@ -609,6 +609,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	    StopCoroutine("LoadHOFData");
 	    StartCoroutine("LoadHOFData");
 
+	    playerCoin.text = StaticInfo.gold + "";
 	    StaticInfo.clan = createClanName.text;
 	    StaticInfo.isClanMaster = true;
 
@@ -653,6 +654,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	else
 	{
 	    StaticInfo.clan = "$NA";
+	    StaticInfo.gold += 500;
 	    createClanErrorMessageBox.transform.Find("Text").GetComponent<Text>().text = "CLAN NAME IS NOT AVAILABLE!";
 	    createClanErrorMessageBox.SetActive(true);
 	}

@@ -643,7 +643,23 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
     private void OnDisable()
     {
-
+        TJPlacement.OnRequestSuccess -= HandlePlacementRequestSuccess;
+        TJPlacement.OnRequestFailure -= HandlePlacementRequestFailure;
+        TJPlacement.OnContentReady -= HandlePlacementContentReady;
+        TJPlacement.OnContentShow -= HandlePlacementContentShow;
+        TJPlacement.OnContentDismiss -= HandlePlacementContentDismiss;
+        TJPlacement.OnPurchaseRequest -= HandleOnPurchaseRequest;
+        TJPlacement.OnRewardRequest -= HandleOnRewardRequest;
+        TJPlacement.OnVideoStart -= HandleVideoStart;
+        TJPlacement.OnVideoError -= HandleVideoError;
+        TJPlacement.OnVideoComplete -= HandleVideoComplete;
+        Tapjoy.OnAwardCurrencyResponse -= HandleAwardCurrencyResponse;
+        Tapjoy.OnAwardCurrencyResponseFailure -= HandleAwardCurrencyResponseFailure;
+        Tapjoy.OnSpendCurrencyResponse -= HandleSpendCurrencyResponse;
+        Tapjoy.OnSpendCurrencyResponseFailure -= HandleSpendCurrencyResponseFailure;
+        Tapjoy.OnGetCurrencyBalanceResponse -= HandleGetCurrencyBalanceResponse;
+        Tapjoy.OnGetCurrencyBalanceResponseFailure -= HandleGetCurrencyBalanceResponseFailure;
+        Tapjoy.OnEarnedCurrency -= HandleEarnedCurrency;
     }
 
     public void OfferWall()

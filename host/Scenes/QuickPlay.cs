@@ -18,15 +18,7 @@ namespace Host.Scenes
             var canvas = Canvas();
 
             m.ground = Ui("Ground", canvas, false);
-            m.playerList = new System.Collections.Generic.List<GameObject>();
-            for (int i = 1; i <= 4; i++)
-            {
-                var slot = Ui("Player" + i, m.ground, false);
-                Text("Name", slot);
-                Text("Username", slot);
-                SkinDisplayer(Obj("_Normal", slot));
-                m.playerList.Add(slot);
-            }
+            m.playerList = PlayerSlots(m.ground);
             m.map1BTN = MapButton("Map1BTN", m.ground, m, "VoteMap1");
             m.map2BTN = MapButton("Map2BTN", m.ground, m, "VoteMap2");
             m.countDownText = Text("CountDownText", m.ground, "WAITING FOR PLAYERS!");

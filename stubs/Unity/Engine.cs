@@ -532,6 +532,7 @@ namespace StubEngine
         /// <summary>Forgets every object, scene and timer (tests start each run from here).</summary>
         public static void Reset()
         {
+            foreach (var b in behaviours.Where(b => b.awoken && b.enabledFlag && !b.destroyed && b.go.activeInHierarchy).ToList()) Call(b, "OnDisable");
             foreach (var s in LoadedScenes) foreach (var r in s.roots.ToArray()) { r.destroyed = true; }
             active = new SceneData { name = "", buildIndex = -1 };
             ddol = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };

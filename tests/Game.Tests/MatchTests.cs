@@ -596,7 +596,7 @@ namespace Game.Tests
             Assert.True(rival.Sees("Canvas/ChatPanel", "Racer1 : good-race\"", () => LiveFor(0.1f)), "the message reaches the rival whole");
             Assert.True(Live(() => Engine.AllGameObjects(false).Any(g => g.name == "ChatPrefab(Clone)" && g.GetComponent<Text>().text == "Racer2 : thanks"), 5), "the reply arrives");
 
-            Assert.NotNull(run.Find("Racer2/RankBar/AddFriendBTN"));
+            Assert.True(Live(() => run.Find("Racer2/RankBar/AddFriendBTN") != null, 5), "the rival's rank bar comes up 3 s after its finish");
             Click("Racer2/RankBar/AddFriendBTN");
             Assert.NotNull(run.Find("Canvas/AddFriendNotification"));
             Assert.Null(run.Find("Racer2/RankBar"));
