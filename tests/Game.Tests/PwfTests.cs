@@ -178,7 +178,7 @@ namespace Game.Tests
             run.Do("click Canvas/NextMapBTN");
             Assert.Equal("Map2", run.TextAt("Canvas/MapName"));
             Assert.True(rival.Sees("Canvas/MapName", "\"Map2\"", Step), "the friend sees the chosen map");
-            for (int i = 0; i < 3; i++) run.Do("click Canvas/NextMapBTN");
+            for (int i = 0; i < 3; i++) { run.Do("click Canvas/NextMapBTN"); LiveFor(0.5f); } // each choice comes back through the server
             Assert.Equal("Map4", run.TextAt("Canvas/MapName"));
             Assert.Equal("Map4", At<Image>("Canvas/MapBG").sprite.name);
 
