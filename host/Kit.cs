@@ -89,6 +89,7 @@ namespace Host
         }
 
         /// <summary>A room's four player slots: Player1-4 (inactive), each with Name, Username and the look _Normal.</summary>
+        /// <summary>A room's four player slots (Player1..Player4) under the ground, each with its names and skin.</summary>
         public static System.Collections.Generic.List<GameObject> PlayerSlots(GameObject ground)
         {
             var slots = new System.Collections.Generic.List<GameObject>();

@@ -9,38 +9,51 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class ChatTests
+    /// <summary>Another player's chat client, serviced by the test's frame loop: it keeps what reaches it.</summary>
+    sealed class Peer : IChatClientListener
     {
-        /// <summary>Another player's chat client, serviced by the test's frame loop.</summary>
-        sealed class Peer : IChatClientListener
+        public readonly ChatClient Client;
+        readonly string name;
+        public readonly List<string> Private = new List<string>();
+        public readonly List<string> Channel = new List<string>();
+        public readonly Dictionary<string, int> Status = new Dictionary<string, int>();
+        public bool Connected, Subscribed;
+        public Peer(string name)
         {
-            public readonly ChatClient Client;
-            public readonly Dictionary<string, int> Status = new Dictionary<string, int>();
-            public bool Connected;
-            public Peer(string name)
-            {
-                Client = new ChatClient(this);
-                Client.Connect("YOUR_PHOTON_CHAT_APP_ID", "v1.0.1", new AuthenticationValues(name));
-            }
-            public void DebugReturn(DebugLevel level, string message) { }
-            public void OnDisconnected() { Connected = false; }
-            public void OnConnected() { Connected = true; }
-            public void OnChatStateChange(ChatState state) { }
-            public void OnGetMessages(string channelName, string[] senders, object[] messages) { }
-            public void OnPrivateMessage(string sender, object message, string channelName) { }
-            public void OnSubscribed(string[] channels, bool[] results) { }
-            public void OnUnsubscribed(string[] channels) { }
-            public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { Status[user] = status; }
+            this.name = name;
+            Client = new ChatClient(this);
+            Client.Connect("YOUR_PHOTON_CHAT_APP_ID", "v1.0.1", new AuthenticationValues(name));
         }
+        public void DebugReturn(DebugLevel level, string message) { }
+        public void OnDisconnected() { Connected = false; }
+        public void OnConnected() { Connected = true; }
+        public void OnChatStateChange(ChatState state) { }
+        public void OnGetMessages(string channelName, string[] senders, object[] messages)
+        {
+            for (int i = 0; i < senders.Length; i++) Channel.Add(channelName + " " + senders[i] + ": " + messages[i]);
+        }
+        public void OnPrivateMessage(string sender, object message, string channelName) { if (sender != name) Private.Add(sender + ": " + message); }
+        public void OnSubscribed(string[] channels, bool[] results) { Subscribed = true; }
+        public void OnUnsubscribed(string[] channels) { }
+        public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { Status[user] = status; }
 
-        static Peer Join(GameRun run, string name)
+        /// <summary>Another player on the chat (after the test's last log-in: a new session forgets the frame hooks).</summary>
+        public static Peer Join(GameRun run, string name, string channel = null)
         {
             var peer = new Peer(name);
             Engine.AddFrameHook(peer.Client.Service);
-            Assert.True(run.RunUntil(() => peer.Connected), "the other player's chat connects");
+            Assert.True(run.RunUntil(() => peer.Connected), name + "'s chat connects");
+            if (channel != null)
+            {
+                peer.Client.Subscribe(new[] { channel });
+                Assert.True(run.RunUntil(() => peer.Subscribed), name + " joins the channel " + channel);
+            }
             return peer;
         }
+    }
 
+    public class ChatTests
+    {
         [Fact]
         public void ChatSessionJoinsTheClanChannel()
         {
@@ -48,7 +61,7 @@ namespace Game.Tests
             run.CreateAccount("Racer1");
             run.Post("update playerInfo set _clan = 'TEAM' where _username = 'Racer1';");
             run.LogIn();
-            var mate = Join(run, "Mate1");
+            var mate = Peer.Join(run, "Mate1");
             mate.Client.Subscribe(new[] { "TEAM" });
             run.Frames(5);
             mate.Client.PublishMessage("TEAM", "hello team");
@@ -60,7 +73,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             run.CreateAccount("Racer1");
-            var other = Join(run, "Other1");
+            var other = Peer.Join(run, "Other1");
             other.Client.SendPrivateMessage("Racer1", "#ClanInvite-Someone-NOPE");
             other.Client.SendPrivateMessage("Racer1", "#ClanInvite-Racer1-TEAM");
             Assert.True(run.RunUntil(() => run.Find("Canvas/NotificationPanel/CLAN-INVITE-TEAM") != null), "the clan invite shows");
@@ -77,7 +90,7 @@ namespace Game.Tests
             run.Load("PWF");
             const string row = "Canvas/FriendPanel/ListContainer/Content/Buddy1";
             Assert.True(run.RunUntil(() => run.TextAt(row + "/StatusText") == "OFFLINE"), "the friend list shows the friend");
-            var buddy = Join(run, "Buddy1");
+            var buddy = Peer.Join(run, "Buddy1");
             buddy.Client.SetOnlineStatus(ChatUserStatus.Online);
             Assert.True(run.RunUntil(() => run.TextAt(row + "/StatusText") == "AVAILABLE"));
             Assert.NotNull(run.Find(row + "/InviteBTN"));
@@ -91,7 +104,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             run.CreateAccount("Racer1");
-            var buddy = Join(run, "Buddy1");
+            var buddy = Peer.Join(run, "Buddy1");
             buddy.Client.AddFriends(new[] { "Racer1" });
             StaticInfo.friendList = new List<string> { "Buddy1" };
             run.Load("PWF");
@@ -109,7 +122,7 @@ namespace Game.Tests
             using var run = new GameRun();
             run.CreateAccount("Racer1");
             Assert.True(run.RunUntil(() => StaticInfo.friendList != null), "the lobby loads the friends");
-            var other = Join(run, "Other1");
+            var other = Peer.Join(run, "Other1");
             run.Load("PWF");
             Assert.True(run.RunUntil(() => PhotonNetwork.room != null), "the private room opens");
             other.Client.SendPrivateMessage("Racer1", "#RoomInvite-Racer1-Busy:Room");

@@ -4,8 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ExitGames.Client.Photon;
-using ExitGames.Client.Photon.Chat;
 using Host;
 using Newtonsoft.Json.Linq;
 using StubEngine;
@@ -28,48 +26,6 @@ namespace Game.Tests
         const string Hof = "Canvas/HOFPanel";
 
         // ---------- helpers ----------
-
-        /// <summary>Another player's chat client, serviced by the test's frame loop: it keeps what reaches it.</summary>
-        sealed class Peer : IChatClientListener
-        {
-            public readonly ChatClient Client;
-            readonly string name;
-            public readonly List<string> Private = new List<string>();
-            public readonly List<string> Channel = new List<string>();
-            public bool Connected, Subscribed;
-            public Peer(string name)
-            {
-                this.name = name;
-                Client = new ChatClient(this);
-                Client.Connect("YOUR_PHOTON_CHAT_APP_ID", "v1.0.1", new AuthenticationValues(name));
-            }
-            public void DebugReturn(DebugLevel level, string message) { }
-            public void OnDisconnected() { Connected = false; }
-            public void OnConnected() { Connected = true; }
-            public void OnChatStateChange(ChatState state) { }
-            public void OnGetMessages(string channelName, string[] senders, object[] messages)
-            {
-                for (int i = 0; i < senders.Length; i++) Channel.Add(channelName + " " + senders[i] + ": " + messages[i]);
-            }
-            public void OnPrivateMessage(string sender, object message, string channelName) { if (sender != name) Private.Add(sender + ": " + message); }
-            public void OnSubscribed(string[] channels, bool[] results) { Subscribed = true; }
-            public void OnUnsubscribed(string[] channels) { }
-            public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { }
-        }
-
-        /// <summary>Another player on the chat (after the test's last log-in: a new session forgets the frame hooks).</summary>
-        static Peer Join(GameRun run, string name, string channel = null)
-        {
-            var peer = new Peer(name);
-            Engine.AddFrameHook(peer.Client.Service);
-            Assert.True(run.RunUntil(() => peer.Connected), name + "'s chat connects");
-            if (channel != null)
-            {
-                peer.Client.Subscribe(new[] { channel });
-                Assert.True(run.RunUntil(() => peer.Subscribed), name + " joins the channel " + channel);
-            }
-            return peer;
-        }
 
         /// <summary>The account Racer1 in its lobby; the SQL (if any) prepares the case, then the player logs in again.
         /// Returns once the lobby has loaded the hall of fame (the friends).</summary>
@@ -673,7 +629,7 @@ namespace Game.Tests
                 "insert into activityLog (_clan,_username,_activity) values('TEAM','$NA','Racer1 HAS JOINED');" +
                 "insert into clanChat (_clan,_username,_content) values('TEAM','Boss1','welcome');" +
                 "insert into clanChat (_clan,_username,_content) values('TEAM','#SYSTEM','Racer1 HAS JOINED!');");
-            var boss = Join(run, "Boss1", "TEAM");
+            var boss = Peer.Join(run, "Boss1", "TEAM");
             const string chat = ClanPanel + "/ClanLogPanel/ChatView/Content";
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             Assert.Equal(("CLAN : TEAM", "LEADER : Boss1", "TOTAL MEMBER : 2/50", "TOTAL SCORE : 50"),
@@ -712,7 +668,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             Lobby(run, NewClan("TEAM", "Racer1") + JoinClan("Racer1", "TEAM") + NewPlayer("Mate1"));
-            var mate = Join(run, "Mate1");
+            var mate = Peer.Join(run, "Mate1");
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             run.Do("click " + Group + "InviteBTN");
             Type(run, ClanPanel + "/InviteMemberPanel/NameInput", "Mate1");
@@ -751,7 +707,7 @@ namespace Game.Tests
             using var run = new GameRun();
             Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM") + NewClan("AAAA", "Lead2") + NewPlayer("Lead2", "AAAA") +
                 JoinClan("Racer1", "@TEAM"));
-            var boss = Join(run, "Boss1");
+            var boss = Peer.Join(run, "Boss1");
             boss.Client.SendPrivateMessage("Racer1", "#ClanInvite-Racer1-AAAA");
             boss.Client.SendPrivateMessage("Racer1", "#ClanInvite-Racer1-TEAM");
             Assert.True(run.RunUntil(() => Shown(run, Notes + "/CLAN-INVITE-AAAA") && Shown(run, Notes + "/CLAN-INVITE-TEAM")), "both invites show");
@@ -777,7 +733,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM", 50) + NewClan("ELITE", "Lead2", 100));
-            var boss = Join(run, "Boss1");
+            var boss = Peer.Join(run, "Boss1");
             const string top = Hof + "/TopClanPanel/ListContainer/Content";
             const string row = top + "/TopClanPrefab(Clone)";
             run.Do("click Canvas/TopBarPanel/HOFBTN");
@@ -812,8 +768,8 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             Lobby(run, NewClan("TEAM", "Racer1") + JoinClan("Racer1", "TEAM") + NewPlayer("Appl1", "#TEAM", 30) + NewPlayer("Appl2", "#TEAM", 10));
-            var appl1 = Join(run, "Appl1");
-            var appl2 = Join(run, "Appl2");
+            var appl1 = Peer.Join(run, "Appl1");
+            var appl2 = Peer.Join(run, "Appl2");
             Assert.True(run.RunUntil(() => Shown(run, Notes + "/CLAN-REQUEST-Appl1") && Shown(run, Notes + "/CLAN-REQUEST-Appl2")), "the applications show");
             Assert.Equal("SCORE : 30", run.TextAt(Notes + "/CLAN-REQUEST-Appl1/Score"));
             run.Do("click " + Notes + "/CLAN-REQUEST-Appl1/AcceptBTN");
@@ -833,7 +789,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             Lobby(run, NewClan("TEAM", "Racer1") + JoinClan("Racer1", "TEAM") + NewPlayer("Mate1", "TEAM"));
-            var mate = Join(run, "Mate1", "TEAM");
+            var mate = Peer.Join(run, "Mate1", "TEAM");
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             run.Do("click " + Group + "KickBTN");
             Type(run, ClanPanel + "/KickMemberPanel/NameInput", "Mate1");
@@ -849,7 +805,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             Lobby(run, NewClan("TEAM", "Racer1") + JoinClan("Racer1", "TEAM") + NewPlayer("Mate1", "TEAM"));
-            var mate = Join(run, "Mate1", "TEAM");
+            var mate = Peer.Join(run, "Mate1", "TEAM");
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             run.Do("click " + Group + "AppointBTN");
             Type(run, ClanPanel + "/AppointLeaderPanel/NameInput", "Mate1");
@@ -899,7 +855,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM") + NewPlayer("Mate1", "TEAM") + JoinClan("Racer1", "TEAM"));
-            var boss = Join(run, "Boss1", "TEAM");
+            var boss = Peer.Join(run, "Boss1", "TEAM");
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             run.Post("update clanInfo set _leader = 'Mate1' where _name = 'TEAM';");
             boss.Client.PublishMessage("TEAM", "#AppointLeader-Mate1-Boss1");
@@ -922,7 +878,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM") + JoinClan("Racer1", "TEAM"));
-            var boss = Join(run, "Boss1", "TEAM");
+            var boss = Peer.Join(run, "Boss1", "TEAM");
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             Assert.False(Shown(run, Group + "InviteBTN"));
             run.Post("update clanInfo set _leader = 'Racer1' where _name = 'TEAM';");
@@ -942,7 +898,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             Lobby(run, NewPlayer("Mate1", "$NA", 40));
-            var mate = Join(run, "Mate1");
+            var mate = Peer.Join(run, "Mate1");
             run.Do("click Canvas/TopBarPanel/HOFBTN");
             run.Do("click " + Hof + "/AddFriendBTN");
             Type(run, AddPanel + "/FriendName", "Mate1");
@@ -965,8 +921,8 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             Lobby(run, NewPlayer("Buddy1") + NewPlayer("Mate2") + "insert into playerFriend (_sender,_receiver,_status) values('Buddy1','Racer1','NO');");
-            var buddy = Join(run, "Buddy1");
-            var mate = Join(run, "Mate2");
+            var buddy = Peer.Join(run, "Buddy1");
+            var mate = Peer.Join(run, "Mate2");
             Assert.True(run.RunUntil(() => run.TextAt(Notes + "/FRIEND-REQUEST-Buddy1/RequestName") == "Buddy1"), "a waiting request shows");
             run.Do("click " + Notes + "/FRIEND-REQUEST-Buddy1/AcceptBTN");
             Assert.False(Shown(run, Notes + "/FRIEND-REQUEST-Buddy1"));

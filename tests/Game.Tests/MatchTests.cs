@@ -122,8 +122,11 @@ namespace Game.Tests
         /// fast as they can, a thirtieth of a second of game time each.</summary>
         static bool realTime;
 
-        /// <summary>Runs frames until the condition holds; false after the timeout (seconds of game time).</summary>
-        static bool Live(Func<bool> condition, float seconds = 20f, Action eachFrame = null)
+        static bool Live(Func<bool> condition, float seconds = 20f, Action eachFrame = null) => Frames(condition, seconds, realTime, eachFrame);
+
+        /// <summary>Runs frames until the condition holds; false after the timeout (seconds of game time). In real time
+        /// each frame takes the clock's time (a player in another process plays along).</summary>
+        internal static bool Frames(Func<bool> condition, float seconds, bool realTime, Action eachFrame = null)
         {
             var sw = Stopwatch.StartNew();
             double last = 0;

@@ -2,10 +2,8 @@
 // choice of map, the lobby's chat and the start of the private match. Where a friend must share the room, the friend is
 // a second host process (Rival) that plays from its own lobby.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Host;
 using Host.Scenes;
 using StubEngine;
@@ -22,20 +20,7 @@ namespace Game.Tests
         const string Chat = "Canvas/ChatPanel/ScrollView/Content";
 
         /// <summary>Runs frames at the pace of the clock (the friend plays in real time) until the condition holds.</summary>
-        static bool Live(Func<bool> condition, float seconds = 20f)
-        {
-            var sw = Stopwatch.StartNew();
-            double last = 0;
-            while (sw.Elapsed.TotalSeconds < seconds)
-            {
-                double now = sw.Elapsed.TotalSeconds;
-                Engine.Step((float)Math.Min(0.1, Math.Max(0.001, now - last)));
-                last = now;
-                if (condition()) return true;
-                Thread.Sleep(10);
-            }
-            return false;
-        }
+        static bool Live(Func<bool> condition, float seconds = 20f) => MatchTests.Frames(condition, seconds, true);
         static void LiveFor(float seconds) => Live(() => false, seconds);
         static Action Step => () => LiveFor(0.1f);
 
