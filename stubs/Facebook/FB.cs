@@ -1,8 +1,9 @@
 // Stand-in for the Facebook SDK (Facebook.Unity), a sign-in service: init succeeds; a login succeeds only for the user
 // id and name given by the settings FB_USER_ID and FB_USER_NAME, else it is cancelled. The graph answers from that
-// user alone: no friends, no page likes.
+// user: its friends are the ids in FB_USER_FRIENDS, the pages it likes the ids in FB_USER_LIKES (comma separated).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using StubEngine;
 
 namespace Facebook.Unity
@@ -69,15 +70,22 @@ namespace Facebook.Unity
         public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) => LogInWithReadPermissions(permissions, callback);
         public static void LogOut() { IsLoggedIn = false; AccessToken.CurrentAccessToken = null; }
 
-        /// <summary>Answers "me" with the signed-in user, lists (friends, likes) as empty data.</summary>
+        static string[] UserList(string name) => (Environment.GetEnvironmentVariable(name) ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        static string Data(IEnumerable<string> ids) => "{\"data\":[" + string.Join(",", ids.Select(id => "{\"id\":\"" + id + "\"}")) + "]}";
+
+        /// <summary>Answers "me" with the signed-in user, "me/friends" with its friends, "me/likes/PAGE" with that page if it
+        /// likes it; other lists as empty data.</summary>
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
             Engine.Post(() =>
             {
                 var r = new Result();
+                string path = query.Split('?')[0].Trim('/');
                 if (!IsLoggedIn) r.Error = "not logged in";
                 else if (query.TrimStart('/').StartsWith("me?") || query.Trim('/') == "me")
                     r.RawResult = "{\"id\":\"" + UserId + "\",\"name\":\"" + (UserName ?? "") + "\"}";
+                else if (path == "me/friends") r.RawResult = Data(UserList("FB_USER_FRIENDS"));
+                else if (path.StartsWith("me/likes/")) r.RawResult = Data(UserList("FB_USER_LIKES").Where(p => path == "me/likes/" + p));
                 else r.RawResult = "{\"data\":[]}";
                 callback?.Invoke(r);
             });

@@ -1,8 +1,10 @@
 // Stand-in for the Stan's Assets plug-ins (Android Native Twitter, Ultimate Mobile game services and sharing), sign-in
 // services: init succeeds; a Twitter login succeeds only for the user id given by TW_USER_ID (and GP_USER_ID for the
-// game service), else it fails. Nothing is posted or shared; the followers list is empty.
+// game service), else it fails. Nothing is posted or shared; the followers of a screen name are the ids TW_FOLLOWERS
+// gives for it ("NAME:ID,ID").
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using StubEngine;
 using UnityEngine;
 
@@ -85,8 +87,16 @@ public class TW_FollowersIdsRequest
     public Action<TW_APIRequstResult> ActionComplete = delegate { };
     public static TW_FollowersIdsRequest Create() => new TW_FollowersIdsRequest();
     public void AddParam(string name, string value) => parameters[name] = value;
-    /// <summary>The stand-in knows no followers: the answer succeeds with an empty list.</summary>
-    public void Send() => Engine.Post(() => ActionComplete(new TW_APIRequstResult { IsSucceeded = true, responce = "{\"ids\":[]}" }));
+    /// <summary>Answers the followers of the screen_name asked for from TW_FOLLOWERS ("NAME:ID,ID"); none for another name.</summary>
+    public void Send() => Engine.Post(() =>
+    {
+        var r = new TW_APIRequstResult { IsSucceeded = true };
+        string[] f = (Environment.GetEnvironmentVariable("TW_FOLLOWERS") ?? "").Split(':', 2);
+        if (f.Length == 2 && parameters.TryGetValue("screen_name", out var name) && f[0].Trim() == name)
+            r.ids.AddRange(f[1].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+        r.responce = "{\"ids\":[" + string.Join(",", r.ids.Select(id => "\"" + id + "\"")) + "]}";
+        ActionComplete(r);
+    });
 }
 
 public class UM_GameServiceManager : SA.Common.Pattern.Singleton<UM_GameServiceManager>

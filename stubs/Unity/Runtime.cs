@@ -147,8 +147,13 @@ namespace UnityEngine
         public static string loadedLevelName => Engine.ActiveScene.name;
         public static void LoadLevel(string name) => Engine.RequestLoad(name);
         public static void LoadLevel(int index) => Engine.RequestLoad(Engine.SceneNameAt(index));
-        /// <summary>Opening a page is the device's work: the stand-in logs the address.</summary>
-        public static void OpenURL(string url) => Debug.Log("[OpenURL] " + url);
+        /// <summary>Opening a page leaves the app and the player comes back: the stand-in logs the address, then at the next
+        /// frame sends OnApplicationFocus(false) and (true) to every behaviour.</summary>
+        public static void OpenURL(string url)
+        {
+            Debug.Log("[OpenURL] " + url);
+            Engine.Post(() => { Engine.SendToAll("OnApplicationFocus", false); Engine.SendToAll("OnApplicationFocus", true); });
+        }
         public static void Quit() { Debug.Log("[Application.Quit]"); Engine.Quit(); QuitRequested = true; }
         public static bool QuitRequested { get; set; }
         public static void CaptureScreenshot(string file) { }

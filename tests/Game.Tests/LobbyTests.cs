@@ -445,18 +445,23 @@ namespace Game.Tests
 
         // ---------- J13 / J14 social accounts ----------
 
-        /// <summary>The device's Facebook user (the sign-in settings) for one test; signed out at its end.</summary>
+        /// <summary>The device's Facebook user (the sign-in settings) and other settings (NAME, VALUE pairs) for one test;
+        /// cleared and signed out at its end.</summary>
         sealed class FacebookUser : IDisposable
         {
-            public FacebookUser(string id)
+            readonly string[] settings;
+            public FacebookUser(string id, params string[] settings)
             {
                 Environment.SetEnvironmentVariable("FB_USER_ID", id);
                 Environment.SetEnvironmentVariable("FB_USER_NAME", "Facebook " + id);
+                this.settings = settings;
+                for (int i = 0; i < settings.Length; i += 2) Environment.SetEnvironmentVariable(settings[i], settings[i + 1]);
             }
             public void Dispose()
             {
                 Environment.SetEnvironmentVariable("FB_USER_ID", null);
                 Environment.SetEnvironmentVariable("FB_USER_NAME", null);
+                for (int i = 0; i < settings.Length; i += 2) Environment.SetEnvironmentVariable(settings[i], null);
                 Facebook.Unity.FB.LogOut();
             }
         }
@@ -519,35 +524,39 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LikingAndFollowingThatTheServicesDoNotConfirmGrantNothing()
+        public void LikingAndFollowingEarnTheirGemsOnceThePlayerIsBackInTheGame()
         {
             using var run = new GameRun();
-            using var fb = new FacebookUser("fb-1");
+            using var fb = new FacebookUser("fb-1", "FB_USER_LIKES", "YOUR_PAGE_ID", "TW_USER_ID", "tw-1", "TW_FOLLOWERS", "examplestudio:tw-1");
             Lobby(run);
             run.Do("click Canvas/TopBarPanel/MissionBTN");
             run.Do("click " + Missions + "/EarnGemBTN");
+            run.Do("click " + GemRows + "ConnectTWPrefab/LoginTWBTN");
             run.Do("click " + GemRows + "LikeFBPrefab/LikeFBBTN");
-            Assert.True(run.RunUntil(() => Shown(run, Notes + "/SocialAccountLinkedPrefab(Clone)")), "liking needs Facebook: the player signs in first");
-            run.Do("click " + Notes + "/SocialAccountLinkedPrefab(Clone)/CloseBTN");
+            Assert.True(run.RunUntil(() => PlayerPrefs.GetString("TWID") == "tw-1" && PlayerPrefs.GetString("FBID") == "fb-1"), "liking and following need the accounts linked first");
+            Assert.False(Interactable(run, GemRows + "LikeFBPrefab/Gem"));
             run.Do("click " + GemRows + "LikeFBPrefab/LikeFBBTN");
             run.Do("click " + GemRows + "FollowTWPrefab/FollowTWBTN");
-            Assert.Contains("[OpenURL] https://www.FB.COM/ExampleStudio", run.Log.ToString());
-            Assert.Contains("[OpenURL] http://twitter.com/examplestudio", run.Log.ToString());
-            int checks = Count(run.Log.ToString(), "FB NOT LIKED!");
-
-            Engine.SendToAll("OnApplicationFocus", true);
-            Assert.True(run.RunUntil(() => Count(run.Log.ToString(), "FB NOT LIKED!") > checks), "back in the game, the like is checked");
-            run.Frames(10);
-            foreach (var row in new[] { "LikeFBPrefab", "FollowTWPrefab" })
-            {
-                Assert.Equal("[0/1]", run.TextAt(GemRows + row + "/Progress"));
-                Assert.False(Interactable(run, GemRows + row + "/Gem"), row + " has nothing to claim");
-            }
-            Assert.Equal(0, (int)Task(run, "SOCIALLIKE")["_progress"]);
-            Assert.Equal(0, (int)Task(run, "SOCIALFOLLOW")["_progress"]);
-            Assert.Equal(1000, (int)Saved(run)["_gem"]);
+            Assert.True(run.RunUntil(() => Interactable(run, GemRows + "LikeFBPrefab/Gem") && Interactable(run, GemRows + "FollowTWPrefab/Gem")), "back in the game, both are confirmed");
+            run.Do("click " + GemRows + "LikeFBPrefab/Gem");
+            run.Do("click " + GemRows + "FollowTWPrefab/Gem");
+            Assert.Equal("1020", run.TextAt("Canvas/TopBarPanel/Gem"));
+            Assert.True(run.RunUntil(() => (string)Task(run, "SOCIALLIKE")["_claimCheck"] == "YES" && (string)Task(run, "SOCIALFOLLOW")["_claimCheck"] == "YES"), "the claims are saved");
+            Assert.Equal(1020, (int)Saved(run)["_gem"]);
         }
-        static int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
+
+        [Fact]
+        public void TheFacebookBoardListsTheFriendsWhoHaveAccounts()
+        {
+            using var run = new GameRun();
+            using var fb = new FacebookUser("fb-1", "FB_USER_FRIENDS", "fb-2,fb-3");
+            Lobby(run, NewPlayer("Pal1", league: 5) + "update playerInfo set _fbID = 'fb-2' where _username = 'Pal1';");
+            run.Do("click Canvas/TopBarPanel/SettingBTN");
+            run.Do("click Canvas/SettingPanel/FBBTN");
+            run.Do("click Canvas/TopBarPanel/HOFBTN");
+            run.Do("click " + Hof + "/FBFriendsBTN");
+            Assert.True(run.RunUntil(() => RowTexts(run, Hof + "/TopFBFriendPanel/ListContainer/Content", "Name").SequenceEqual(new[] { "Pal1", "Racer1" })), "the board lists the player and the friend with an account");
+        }
 
         // ---------- J15 clans: create, view, chat ----------
 
