@@ -192,7 +192,7 @@ public class PhotonChatManager : MonoBehaviour,IChatClientListener {
 			GameObject.Find ("LoginManager").GetComponent<LoginManager> ().isPhotonChatLoaded = true;
 		} catch (Exception e) {
 			Debug.Log (e.Message);
-			if (channels [0].Equals (StaticInfo.clan)) {
+			if (channels.Contains (StaticInfo.clan)) {
 				cc.PublishMessage (StaticInfo.clan, "#NewMember-" + StaticInfo.playerName,false);
 			}
 		}

@@ -716,7 +716,7 @@ namespace Game.Tests
             using var run = new GameRun();
             Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM") + NewClan("AAAA", "Lead2") + NewPlayer("Lead2", "AAAA") +
                 JoinClan("Racer1", "@TEAM"));
-            var boss = Peer.Join(run, "Boss1");
+            var boss = Peer.Join(run, "Boss1", "TEAM");
             boss.Client.SendPrivateMessage("Racer1", "#ClanInvite-Racer1-AAAA");
             boss.Client.SendPrivateMessage("Racer1", "#ClanInvite-Racer1-TEAM");
             Assert.True(run.RunUntil(() => Shown(run, Notes + "/CLAN-INVITE-AAAA") && Shown(run, Notes + "/CLAN-INVITE-TEAM")), "both invites show");
@@ -728,6 +728,7 @@ namespace Game.Tests
             Assert.Equal("TEAM", run.TextAt(Notes + "/ClanJoinedPrefab(Clone)/Clan"));
             Assert.Equal("TEAM", PhotonNetwork.player.CustomProperties["Clan"]);
             Assert.True(run.RunUntil(() => ClanOf(run, "Racer1") == "TEAM"), "the player is a member");
+            Assert.True(run.RunUntil(() => boss.Channel.Contains("TEAM Racer1: #NewMember-Racer1")), "the clan hears of its new member");
             var clan = ClanRows(run, "TEAM");
             Assert.Contains(clan[2], r => ((string)r["_activity"]).Contains("Racer1 HAS JOINED"));
             Assert.Contains(clan[3], r => (string)r["_username"] == "#SYSTEM" && (string)r["_content"] == "Racer1 HAS JOINED!");
