@@ -163,6 +163,9 @@ public class PhotonChatManager : MonoBehaviour,IChatClientListener {
 			lm.ReceiveClanRequestAccepted (message.ToString ().Split ('-') [2]);
 
 			cc.Subscribe (new string[]{ StaticInfo.clan });
+		} else if (message.ToString ().Contains ("#ClanRequestRejected")) {
+			StaticInfo.clan = "$NA";
+			lm.StartCoroutine ("LoadHOFData");
 		} else if (message.ToString ().Contains ("#FriendRequestAccepted")) {
 			lm.ReceiveFriendRequestAccepted (message.ToString ().Split ('-') [2]);
 		} else if (message.ToString ().Contains ("#BeingKicked")) {

@@ -739,7 +739,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APlayerAppliesToAClanWithdrawsAndIsAccepted()
+        public void APlayerAppliesToAClanWithdrawsIsRejectedAndIsAccepted()
         {
             using var run = new GameRun();
             Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM", 50) + NewClan("ELITE", "Lead2", 100));
@@ -762,6 +762,13 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => ClanOf(run, "Racer1") == "$NA"), "the withdrawal is saved");
             Assert.True(run.RunUntil(() => Shown(run, row + "/ApplyBTN")), "it can be applied to again");
             run.Do("click Canvas/CancelClanMessageBox/CloseBTN");
+
+            run.Do("click " + row + "/ApplyBTN");
+            Assert.True(run.RunUntil(() => ClanOf(run, "Racer1") == "#TEAM"));
+            run.Post(JoinClan("Racer1", "$NA"));
+            boss.Client.SendPrivateMessage("Racer1", "#ClanRequestRejected-Racer1-TEAM");
+            Assert.True(run.RunUntil(() => Shown(run, row + "/ApplyBTN")), "a rejected player may apply again");
+            Assert.Equal("$NA", StaticInfo.clan);
 
             run.Do("click " + row + "/ApplyBTN");
             Assert.True(run.RunUntil(() => ClanOf(run, "Racer1") == "#TEAM"));
