@@ -1,5 +1,5 @@
-// Stand-in for the AdMob banner plug-in (ads): no banner is ever shown; a banner request reports through the plug-in's
-// own failedToReceiveAdEvent that no ad was received, and the banner height reads 0.
+// Stand-in for the AdMob banner plug-in (ads): a banner request always receives a blank banner, reported through the
+// plug-in's own receivedAdEvent; the blank banner takes no room, so its height reads 0.
 using System;
 using StubEngine;
 using UnityEngine;
@@ -14,14 +14,14 @@ public static class AdMob
 
     public static void createBanner(string iosAdUnitId, string androidAdUnitId, AdMobBanner type, AdMobLocation placement)
     {
-        Debug.Log("[AdMob] no banner shown");
-        Engine.Post(() => failedToReceiveAdEvent?.Invoke("no ad available"));
+        Debug.Log("[AdMob] blank banner shown");
+        Engine.Post(() => receivedAdEvent?.Invoke());
     }
     public static void destroyBanner() { }
 }
 
 public static class AdMobAndroid
 {
-    /// <summary>No banner is shown, so it has no height.</summary>
+    /// <summary>The blank banner takes no room, so it has no height.</summary>
     public static float getAdViewHeight() => 0f;
 }

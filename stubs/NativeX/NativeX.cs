@@ -1,5 +1,5 @@
-// Stand-in for the NativeX ads and offers SDK: initialization succeeds, but no ad ever loads, so a fetch or show
-// reports e_noAdLoaded for its placement. The offer currency is this stand-in's own balance, which only a test's call
+// Stand-in for the NativeX ads and offers SDK: initialization succeeds and a blank ad is always there: a fetch reports
+// e_didAdLoad for its placement, and a show ends as watched to the end (e_actionCompleted). The offer currency is this stand-in's own balance, which only a test's call
 // (NativeXCore.EarnCurrencyForTest) raises; it is handed to the game through e_balanceTransfered.
 using System;
 using System.Collections.Generic;
@@ -37,18 +37,19 @@ public static class NativeXHandler
     public static event Action<string> e_actionCompleted;
     public static event Action<NativeXCurrencyData> e_balanceTransfered;
     internal static void Initialized(bool ok) => e_didSDKinitialize?.Invoke(ok);
-    internal static void NoAdLoaded(string placement) => e_noAdLoaded?.Invoke(placement);
+    internal static void AdLoaded(string placement) => e_didAdLoad?.Invoke(placement);
+    internal static void ActionCompleted(string placement) => e_actionCompleted?.Invoke(placement);
     internal static void BalanceTransfered(NativeXCurrencyData data) => e_balanceTransfered?.Invoke(data);
 }
 
 public static class NativeXCore
 {
     public static void initialization(NativeXAndroid androidOptions, NativeXiOS iosOptions) => Engine.Post(() => NativeXHandler.Initialized(true));
-    public static void fetchAd(string placement) => Engine.Post(() => NativeXHandler.NoAdLoaded(placement));
+    public static void fetchAd(string placement) => Engine.Post(() => NativeXHandler.AdLoaded(placement));
     public static void showAd(string placement)
     {
-        Debug.Log("[NativeX] nothing to show for " + placement);
-        Engine.Post(() => NativeXHandler.NoAdLoaded(placement));
+        Debug.Log("[NativeX] blank ad shown for " + placement);
+        Engine.Post(() => NativeXHandler.ActionCompleted(placement));
     }
 
     /// <summary>Test hook: the player has earned this much of a currency (as if an offer were completed); the amount

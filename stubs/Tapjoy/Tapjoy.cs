@@ -1,5 +1,5 @@
-// Stand-in for the Tapjoy offer-wall SDK: placements never have content to show, so nothing is shown, and the
-// outcomes come back through the SDK's own events. The currency balance is this stand-in's own counter, which only a
+// Stand-in for the Tapjoy offer-wall SDK: every placement has blank content, always ready; a request succeeds with its
+// content ready, and showing it ends as shown and dismissed, through the SDK's own events. The currency balance is this stand-in's own counter, which only a
 // test's call (Tapjoy.AwardForTest) raises.
 using System;
 using StubEngine;
@@ -42,11 +42,10 @@ namespace TapjoyUnity
         public string Name { get; }
         TJPlacement(string name) { Name = name; }
         public static TJPlacement CreatePlacement(string name) => new TJPlacement(name);
-        /// <summary>The request succeeds, but there is never content to show.</summary>
-        public void RequestContent() => Engine.Post(() => OnRequestSuccess?.Invoke(this));
-        public bool IsContentReady() => false;
-        public bool IsContentAvailable() => false;
-        public void ShowContent() => Debug.Log("[Tapjoy] no content to show for " + Name);
+        public void RequestContent() => Engine.Post(() => { OnRequestSuccess?.Invoke(this); OnContentReady?.Invoke(this); });
+        public bool IsContentReady() => true;
+        public bool IsContentAvailable() => true;
+        public void ShowContent() => Engine.Post(() => { OnContentShow?.Invoke(this); OnContentDismiss?.Invoke(this); });
     }
 
     public static class Tapjoy

@@ -1,5 +1,5 @@
-// Stand-in for Unity Ads (UnityEngine.Advertisements): no ad is ever shown; Show reports through the SDK's own
-// callback that the player skipped it, so no reward is earned.
+// Stand-in for Unity Ads (UnityEngine.Advertisements): a blank ad is always ready; Show reports through the SDK's own
+// callback that the player watched it to the end (Finished).
 using System;
 using StubEngine;
 
@@ -23,8 +23,8 @@ namespace UnityEngine.Advertisements
         public static void Show(string placementId) => Show(placementId, null);
         public static void Show(string placementId, ShowOptions options)
         {
-            Debug.Log("[Ads] nothing shown for " + (placementId ?? "default"));
-            if (options?.resultCallback != null) Engine.Post(() => options.resultCallback(ShowResult.Skipped));
+            Debug.Log("[Ads] blank ad shown for " + (placementId ?? "default"));
+            if (options?.resultCallback != null) Engine.Post(() => options.resultCallback(ShowResult.Finished));
         }
     }
 }

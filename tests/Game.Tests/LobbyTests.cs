@@ -372,18 +372,17 @@ namespace Game.Tests
         // ---------- J9 / J10 earning gems: the video and the offer wall ----------
 
         [Fact]
-        public void ASkippedVideoAsksToWatchItAllAndPaysNothing()
+        public void AWatchedVideoPaysFiveGems()
         {
             using var run = new GameRun();
             Lobby(run);
             run.Do("click Canvas/TopBarPanel/MissionBTN");
             run.Do("click " + Missions + "/EarnGemBTN");
             run.Do("click " + Missions + "/EarnGemTaskPanel/WatchAdsBTN");
-            Assert.True(run.RunUntil(() => Shown(run, Notes + "/WatchFullVideoPrefab(Clone)")), "the player is asked to watch the whole video");
-            Assert.Contains("[Ads] nothing shown for rewardedVideo", run.Log.ToString());
-            Assert.Equal("1000", run.TextAt("Canvas/TopBarPanel/Gem"));
-            run.Frames(10);
-            Assert.Equal(1000, (int)Saved(run)["_gem"]);
+            Assert.True(run.RunUntil(() => Shown(run, Notes + "/SpinMessagePrefab(Clone)")), "the video's reward is told");
+            Assert.Equal("GRATZ!\nYOU JUST GOT 5 GEMS", run.TextAt(Notes + "/SpinMessagePrefab(Clone)/Text"));
+            Assert.Equal("1005", run.TextAt("Canvas/TopBarPanel/Gem"));
+            Assert.True(run.RunUntil(() => (int)Saved(run)["_gem"] == 1005), "the gems are saved");
         }
 
         /// <summary>Back in the lobby after another scene (the tutorial, quitted at once), as after any match.</summary>
@@ -406,8 +405,9 @@ namespace Game.Tests
             run.Do("click Canvas/TopBarPanel/MissionBTN");
             run.Do("click " + Missions + "/EarnGemBTN");
             run.Do("click " + Missions + "/EarnGemTaskPanel/OfferWallBTN");
+            Assert.True(run.RunUntil(() => run.Log.ToString().Contains("Tapjoy content show: InAppStore")), "the wall shows");
             run.Frames(10);
-            Assert.False(Shown(run, Notes), "the wall has nothing to show");
+            Assert.False(Shown(run, Notes), "no offer done, no gems");
             TapjoyUnity.Tapjoy.AwardForTest(25);
             Assert.True(run.RunUntil(() => Shown(run, Notes + "/SpinMessagePrefab(Clone)")), "the offer wall's balance arrives");
             Assert.Equal("GRATZ!\nYOU JUST GOT 25 GEMS", run.TextAt(Notes + "/SpinMessagePrefab(Clone)/Text"));

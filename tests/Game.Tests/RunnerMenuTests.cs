@@ -1,5 +1,5 @@
 // The runner's menus and screens, played from its boot: the shop (skins, levels, power-ups for gems), gems and power
-// suits for money (the store pays only when a test says so), the offer wall and banner (no ad ever loads), the daily
+// suits for money (the store pays only when a test says so), the offer wall, the daily
 // bonus, the settings, Twitter, the game service and Facebook sign-ins, the leaderboard with its search and the
 // challenge it picks, posting a run, the stats and the popups with the back key. Then the rules these rest on.
 using System;
@@ -184,26 +184,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheOfferWallIsHiddenAndItsGemsStillCount()
+        public void TheOfferWallOpensAndItsGemsCount()
         {
             using var p = new RunnerPlay(runsPlayed: 1);
-            Assert.False(Shown(p, "GemsMenu/FreeGems"), "no offer wall loads");
+            Click(p, "GemsMenu/FreeGems");
+            Assert.True(p.Run.RunUntil(() => Log(p).Contains("NativeX: Ad action has completed: Store Open")), "the wall is shown and closed");
             NativeXCore.EarnCurrencyForTest("gems", 250);
             Assert.True(p.Run.RunUntil(() => p.Face.GemScore == 250));
             NativeXCore.EarnCurrencyForTest("coins", 99);
             p.Run.Frames(2);
             Assert.Equal(250, p.Face.GemScore);
             Assert.Contains("Currency type coins not recognized", Log(p));
-        }
-
-        [Fact]
-        public void TheEndOfRunBannerNeverLoads()
-        {
-            using var p = new RunnerPlay(runsPlayed: 1);
-            p.Start();
-            p.PlayToTheEnd();
-            Assert.True(p.Run.RunUntil(() => p.Face.AdError), "the banner reports no ad");
-            Assert.False(p.Face.AdLoaded);
         }
 
         [Fact]
@@ -653,7 +644,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APaidPostNeedsTheGemsOrAVideoThatPostsEvenWhenNoAdLoads()
+        public void APaidPostNeedsTheGemsOrAVideo()
         {
             using var p = new RunnerPlay(runsPlayed: 1, seed: 3, before: () =>
             {
@@ -671,7 +662,6 @@ namespace Game.Tests
             Assert.Equal(99, p.Face.GemScore);
             Click(p, "FlagRecord(Clone)/Video");
             Assert.True(p.Run.RunUntil(() => Shown(p, "FlagCongrats(Clone)")), "the run is posted after the video");
-            Assert.Contains("NativeX: Ad failed to load: FlagRecordVideo", Log(p));
             Assert.True(p.Run.RunUntil(() => ParseServer.Rows("Challenge").Count == 1));
             Assert.Equal(lastFree, p.Face.LastFreeRunPost);
             Assert.Equal(99, p.Face.GemScore);
