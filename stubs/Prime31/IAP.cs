@@ -1,5 +1,6 @@
-// Stand-in for the Prime31 in-app billing plug-in (IAP), a billing service: product data answers every id asked for;
-// every purchase answers unpaid through its callback, unless a test has called IAP.SucceedNextPurchaseForTest().
+// Stand-in for the Prime31 in-app billing plug-in (IAP), a billing service: product data answers every id asked for,
+// with no price (no store gave one); every purchase answers unpaid through its callback, unless a test has called
+// IAP.SucceedNextPurchaseForTest().
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +28,7 @@ public static class IAP
     {
         var ids = (androidProductIds ?? iosProductIds ?? new string[0]).Distinct().ToList();
         Engine.Post(() => completionHandler?.Invoke(
-            ids.Select(id => new IAPProduct { productId = id, price = "0.99", currencyCode = "USD" }).ToList()));
+            ids.Select(id => new IAPProduct { productId = id }).ToList()));
     }
 
     public static void purchaseConsumableProduct(string productId, Action<bool, string> completionHandler)

@@ -148,7 +148,6 @@ namespace Game.Tests
         public void GemsBoughtWithMoneyComeWhenTheStorePays()
         {
             using var p = new RunnerPlay(runsPlayed: 1);
-            Assert.Equal("0.99", Label(p, "GemsMenu/Gems1/Price"));
             Click(p, "HUD/AddGems");
             Assert.True(Shown(p, "GemsMenu/FadeOut"));
             Assert.True(p.Run.RunUntil(() => Camera.main.transform.position.y > 3.6f), "the camera slides to the gems menu");
