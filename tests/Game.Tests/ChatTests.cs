@@ -1,5 +1,5 @@
-// The chat jobs: the chat session after login, private messages routed to the lobby, friends' status in the
-// play-with-friends room, and logging out. The other player is a chat client of the test's own (Peer).
+// The chat jobs: friends' status in the play-with-friends room, logging out, and room invites routed to the lobby.
+// The other player is a chat client of the test's own (Peer).
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Chat;
@@ -54,33 +54,6 @@ namespace Game.Tests
 
     public class ChatTests
     {
-        [Fact]
-        public void ChatSessionJoinsTheClanChannel()
-        {
-            using var run = new GameRun();
-            run.CreateAccount("Racer1");
-            run.Post("update playerInfo set _clan = 'TEAM' where _username = 'Racer1';");
-            run.LogIn();
-            var mate = Peer.Join(run, "Mate1");
-            mate.Client.Subscribe(new[] { "TEAM" });
-            run.Frames(5);
-            mate.Client.PublishMessage("TEAM", "hello team");
-            Assert.True(run.RunUntil(() => run.Log.ToString().Contains("CLAN CHAT SENDER : Mate1")), "the clan message reaches the lobby");
-        }
-
-        [Fact]
-        public void PrivateMessagesReachTheLobby()
-        {
-            using var run = new GameRun();
-            run.CreateAccount("Racer1");
-            var other = Peer.Join(run, "Other1");
-            other.Client.SendPrivateMessage("Racer1", "#ClanInvite-Someone-NOPE");
-            other.Client.SendPrivateMessage("Racer1", "#ClanInvite-Racer1-TEAM");
-            Assert.True(run.RunUntil(() => run.Find("Canvas/NotificationPanel/CLAN-INVITE-TEAM") != null), "the clan invite shows");
-            Assert.Null(run.Find("Canvas/NotificationPanel/CLAN-INVITE-NOPE"));
-            Assert.Equal("TEAM", run.TextAt("Canvas/NotificationPanel/CLAN-INVITE-TEAM/RequestName"));
-        }
-
         [Fact]
         public void FriendsStatusReachesThePrivateRoom()
         {

@@ -717,9 +717,11 @@ namespace Game.Tests
             Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM") + NewClan("AAAA", "Lead2") + NewPlayer("Lead2", "AAAA") +
                 JoinClan("Racer1", "@TEAM"));
             var boss = Peer.Join(run, "Boss1", "TEAM");
+            boss.Client.SendPrivateMessage("Racer1", "#ClanInvite-Someone-NOPE");
             boss.Client.SendPrivateMessage("Racer1", "#ClanInvite-Racer1-AAAA");
             boss.Client.SendPrivateMessage("Racer1", "#ClanInvite-Racer1-TEAM");
             Assert.True(run.RunUntil(() => Shown(run, Notes + "/CLAN-INVITE-AAAA") && Shown(run, Notes + "/CLAN-INVITE-TEAM")), "both invites show");
+            Assert.False(Shown(run, Notes + "/CLAN-INVITE-NOPE"), "an invite to someone else does not");
             run.Do("click " + Notes + "/CLAN-INVITE-AAAA/RejectBTN");
             Assert.False(Shown(run, Notes + "/CLAN-INVITE-AAAA"));
             Assert.True(run.RunUntil(() => ClanOf(run, "Racer1") == "$NA"), "the rejection is saved");

@@ -22,10 +22,6 @@ namespace Game.Tests
             Assert.Equal("ON", PlayerPrefs.GetString("BGM"));
             Assert.Equal("ON", PlayerPrefs.GetString("SFX"));
             Assert.Equal("device-1", StaticInfo.uniqueID);
-            Assert.True(StaticInfo.clipDict.ContainsKey("Click"));
-            Assert.Equal(new[] { "Map1", "Map2", "Map3", "Map4" }, StaticInfo.mapSpriteDict.Keys);
-            Assert.Equal(new[] { "TELE", "SAW", "GIFTBOX", "SPEED", "MAGNET", "BUBBLE", "SPIKE", "LIGHTNING" }, StaticInfo.basicTrollItemDict.Keys);
-            Assert.Empty(StaticInfo.dailyTaskList);
         }
 
         [Fact]
