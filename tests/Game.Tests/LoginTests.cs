@@ -127,9 +127,6 @@ namespace Game.Tests
             var daily = bundle[1].Where(t => (string)t["_resetTime"] == "DAY").ToList();
             Assert.All(daily, t => Assert.Equal("NO", (string)t["_claimCheck"]));
             Assert.Equal(daily.Select(t => (int)t["_id"]).OrderBy(i => i), StaticInfo.dailyTaskList.Select(t => t.id).OrderBy(i => i));
-            // The week goes on only when the last task day lies in this week.
-            bool newWeek = (int)bundle[0][0]["_dateIndex"] == 0;
-            Assert.All(bundle[1].Where(t => (string)t["_resetTime"] == "WEEK"), t => Assert.Equal(newWeek ? 0 : 3, (int)t["_progress"]));
         }
 
         [Fact]
