@@ -42,10 +42,10 @@ namespace Game.Tests
 
         /// <summary>A player made through the service.</summary>
         static string NewPlayer(string name, string clan = "$NA", int league = 0) =>
-            "insert into playerInfo (_username,_gold,_gem,_deviceID,_clan,_league) values('" + name + "',0,0,'dev-" + name + "','" + clan + "'," + league + ");";
+            GameRun.Sql("insert into playerInfo (_username,_gold,_gem,_deviceID,_clan,_league) values({0},0,0,{1},{2},{3});", name, "dev-" + name, clan, league);
         static string NewClan(string name, string leader, int league = 0, string emblem = "1") =>
-            "insert into clanInfo (_name,_leader,_emblem,_league) values('" + name + "','" + leader + "','" + emblem + "'," + league + ");";
-        static string JoinClan(string player, string clan) => "update playerInfo set _clan = '" + clan + "' where _username = '" + player + "';";
+            GameRun.Sql("insert into clanInfo (_name,_leader,_emblem,_league) values({0},{1},{2},{3});", name, leader, emblem, league);
+        static string JoinClan(string player, string clan) => GameRun.Sql("update playerInfo set _clan = {0} where _username = {1};", clan, player);
 
         /// <summary>Taps the text field (it opens the on-screen keyboard) and types TEXT on the keyboard, which closes it
         /// and presses the field's confirm button.</summary>
