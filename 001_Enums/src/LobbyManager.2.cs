@@ -72,7 +72,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 								"',_action ='" + SqlEscape (StaticInfo.dailyTaskList [i].action) +
 								"',_target='" + SqlEscape (StaticInfo.dailyTaskList [i].target) +
 								"',_require=" + StaticInfo.dailyTaskList [i].require +
-								",_reward = " + StaticInfo.dailyTaskList [i].reward + ",_claimCheck = 'NO', _progress = 0 where _id =" + lstTaskID1 [i] + ";"; StaticInfo.dailyTaskList [i].id = lstTaskID1 [i];
+								",_reward = " + StaticInfo.dailyTaskList [i].reward + ",_claimCheck = 'NO', _progress = 0 where _id =" + lstTaskID1 [i] + ";";
+							StaticInfo.dailyTaskList [i].id = lstTaskID1 [i];
 						}
 						StaticInfo.dateIndex++;
 						if (StaticInfo.dateIndex.Equals (7)) {
@@ -89,7 +90,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 								"',_action ='" + SqlEscape (StaticInfo.weeklyTaskList [i].action) +
 								"',_target='" + SqlEscape (StaticInfo.weeklyTaskList [i].target) +
 								"',_require=" + StaticInfo.weeklyTaskList [i].require +
-								",_reward = " + StaticInfo.weeklyTaskList [i].reward + ",_claimCheck = 'NO', _progress = 0 where _id =" + lstTaskID2 [i] + ";"; StaticInfo.weeklyTaskList [i].id = lstTaskID2 [i];
+								",_reward = " + StaticInfo.weeklyTaskList [i].reward + ",_claimCheck = 'NO', _progress = 0 where _id =" + lstTaskID2 [i] + ";";
+								StaticInfo.weeklyTaskList [i].id = lstTaskID2 [i];
 							}
 						}
 

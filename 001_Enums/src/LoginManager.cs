@@ -313,7 +313,8 @@ public class LoginManager : MonoBehaviour {
 							}
 							
 							for(int i = 0; i< 4; i++) {
-								newQuery += "update playerTask set _description ='" + StaticInfo.dailyTaskList[i].description + "',_action ='" + StaticInfo.dailyTaskList[i].action + "',_target='" + StaticInfo.dailyTaskList[i].target + "',_require=" + StaticInfo.dailyTaskList[i].require +",_reward = "+StaticInfo.dailyTaskList[i].reward + ",_claimCheck = 'NO', _progress = 0 where _id ="+ dailyIDs[i]+";"; StaticInfo.dailyTaskList[i].id = dailyIDs[i];
+								newQuery += "update playerTask set _description ='" + StaticInfo.dailyTaskList[i].description + "',_action ='" + StaticInfo.dailyTaskList[i].action + "',_target='" + StaticInfo.dailyTaskList[i].target + "',_require=" + StaticInfo.dailyTaskList[i].require +",_reward = "+StaticInfo.dailyTaskList[i].reward + ",_claimCheck = 'NO', _progress = 0 where _id ="+ dailyIDs[i]+";";
+								StaticInfo.dailyTaskList[i].id = dailyIDs[i];
 								
 							}
 							
@@ -328,7 +329,8 @@ public class LoginManager : MonoBehaviour {
 								
 								for(int i = 0; i< 4; i++) {
 									
-									newQuery += "update playerTask set _description ='" + StaticInfo.weeklyTaskList[i].description + "',_action ='" + StaticInfo.weeklyTaskList[i].action + "',_target='" + StaticInfo.weeklyTaskList[i].target + "',_require=" + StaticInfo.weeklyTaskList[i].require +",_reward = "+StaticInfo.weeklyTaskList[i].reward + ",_claimCheck = 'NO', _progress = 0 where _id ="+ weeklyIDs[i]+";"; StaticInfo.weeklyTaskList[i].id = weeklyIDs[i];
+									newQuery += "update playerTask set _description ='" + StaticInfo.weeklyTaskList[i].description + "',_action ='" + StaticInfo.weeklyTaskList[i].action + "',_target='" + StaticInfo.weeklyTaskList[i].target + "',_require=" + StaticInfo.weeklyTaskList[i].require +",_reward = "+StaticInfo.weeklyTaskList[i].reward + ",_claimCheck = 'NO', _progress = 0 where _id ="+ weeklyIDs[i]+";";
+									StaticInfo.weeklyTaskList[i].id = weeklyIDs[i];
 									
 								}
 								

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using SkinEnums = Enums;
 
 public class PlayerSkinDisplayer : MonoBehaviour 
 {
@@ -31,40 +32,40 @@ public class PlayerSkinDisplayer : MonoBehaviour
 		switch (skin) 
 		{
 		case "COW":
-			DisplayNewSkin(Enums.PlayerSkinType.Cow,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.Cow,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "FLAPPY GOAT":
-			DisplayNewSkin(Enums.PlayerSkinType.FlappyBird,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.FlappyBird,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "GARIO":
-			DisplayNewSkin(Enums.PlayerSkinType.Mario,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.Mario,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "GELSA":
-			DisplayNewSkin(Enums.PlayerSkinType.Elsa,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.Elsa,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "GLASH":
-			DisplayNewSkin(Enums.PlayerSkinType.Flash,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.Flash,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "GOAT MAN":
-			DisplayNewSkin(Enums.PlayerSkinType.Batman,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.Batman,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "GONY":
-			DisplayNewSkin(Enums.PlayerSkinType.Pony,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.Pony,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "MOUNTY":
-			DisplayNewSkin(Enums.PlayerSkinType.Classic,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.Classic,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "RICHY":
-			DisplayNewSkin(Enums.PlayerSkinType.Richy,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.Richy,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "SAILOR GOON":
-			DisplayNewSkin(Enums.PlayerSkinType.SailorMoon,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.SailorMoon,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "ULTRA COW":
-			DisplayNewSkin(Enums.PlayerSkinType.UltraCow,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.UltraCow,SkinEnums.LevelSkinType.Classic);
 			break;
 		case "WILL":
-			DisplayNewSkin(Enums.PlayerSkinType.Wil,Enums.LevelSkinType.Classic);
+			DisplayNewSkin(SkinEnums.PlayerSkinType.Wil,SkinEnums.LevelSkinType.Classic);
 			break;
 		}
 	}
@@ -83,7 +84,7 @@ public class PlayerSkinDisplayer : MonoBehaviour
 		Resources.UnloadUnusedAssets ();
 	}
 
-	public void DisplayNewSkin(Enums.PlayerSkinType type, Enums.LevelSkinType level)
+	public void DisplayNewSkin(SkinEnums.PlayerSkinType type, SkinEnums.LevelSkinType level)
 	{
 		_playerSkins.Find(skin =>
 			{
@@ -127,7 +128,7 @@ public class PlayerSkin
 	/// <summary>
 	/// The type of skin..
 	/// </summary>
-	public Enums.PlayerSkinType Type;
+	public SkinEnums.PlayerSkinType Type;
 	/// <summary>
 	/// Collection of LevelLibrary containing the different level skins of our current PlayerSkin.
 	/// </summary>
@@ -143,7 +144,7 @@ public class LevelLibrary
 	/// <summary>
 	/// The type for the level skin.
 	/// </summary>
-	public Enums.LevelSkinType Level;
+	public SkinEnums.LevelSkinType Level;
 	/// <summary>
 	/// The resource string path for our sprite animation library.
 	/// </summary>

@@ -49,7 +49,7 @@ namespace ValraNix {
 
 		/// <summary>
 		/// Copies the object id too, so saving this instance afterwards targets the same stored row
-		/// as the source level.
+		/// as the source level; a source not yet stored (no object id) leaves this instance's own id.
 		/// </summary>
 		public void CopyValuesFromLevel(PuzzleLevel level) {
 			User = level.User;
