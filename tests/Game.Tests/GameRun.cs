@@ -109,9 +109,6 @@ namespace Game.Tests
             var resp = Http.Client.PostAsync("http://api.example/LIG2WS/api/IO/Post", new StringContent(body, Encoding.UTF8, "application/json")).Result;
             return resp.Content.ReadAsStringAsync().Result;
         }
-        /// <summary>SQL with its values bound at {0}, {1}, ... as SQL literals: the service's wire format takes no parameters.</summary>
-        public static string Sql(string sql, params object[] values) => string.Format(System.Globalization.CultureInfo.InvariantCulture, sql,
-            Array.ConvertAll(values, v => v is string s ? "'" + s.Replace("'", "''") + "'" : v));
         public string Get(string path) => Http.Client.GetStringAsync("http://api.example/LIG2WS/api/IO/" + path).Result;
 
         public void Dispose()

@@ -27,25 +27,25 @@ namespace Game.Tests
 
         // ---------- helpers ----------
 
-        /// <summary>The account Racer1 in its lobby; the SQL (if any) prepares the case, then the player logs in again.
+        /// <summary>The account Racer1 in its lobby; the setup steps (if any) prepare the case, then the player logs in again.
         /// Returns once the lobby has loaded the hall of fame (the friends).</summary>
-        static void Lobby(GameRun run, string sql = null)
+        static void Lobby(GameRun run, params Action<GameRun>[] setup)
         {
             run.CreateAccount("Racer1");
-            if (sql != null)
+            if (setup.Length > 0)
             {
-                run.Post(sql);
+                foreach (var step in setup) step(run);
                 run.LogIn();
             }
             Assert.True(run.RunUntil(() => StaticInfo.friendList != null), "the lobby loads the hall of fame");
         }
 
         /// <summary>A player made through the service.</summary>
-        static string NewPlayer(string name, string clan = "$NA", int league = 0) =>
-            GameRun.Sql("insert into playerInfo (_username,_gold,_gem,_deviceID,_clan,_league) values({0},0,0,{1},{2},{3});", name, "dev-" + name, clan, league);
-        static string NewClan(string name, string leader, int league = 0, string emblem = "1") =>
-            GameRun.Sql("insert into clanInfo (_name,_leader,_emblem,_league) values({0},{1},{2},{3});", name, leader, emblem, league);
-        static string JoinClan(string player, string clan) => GameRun.Sql("update playerInfo set _clan = {0} where _username = {1};", clan, player);
+        static Action<GameRun> NewPlayer(string name, string clan = "$NA", int league = 0) => run => run.Web.Execute(
+            "insert into playerInfo (_username,_gold,_gem,_deviceID,_clan,_league) values(@n,0,0,@d,@c,@l)", ("@n", name), ("@d", "dev-" + name), ("@c", clan), ("@l", league));
+        static Action<GameRun> NewClan(string name, string leader, int league = 0, string emblem = "1") => run => run.Web.Execute(
+            "insert into clanInfo (_name,_leader,_emblem,_league) values(@n,@l,@e,@g)", ("@n", name), ("@l", leader), ("@e", emblem), ("@g", league));
+        static Action<GameRun> JoinClan(string player, string clan) => run => run.Web.Execute("update playerInfo set _clan = @c where _username = @p", ("@c", clan), ("@p", player));
 
         /// <summary>Taps the text field (it opens the on-screen keyboard) and types TEXT on the keyboard, which closes it
         /// and presses the field's confirm button.</summary>
@@ -209,7 +209,7 @@ namespace Game.Tests
         public void TheShopRefusesWhatThePlayerCannotAfford()
         {
             using var run = new GameRun();
-            Lobby(run, "update playerInfo set _gold = 100, _gem = 10 where _username = 'Racer1';");
+            Lobby(run, r => r.Post("update playerInfo set _gold = 100, _gem = 10 where _username = 'Racer1';"));
             void Refused(string row, string buy, string box, string currency)
             {
                 run.Do("click " + row);
@@ -243,8 +243,8 @@ namespace Game.Tests
         public void CompletedMissionsPayTheirRewardOnceAndOthersCannotBeClaimed()
         {
             using var run = new GameRun();
-            Lobby(run, "update playerTask set _progress = _require where _id = (select min(_id) from playerTask where _username = 'Racer1' and _resetTime = 'DAY');" +
-                "update playerTask set _progress = _require where _username = 'Racer1' and _action = 'PLAY' and _resetTime = 'LIFETIME';");
+            Lobby(run, r => r.Post("update playerTask set _progress = _require where _id = (select min(_id) from playerTask where _username = 'Racer1' and _resetTime = 'DAY');" +
+                "update playerTask set _progress = _require where _username = 'Racer1' and _action = 'PLAY' and _resetTime = 'LIFETIME';"));
             const string daily = Missions + "/DailyTaskPanel/ListContainer/Content";
             var first = StaticInfo.dailyTaskList[0];
             run.Do("click Canvas/TopBarPanel/MissionBTN");
@@ -321,7 +321,7 @@ namespace Game.Tests
         public void AtZeroTheCountdownRenewsTheDailyMissions()
         {
             using var run = new GameRun();
-            Lobby(run, "update playerTask set _progress = _require, _claimCheck = 'YES' where _username = 'Racer1' and _resetTime = 'DAY';");
+            Lobby(run, r => r.Post("update playerTask set _progress = _require, _claimCheck = 'YES' where _username = 'Racer1' and _resetTime = 'DAY';"));
             var ids = StaticInfo.dailyTaskList.Select(t => t.id).ToList();
             int day = StaticInfo.dateIndex;
             run.Do("click Canvas/TopBarPanel/MissionBTN");
@@ -506,7 +506,8 @@ namespace Game.Tests
             using var run = new GameRun();
             using var fb = new FacebookUser("fb-1");
             Lobby(run);
-            run.Post(NewPlayer("Other1") + "update playerInfo set _fbID = 'fb-1', _gold = 555 where _username = 'Other1';");
+            NewPlayer("Other1")(run);
+            run.Post("update playerInfo set _fbID = 'fb-1', _gold = 555 where _username = 'Other1';");
             run.Do("click Canvas/TopBarPanel/SettingBTN");
             run.Do("click Canvas/SettingPanel/FBBTN");
             Assert.True(run.RunUntil(() => Shown(run, Notes + "/SocialAccountExistPrefab")), "the player is told the id is taken");
@@ -550,7 +551,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             using var fb = new FacebookUser("fb-1", "FB_USER_FRIENDS", "fb-2,fb-3");
-            Lobby(run, NewPlayer("Pal1", league: 5) + "update playerInfo set _fbID = 'fb-2' where _username = 'Pal1';");
+            Lobby(run, NewPlayer("Pal1", league: 5), r => r.Post("update playerInfo set _fbID = 'fb-2' where _username = 'Pal1';"));
             run.Do("click Canvas/TopBarPanel/SettingBTN");
             run.Do("click Canvas/SettingPanel/FBBTN");
             run.Do("click Canvas/TopBarPanel/HOFBTN");
@@ -588,7 +589,7 @@ namespace Game.Tests
         public void ClanCreationRefusesBadOrTakenNamesAndAShortPurse()
         {
             using var run = new GameRun();
-            Lobby(run, NewPlayer("Boss1", "Taken1") + NewClan("Taken1", "Boss1"));
+            Lobby(run, NewPlayer("Boss1", "Taken1"), NewClan("Taken1", "Boss1"));
             void Refused(string name, string message)
             {
                 Type(run, "Canvas/CreateClanPanel/ClanName", name);
@@ -617,7 +618,7 @@ namespace Game.Tests
         public void ARefusedClanNameCostsNoGold()
         {
             using var run = new GameRun();
-            Lobby(run, NewPlayer("Boss1", "Taken1") + NewClan("Taken1", "Boss1"));
+            Lobby(run, NewPlayer("Boss1", "Taken1"), NewClan("Taken1", "Boss1"));
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             Type(run, "Canvas/CreateClanPanel/ClanName", "Taken1");
             run.Do("click Canvas/CreateClanConfirmBox/ConfirmBTN");
@@ -634,10 +635,10 @@ namespace Game.Tests
         public void AMemberSeesTheClanAndChatsWithIt()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Boss1", 0, "3") + NewPlayer("Boss1", "TEAM", 50) + JoinClan("Racer1", "TEAM") +
+            Lobby(run, NewClan("TEAM", "Boss1", 0, "3"), NewPlayer("Boss1", "TEAM", 50), JoinClan("Racer1", "TEAM"), r => r.Post(
                 "insert into activityLog (_clan,_username,_activity) values('TEAM','$NA','Racer1 HAS JOINED');" +
                 "insert into clanChat (_clan,_username,_content) values('TEAM','Boss1','welcome');" +
-                "insert into clanChat (_clan,_username,_content) values('TEAM','#SYSTEM','Racer1 HAS JOINED!');");
+                "insert into clanChat (_clan,_username,_content) values('TEAM','#SYSTEM','Racer1 HAS JOINED!');"));
             var boss = Peer.Join(run, "Boss1", "TEAM");
             const string chat = ClanPanel + "/ClanLogPanel/ChatView/Content";
             run.Do("click Canvas/TopBarPanel/ClanBTN");
@@ -676,7 +677,7 @@ namespace Game.Tests
         public void TheLeaderInvitesAPlayerWithoutAClan()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Racer1") + JoinClan("Racer1", "TEAM") + NewPlayer("Mate1"));
+            Lobby(run, NewClan("TEAM", "Racer1"), JoinClan("Racer1", "TEAM"), NewPlayer("Mate1"));
             var mate = Peer.Join(run, "Mate1");
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             run.Do("click " + Group + "InviteBTN");
@@ -690,8 +691,8 @@ namespace Game.Tests
         public void InvitingRefusesBadNamesMembersAndPlayersBoundElsewhere()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Racer1") + JoinClan("Racer1", "TEAM") + NewPlayer("Mate1", "TEAM") +
-                NewPlayer("Other1", "OTHER") + NewPlayer("Appl1", "#OTHER") + NewPlayer("Invd1", "@OTHER"));
+            Lobby(run, NewClan("TEAM", "Racer1"), JoinClan("Racer1", "TEAM"), NewPlayer("Mate1", "TEAM"),
+                NewPlayer("Other1", "OTHER"), NewPlayer("Appl1", "#OTHER"), NewPlayer("Invd1", "@OTHER"));
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             run.Do("click " + Group + "InviteBTN");
             foreach (var (name, message) in new[]
@@ -714,7 +715,7 @@ namespace Game.Tests
         public void AnInvitedPlayerRejectsOneClanAndJoinsAnother()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM") + NewClan("AAAA", "Lead2") + NewPlayer("Lead2", "AAAA") +
+            Lobby(run, NewClan("TEAM", "Boss1"), NewPlayer("Boss1", "TEAM"), NewClan("AAAA", "Lead2"), NewPlayer("Lead2", "AAAA"),
                 JoinClan("Racer1", "@TEAM"));
             var boss = Peer.Join(run, "Boss1", "TEAM");
             boss.Client.SendPrivateMessage("Racer1", "#ClanInvite-Someone-NOPE");
@@ -744,7 +745,7 @@ namespace Game.Tests
         public void APlayerAppliesToAClanWithdrawsIsRejectedAndIsAccepted()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM", 50) + NewClan("ELITE", "Lead2", 100));
+            Lobby(run, NewClan("TEAM", "Boss1"), NewPlayer("Boss1", "TEAM", 50), NewClan("ELITE", "Lead2", 100));
             var boss = Peer.Join(run, "Boss1");
             const string top = Hof + "/TopClanPanel/ListContainer/Content";
             const string row = top + "/TopClanPrefab(Clone)";
@@ -767,14 +768,14 @@ namespace Game.Tests
 
             run.Do("click " + row + "/ApplyBTN");
             Assert.True(run.RunUntil(() => ClanOf(run, "Racer1") == "#TEAM"));
-            run.Post(JoinClan("Racer1", "$NA"));
+            JoinClan("Racer1", "$NA")(run);
             boss.Client.SendPrivateMessage("Racer1", "#ClanRequestRejected-Racer1-TEAM");
             Assert.True(run.RunUntil(() => Shown(run, row + "/ApplyBTN")), "a rejected player may apply again");
             Assert.Equal("$NA", StaticInfo.clan);
 
             run.Do("click " + row + "/ApplyBTN");
             Assert.True(run.RunUntil(() => ClanOf(run, "Racer1") == "#TEAM"));
-            run.Post(JoinClan("Racer1", "TEAM"));
+            JoinClan("Racer1", "TEAM")(run);
             boss.Client.SendPrivateMessage("Racer1", "#ClanRequestAccepted-Racer1-TEAM");
             Assert.True(run.RunUntil(() => run.TextAt(Notes + "/ClanRequestAcceptedPrefab(Clone)/Clan") == "TEAM"), "the player hears of the acceptance");
             Assert.Equal("TEAM", StaticInfo.clan);
@@ -786,7 +787,7 @@ namespace Game.Tests
         public void TheLeaderAcceptsOneApplicantAndRejectsAnother()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Racer1") + JoinClan("Racer1", "TEAM") + NewPlayer("Appl1", "#TEAM", 30) + NewPlayer("Appl2", "#TEAM", 10));
+            Lobby(run, NewClan("TEAM", "Racer1"), JoinClan("Racer1", "TEAM"), NewPlayer("Appl1", "#TEAM", 30), NewPlayer("Appl2", "#TEAM", 10));
             var appl1 = Peer.Join(run, "Appl1");
             var appl2 = Peer.Join(run, "Appl2");
             Assert.True(run.RunUntil(() => Shown(run, Notes + "/CLAN-REQUEST-Appl1") && Shown(run, Notes + "/CLAN-REQUEST-Appl2")), "the applications show");
@@ -807,7 +808,7 @@ namespace Game.Tests
         public void TheLeaderKicksAMember()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Racer1") + JoinClan("Racer1", "TEAM") + NewPlayer("Mate1", "TEAM"));
+            Lobby(run, NewClan("TEAM", "Racer1"), JoinClan("Racer1", "TEAM"), NewPlayer("Mate1", "TEAM"));
             var mate = Peer.Join(run, "Mate1", "TEAM");
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             run.Do("click " + Group + "KickBTN");
@@ -823,7 +824,7 @@ namespace Game.Tests
         public void TheLeaderAppointsASuccessorAndThenMayQuit()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Racer1") + JoinClan("Racer1", "TEAM") + NewPlayer("Mate1", "TEAM"));
+            Lobby(run, NewClan("TEAM", "Racer1"), JoinClan("Racer1", "TEAM"), NewPlayer("Mate1", "TEAM"));
             var mate = Peer.Join(run, "Mate1", "TEAM");
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             run.Do("click " + Group + "AppointBTN");
@@ -847,7 +848,7 @@ namespace Game.Tests
         public void KickAppointAndQuitRefuseWhatTheRulesForbid()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Racer1") + JoinClan("Racer1", "TEAM") + NewPlayer("Mate1", "TEAM") + NewPlayer("Other1", "OTHER"));
+            Lobby(run, NewClan("TEAM", "Racer1"), JoinClan("Racer1", "TEAM"), NewPlayer("Mate1", "TEAM"), NewPlayer("Other1", "OTHER"));
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             run.Do("click " + Group + "QuitBTN");
             Assert.True(Shown(run, "Canvas/AppointLeaderFirstMessageBox"), "the leader must appoint a successor first");
@@ -873,7 +874,7 @@ namespace Game.Tests
         public void AMemberIsToldOfANewLeaderAndOfBeingKicked()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM") + NewPlayer("Mate1", "TEAM") + JoinClan("Racer1", "TEAM"));
+            Lobby(run, NewClan("TEAM", "Boss1"), NewPlayer("Boss1", "TEAM"), NewPlayer("Mate1", "TEAM"), JoinClan("Racer1", "TEAM"));
             var boss = Peer.Join(run, "Boss1", "TEAM");
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             run.Post("update clanInfo set _leader = 'Mate1' where _name = 'TEAM';");
@@ -882,7 +883,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => run.TextAt(ClanInfo + "/Leader") == "LEADER : Mate1"), "the clan panel shows the new leader");
             run.Do("click " + Notes + "/AppointLeaderPrefab(Clone)/CloseBTN");
 
-            run.Post(JoinClan("Racer1", "$NA"));
+            JoinClan("Racer1", "$NA")(run);
             boss.Client.PublishMessage("TEAM", "#BeingKicked-Racer1-TEAM");
             boss.Client.SendPrivateMessage("Racer1", "#BeingKicked-Racer1-TEAM");
             Assert.True(run.RunUntil(() => run.TextAt(Notes + "/ClanKickPrefab(Clone)/Clan") == "TEAM"), "the member is told of the kick");
@@ -896,7 +897,7 @@ namespace Game.Tests
         public void AMemberAppointedLeaderGetsTheLeadersButtons()
         {
             using var run = new GameRun();
-            Lobby(run, NewClan("TEAM", "Boss1") + NewPlayer("Boss1", "TEAM") + JoinClan("Racer1", "TEAM"));
+            Lobby(run, NewClan("TEAM", "Boss1"), NewPlayer("Boss1", "TEAM"), JoinClan("Racer1", "TEAM"));
             var boss = Peer.Join(run, "Boss1", "TEAM");
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             Assert.False(Shown(run, Group + "InviteBTN"));
@@ -939,7 +940,7 @@ namespace Game.Tests
         public void AFriendRequestIsAcceptedOrRejected()
         {
             using var run = new GameRun();
-            Lobby(run, NewPlayer("Buddy1") + NewPlayer("Mate2") + "insert into playerFriend (_sender,_receiver,_status) values('Buddy1','Racer1','NO');");
+            Lobby(run, NewPlayer("Buddy1"), NewPlayer("Mate2"), r => r.Post("insert into playerFriend (_sender,_receiver,_status) values('Buddy1','Racer1','NO');"));
             var buddy = Peer.Join(run, "Buddy1");
             var mate = Peer.Join(run, "Mate2");
             Assert.True(run.RunUntil(() => run.TextAt(Notes + "/FRIEND-REQUEST-Buddy1/RequestName") == "Buddy1"), "a waiting request shows");
@@ -963,7 +964,7 @@ namespace Game.Tests
         public void AddingAFriendRefusesOneselfFriendsBadNamesAndUnknownPlayers()
         {
             using var run = new GameRun();
-            Lobby(run, NewPlayer("Buddy1") + "insert into playerFriend (_sender,_receiver,_status) values('Racer1','Buddy1','YES');");
+            Lobby(run, NewPlayer("Buddy1"), r => r.Post("insert into playerFriend (_sender,_receiver,_status) values('Racer1','Buddy1','YES');"));
             run.Do("click Canvas/TopBarPanel/HOFBTN");
             run.Do("click " + Hof + "/AddFriendBTN");
             foreach (var (name, message) in new[]
@@ -986,9 +987,9 @@ namespace Game.Tests
         public void AWaitingFriendRequestShowsOnceWhenTheHallOfFameReloads()
         {
             using var run = new GameRun();
-            Lobby(run, NewPlayer("Buddy1") + NewPlayer("Buddy2") +
+            Lobby(run, NewPlayer("Buddy1"), NewPlayer("Buddy2"), r => r.Post(
                 "insert into playerFriend (_sender,_receiver,_status) values('Buddy1','Racer1','NO');" +
-                "insert into playerFriend (_sender,_receiver,_status) values('Buddy2','Racer1','NO');");
+                "insert into playerFriend (_sender,_receiver,_status) values('Buddy2','Racer1','NO');"));
             Assert.True(run.RunUntil(() => Shown(run, Notes + "/FRIEND-REQUEST-Buddy2")));
             run.Do("click " + Notes + "/FRIEND-REQUEST-Buddy1/AcceptBTN");
             Assert.True(run.RunUntil(() => StaticInfo.topFriendInfo.Any(f => f.name == "Buddy1")), "the hall of fame reloads");

@@ -160,7 +160,7 @@ namespace Game.Tests
                 run.CreateAccount("Racer1");
                 if (character != null)
                 {
-                    run.Post(GameRun.Sql("insert into playerItem (_username,_item,_type) values ('Racer1',{0},'Character');", character));
+                    run.Web.Execute("insert into playerItem (_username,_item,_type) values ('Racer1',@i,'Character')", ("@i", character));
                     run.LogIn();
                     run.Do("click Canvas/TopBarPanel/ShopBTN");
                     run.Do("click Canvas/ShopPanel/SkinPanel/ListContainer/Content/" + character + "/UseBTN");

@@ -211,6 +211,9 @@ CREATE TABLE IF NOT EXISTS itemInfo (_id INTEGER PRIMARY KEY AUTOINCREMENT, _typ
             cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Runs SQL with its @-parameters bound, under the lock requests hold (tests use it to set up a case).</summary>
+        public void Execute(string sql, params (string, object)[] ps) { lock (gate) Exec(sql, ps); }
+
         void Rows(Utf8JsonWriter w, string sql, params (string, object)[] ps)
         {
             using SqliteCommand cmd = Command(sql, ps);
