@@ -34,7 +34,7 @@ namespace Host.Scenes
             var exist = Ui("AccountExistPanel", canvas, false);
             lm.accountExistPanel = exist;
             lm.errorText = Text("ErrorText", exist).gameObject;
-            Button("CloseBTN", exist, "OK").On(exist, "SetActive", false);
+            Button("CloseBTN", exist, "OK").On(exist, "SetActive", false).On(panel, "SetActive", true);
 
             lm.multiAccText = Text("MultiAccText", canvas, "THIS ACCOUNT IS ONLINE ON ANOTHER DEVICE", false).gameObject;
         }

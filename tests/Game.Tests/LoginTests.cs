@@ -57,6 +57,8 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => run.TextAt("Canvas/AccountExistPanel/ErrorText") == error), run.TextAt("Canvas/AccountExistPanel/ErrorText"));
             Assert.Empty(Bundle(run, "device-2")[0]);
             Assert.True(run.Scene("Login"));
+            run.Do("click Canvas/AccountExistPanel/CloseBTN");
+            Assert.NotNull(run.Find(Panel + "/Username"));
         }
 
         [Fact]
