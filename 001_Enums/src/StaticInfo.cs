@@ -137,9 +137,10 @@ public static class StaticInfo
 		return new TaskInfo { description = description, action = action, target = target, require = require, reward = reward };
 	}
 
-	/// <summary>Adds the candidate daily missions; the caller keeps four of them.</summary>
+	/// <summary>Fills the list with the candidate daily missions (it starts empty); the caller keeps four of them.</summary>
 	public static void GenerateDailyTask()
 	{
+		dailyTaskList.Clear();
 		dailyTaskList.Add(Task("PLAY 3 MATCHES", "PLAY", "MATCH", 3, 30));
 		dailyTaskList.Add(Task("WIN 1 MATCH", "WIN", "MATCH", 1, 40));
 		dailyTaskList.Add(Task("KILL 5 PLAYERS", "KILL", "PLAYER", 5, 40));
@@ -150,9 +151,10 @@ public static class StaticInfo
 		dailyTaskList.Add(Task("TELEPORT 3 TIMES", "USE", "TELEPORT", 3, 30));
 	}
 
-	/// <summary>Adds the candidate weekly missions; the caller keeps four of them.</summary>
+	/// <summary>Fills the list with the candidate weekly missions (it starts empty); the caller keeps four of them.</summary>
 	public static void GenerateWeeklyTask()
 	{
+		weeklyTaskList.Clear();
 		weeklyTaskList.Add(Task("PLAY 20 MATCHES", "PLAY", "MATCH", 20, 200));
 		weeklyTaskList.Add(Task("WIN 10 MATCHES", "WIN", "MATCH", 10, 300));
 		weeklyTaskList.Add(Task("KILL 40 PLAYERS", "KILL", "PLAYER", 40, 250));

@@ -59,6 +59,8 @@ namespace Game.Tests
             Assert.True(run.Scene("Login"));
             run.Do("click Canvas/AccountExistPanel/CloseBTN");
             Assert.NotNull(run.Find(Panel + "/Username"));
+            run.Do("click " + Panel + "/CreateBTN");
+            Assert.Equal(StaticInfo.dailyTaskList.Count, StaticInfo.dailyTaskList.Select(t => t.description).Distinct().Count());
         }
 
         [Fact]
