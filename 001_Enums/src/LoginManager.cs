@@ -506,6 +506,7 @@ public class LoginManager : MonoBehaviour {
 		if(response.IsSuccess)
 		{
 			Debug.Log("Create Account Success");
+			GameObject.Find("PhotonChat").GetComponent<PhotonChatManager>().allowUpdateStatus = true;
 			PlayerPrefs.SetString("Username", username.GetComponent<InputField>().text);
 			PlayerPrefs.SetString("IsFirstUse","False");
 			createAccountPanel.SetActive(false);

@@ -40,6 +40,7 @@ namespace Game.Tests
             Assert.Contains("LIFETIME", tasks);
             Assert.Equal("Racer1", PlayerPrefs.GetString("Username"));
             Assert.Equal("False", PlayerPrefs.GetString("IsFirstUse"));
+            Assert.True(run.RunUntil(() => (string)Bundle(run, "device-1")[0][0]["_status"] == "device-1Racer1"), "the heartbeat marks the account online");
         }
 
         [Theory]
