@@ -96,6 +96,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 						}
 
 						ExecuteQuery (tmpQuery);
+						PlayerPrefs.SetString ("DailySpin", "NO");
+						LoadAllMission ();
 					} else {
 						yield break;
 					}

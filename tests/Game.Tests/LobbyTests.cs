@@ -327,6 +327,7 @@ namespace Game.Tests
             run.Do("click Canvas/TopBarPanel/MissionBTN");
             const string time = Missions + "/ResetPanel/Time";
             Assert.True(run.RunUntil(() => Manager.timer_h > 0 && System.Text.RegularExpressions.Regex.IsMatch(run.TextAt(time), @"^\d+:\d+:\d+$")), "the time to the reset shows");
+            PlayerPrefs.SetString("DailySpin", "YES");
             Manager.timer_h = 0; Manager.timer_m = 0; Manager.timer_s = 3;
             Assert.True(run.RunUntil(() => run.TextAt(time) == "0:0:2"), "it counts down");
             Assert.True(run.RunUntil(() => run.TextAt(time) == "0:0:1"));
@@ -334,6 +335,10 @@ namespace Game.Tests
             var daily = Bundle(run)[1].Where(t => (string)t["_resetTime"] == "DAY").ToList();
             Assert.Equal(ids, daily.Select(t => (int)t["_id"]));
             Assert.Equal(ids, StaticInfo.dailyTaskList.Select(t => t.id));
+            const string rows = Missions + "/DailyTaskPanel/ListContainer/Content";
+            Assert.Equal(StaticInfo.dailyTaskList.Select(t => t.description), RowTexts(run, rows, "Description"));
+            Assert.All(RowTexts(run, rows, "Progress"), p => Assert.StartsWith("[0/", p));
+            Assert.Equal("NO", PlayerPrefs.GetString("DailySpin"));
             Assert.All(daily, t => Assert.Contains((string)t["_description"], new[] { "PLAY 3 MATCHES", "WIN 1 MATCH", "KILL 5 PLAYERS", "USE 10 ITEMS", "AVOID 5 SPIKES", "USE 3 SAWS", "USE 3 LIGHTNINGS", "TELEPORT 3 TIMES" }));
             Assert.True(run.RunUntil(() => Manager.timer_h > 0), "the next reset's time comes from the server");
             Assert.Equal((day + 1) % 7, StaticInfo.dateIndex);
