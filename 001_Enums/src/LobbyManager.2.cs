@@ -356,6 +356,25 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 						} else {
 							clone.transform.Find ("CompleteMask").gameObject.SetActive (false);
 						}
+					} else if (tmp.target.Equals ("GAMECENTER")) {
+						GameObject clone = earnGemTaskPanel.transform.Find ("ListContainer").Find("Content").Find("ConnectGCPrefab").gameObject;
+						clone.transform.Find("Progress").GetComponent<Text>().text = "["+tmp.progress+ "/"+tmp.require+"]";
+						clone.transform.Find("Quantity").GetComponent<Text>().text = tmp.reward +"";
+						clone.transform.Find("ID").GetComponent<Text>().text = tmp.id +"";
+						if (tmp.progress >= tmp.require) {
+							clone.transform.Find("LoginGCBTN").GetComponent<Image>().color = Color.grey;
+							clone.transform.Find ("Gem").GetComponent<Button> ().interactable = true;
+							clone.transform.Find("Description").GetComponent<Text>().text = "CONNECTED TO GAME CENTER";
+						} else {
+							clone.transform.Find("LoginGCBTN").GetComponent<Image>().color = Color.white;
+							clone.transform.Find ("Gem").GetComponent<Button> ().interactable = false;
+							clone.transform.Find ("Description").GetComponent<Text> ().text = tmp.description;
+						}
+						if (tmp.isClaimed) {
+							clone.transform.Find ("CompleteMask").gameObject.SetActive (true);
+						} else {
+							clone.transform.Find ("CompleteMask").gameObject.SetActive (false);
+						}
 					}
 				}else if (tmp.action.Contains ("SOCIALFOLLOW")) {
 					GameObject clone = earnGemTaskPanel.transform.Find ("ListContainer").Find("Content").Find("FollowTWPrefab").gameObject;

@@ -171,6 +171,7 @@ public static class StaticInfo
 		lifetimeTaskList.Add(Task("CONNECT TO FACEBOOK", "SOCIALCONNECT", "FACEBOOK", 1, 10));
 		lifetimeTaskList.Add(Task("CONNECT TO TWITTER", "SOCIALCONNECT", "TWITTER", 1, 10));
 		lifetimeTaskList.Add(Task("CONNECT TO GOOGLE PLAY", "SOCIALCONNECT", "GOOGLE", 1, 10));
+		lifetimeTaskList.Add(Task("CONNECT TO GAME CENTER", "SOCIALCONNECT", "GAMECENTER", 1, 10));
 		lifetimeTaskList.Add(Task("FOLLOW US ON TWITTER", "SOCIALFOLLOW", "TWITTER", 1, 10));
 		lifetimeTaskList.Add(Task("LIKE US ON FACEBOOK", "SOCIALLIKE", "FACEBOOK", 1, 10));
 		lifetimeTaskList.Add(Task("PLAY MATCHES", "PLAY", "MATCH", 10, 100));

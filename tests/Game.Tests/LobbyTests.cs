@@ -506,6 +506,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LinkingGameCenterSavesItsIdAndCompletesItsGemMission()
+        {
+            using var run = new GameRun();
+            Environment.SetEnvironmentVariable("GP_USER_ID", "gc-1");
+            try
+            {
+                Lobby(run);
+                run.Do("click Canvas/TopBarPanel/SettingBTN");
+                run.Do("click Canvas/SettingPanel/GCBTN");
+                Assert.True(run.RunUntil(() => (string)Saved(run)["_gcID"] == "gc-1"), "the account keeps the Game Center id");
+                Assert.Equal(1, (int)Task(run, "SOCIALCONNECT", "GAMECENTER")["_progress"]);
+                Assert.Equal("CONNECTED", run.TextAt("Canvas/SettingPanel/GCBTN/Text"));
+            }
+            finally { Environment.SetEnvironmentVariable("GP_USER_ID", null); UM_GameServiceManager.Instance.Disconnect(); }
+        }
+
+        [Fact]
         public void AFacebookIdLinkedToAnotherAccountOffersToLoadThatAccount()
         {
             using var run = new GameRun();
