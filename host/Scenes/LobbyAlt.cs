@@ -452,10 +452,12 @@ namespace Host.Scenes
             return go;
         }
 
-        /// <summary>An information notification: its CloseBTN hides it and the notification panel.</summary>
+        /// <summary>An information notification: its CloseBTN removes it and hides the notification panel.</summary>
         static GameObject Closable(GameObject note)
         {
-            Button("CloseBTN", note, "OK").On(note, "SetActive", false).On(notes, "SetActive", false);
+            var destroyer = note.AddComponent<UIDestroyPopup>();
+            RunnerAssets.Set(destroyer, "_popup", note);
+            Button("CloseBTN", note, "OK").On(destroyer, "ClickDestroyEvent").On(notes, "SetActive", false);
             return note;
         }
 

@@ -489,6 +489,7 @@ namespace Game.Tests
             Assert.Equal(1, (int)Task(run, "SOCIALCONNECT", "FACEBOOK")["_progress"]);
 
             run.Do("click " + Notes + "/SocialAccountLinkedPrefab(Clone)/CloseBTN");
+            Assert.Null(Engine.FindPath(Notes + "/SocialAccountLinkedPrefab(Clone)", true));
             run.Do("click Canvas/TopBarPanel/MissionBTN");
             run.Do("click " + Missions + "/EarnGemBTN");
             Assert.Equal(("CONNECTED TO FACEBOOK", "[1/1]"), (run.TextAt(GemRows + "ConnectFBPrefab/Description"), run.TextAt(GemRows + "ConnectFBPrefab/Progress")));
