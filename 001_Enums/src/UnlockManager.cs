@@ -86,11 +86,10 @@ public class UnlockManager : MonoBehaviour {
     /// Syncs unlock data from server locally
     /// </summary>
     public void UpdateUnlocksFromServer() {
-        // Local state is wiped first so the server list decides what is unlocked and how many of
-        // each item are owned.
+        // Local unlocks are wiped first so the server list decides what is unlocked; power-up
+        // amounts never reach that list (only unlocked items are saved to it), so they are kept.
         foreach (Unlockable unlock in _unlocks) {
             unlock.Unlocked = false;
-            unlock.Amount = 0;
         }
 
         foreach (KeyValuePair<string, int> kvp in CachedDataManager.Instance.LocalPlayerData.Unlocks) {

@@ -603,14 +603,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AReturningPlayerTakesTheServersDataOnLoginAndKeepsTheDevicesGems()
+        public void AReturningPlayerTakesTheServersDataOnLoginAndKeepsTheDevicesGemsAndPowerUps()
         {
             string user = ParseServer.Insert("_User", new Dictionary<string, object> { { "username", "ann" }, { "authData", new Dictionary<string, object> { { "facebook", new Dictionary<string, object> { { "id", "fb-1" } } } } } });
             ParseServer.Insert("PlayerData", new Dictionary<string, object> { { "User", ParseServer.Pointer("_User", user) }, { "GameId", 2 },
-                { "Data", "{\"Currency\":83,\"Unlocks\":{\"PlayerSkin_Classic\":0,\"LevelSkin_Classic\":0,\"PlayerSkin_Elsa\":0,\"Powerup_Bear\":3},\"HighScore\":12}" } });
+                { "Data", "{\"Currency\":83,\"Unlocks\":{\"PlayerSkin_Classic\":0,\"LevelSkin_Classic\":0,\"PlayerSkin_Elsa\":0},\"HighScore\":12}" } });
             using var p = new RunnerPlay(runsPlayed: 1);
             var face = p.Face;
             face.GemScore = 88;
+            Unlock("Powerup_Bear").Amount = 3;
             Environment.SetEnvironmentVariable("FB_USER_ID", "fb-1");
             Click(p, "ChallengeMenu/Leaderboard");
             Click(p, "LoginGUI/Login");
