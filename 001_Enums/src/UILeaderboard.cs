@@ -16,6 +16,8 @@ public class UILeaderboard : MonoBehaviour {
 
 	void OnEnable () {
 		if(UserManager.IsLoggedIn) {
+			_loginGUI.SetActive(false);
+			_searchGUI.SetActive(true);
 			StartCoroutine(PopulateGrid(CachedDataManager.Instance.LocalTopLeaderboards, true));	
 		} else {
 			_loginGUI.SetActive(true);

@@ -621,6 +621,9 @@ namespace Game.Tests
             Assert.Equal(12, CachedDataManager.Instance.LocalPlayerData.HighScore);
             Assert.Equal(88, p.Face.GemScore);
             Assert.Equal("88", Label(p, "HUD/Gems"));
+            Click(p, "ChallengeMenu/Leaderboard");
+            Click(p, "ChallengeMenu/Leaderboard");
+            Assert.True(Shown(p, "LeaderboardTab/SearchGUI") && !Shown(p, "LeaderboardTab/LoginGUI"), "the tab offers the search now");
             Assert.Same(face, Interface.Instance);
         }
 
