@@ -67,7 +67,10 @@ namespace Host
             return "nothing to click at " + path;
         }
 
-        /// <summary>Types into an input field, or into the open on-screen keyboard ("keyboard"), which then closes.</summary>
+        /// <summary>
+        /// Types into an input field, into the open on-screen keyboard ("keyboard"), which then closes, or into an OnGUI
+        /// text field named by the text it shows.
+        /// </summary>
         public static string Type(string path, string text)
         {
             if (path == "keyboard")
@@ -78,7 +81,11 @@ namespace Host
                 return "typed on the keyboard";
             }
             var go = Engine.FindPath(path, false);
-            if (go == null) return "nothing to type into at " + path;
+            if (go == null)
+            {
+                if (GUI.Drawn.Contains("{" + path + "}")) { GUI.Type(path, text); return "typed into {" + path + "}"; }
+                return "nothing to type into at " + path;
+            }
             var f = go.GetComponent<InputField>();
             if (f != null) { f.Type(text); return "typed into " + go.transform.Path(); }
             var t = go.GetComponent<Text>();

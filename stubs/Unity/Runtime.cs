@@ -1,5 +1,6 @@
 // Stand-in for the engine's (Unity's) static services: Time, Input, Debug, PlayerPrefs (kept in a file), Application,
-// Screen, SystemInfo, Resources (assets the host registers), GUI (buttons the host clicks by label), TouchScreenKeyboard.
+// Screen, SystemInfo, Resources (assets the host registers), GUI (buttons the host clicks by label, text fields it types
+// into by the text they show), TouchScreenKeyboard.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -213,10 +214,13 @@ namespace UnityEngine
         public static void UnloadAsset(Object o) { }
     }
 
-    /// <summary>Immediate-mode GUI: labels and buttons drawn in OnGUI are recorded; the host clicks a button by its label.</summary>
+    /// <summary>
+    /// Immediate-mode GUI: labels, buttons ("[label]") and text fields ("{text}") drawn in OnGUI are recorded; the host
+    /// clicks a button by its label and types into the first text field showing a given text.
+    /// </summary>
     public static class GUI
     {
-        static string pendingClick;
+        static string pendingClick, pendingField, pendingText;
         public static readonly List<string> Drawn = new List<string>();
         static readonly List<string> current = new List<string>();
         public static Color color { get; set; } = Color.white;
@@ -225,6 +229,7 @@ namespace UnityEngine
         public static int depth { get; set; }
         public static GUISkin skin { get; set; } = new GUISkin();
         public static void Click(string label) => pendingClick = label;
+        public static void Type(string field, string text) { pendingField = field; pendingText = text; }
         internal static void BeginFrame() => current.Clear();
         internal static void EndFrame() { Drawn.Clear(); Drawn.AddRange(current); }
         internal static bool DoButton(string text)
@@ -238,9 +243,16 @@ namespace UnityEngine
         public static void Label(Rect r, string text) => current.Add(text);
         public static void Label(Rect r, string text, GUIStyle s) => current.Add(text);
         public static void Box(Rect r, string text) => current.Add(text);
-        public static string TextField(Rect r, string text) { current.Add(text); return text; }
-        public static string TextField(Rect r, string text, int max) { current.Add(text); return text; }
-        public static string TextArea(Rect r, string text) { current.Add(text); return text; }
+        static string DoTextField(string text)
+        {
+            current.Add("{" + text + "}");
+            if (pendingField != text) return text;
+            pendingField = null;
+            return pendingText;
+        }
+        public static string TextField(Rect r, string text) => DoTextField(text);
+        public static string TextField(Rect r, string text, int max) => DoTextField(text);
+        public static string TextArea(Rect r, string text) => DoTextField(text);
         public static bool Toggle(Rect r, bool v, string text) => DoButton(text) ? !v : v;
         public static void DrawTexture(Rect r, Texture t) { }
     }

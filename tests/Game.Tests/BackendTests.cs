@@ -64,6 +64,14 @@ namespace Game.Tests
         }
         public bool Shows(string label) => GUI.Drawn.Contains("[" + label + "]");
 
+        /// <summary>Types into the menu's OnGUI text field that shows the given text, as the player does.</summary>
+        public void Type(string field, string text)
+        {
+            Assert.True(Until(() => GUI.Drawn.Contains("{" + field + "}")), "the menu shows the field " + field + ": " + string.Join(" ", GUI.Drawn));
+            Assert.StartsWith("typed", Commands.Type(field, text));
+            Run.Frames(2);
+        }
+
         public string SignUp(string name = "UserName", string password = "Password")
         {
             bool done = false;
@@ -292,9 +300,14 @@ namespace Game.Tests
             ParseServer.Insert("PuzzleLevel", Row("User", ParseUser.CurrentUser, "LevelNumber", 2, "Stars", 2, "Score", 20), null, mine);
             b.Click("Fetch Puzzle Levels");
             b.Logged("\t2 2 20");
-            bool stored = false;
-            LevelManager<PuzzleLevel>.StoreLevel(new PuzzleLevel { LevelNumber = 1, Stars = 3, Score = 30 }, () => stored = true, null);
-            Assert.True(b.Until(() => stored));
+            b.Type("num", "2");
+            b.Click("Fetch Puzzle Level");
+            b.Logged("Fetched level: 2 2 20");
+            b.Type("num", "1");
+            b.Type("stars", "3");
+            b.Type("score", "30");
+            b.Click("Store Puzzle Level");
+            b.Logged("level stored");
             var rows = Backend.RowsOf("PuzzleLevel", "User", me);
             Assert.Equal(2, rows.Count);
             Assert.Equal(3L, rows.Single(r => (long)r["LevelNumber"] == 1)["Stars"]);
