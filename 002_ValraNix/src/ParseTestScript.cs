@@ -209,8 +209,8 @@ namespace ValraNix
                 _waiting = true;
                 // OnUserLoggedIn is passed here as the success callback and is also subscribed to
                 // the UserLoggedIn event, so it may run twice per login. Both runs only clear the
-                // wait flag.
-                UserManager.Login(_username, _password, OnUserLoggedIn, null);
+                // wait flag, as a failure does.
+                UserManager.Login(_username, _password, OnUserLoggedIn, () => { _waiting = false; });
             }
             if (GUI.Button(new Rect(5, 95, 300, 25), "Back")) {
                 _menuState = MenuState.None;
@@ -233,8 +233,7 @@ namespace ValraNix
             
             if (GUI.Button(new Rect(5, 95, 300, 25), "Create Account"))
             {
-                // The wait flag is set here but neither sign-up callback clears it. It is cleared
-                // only through OnUserLoggedIn or OnUserLoggedOut.
+                // The wait flag is set here; a failure clears it, a success through OnUserLoggedIn.
                 _waiting = true;
                 UserManager.CreateAccount(_username, _password, _email,
                                           () =>
@@ -244,6 +243,7 @@ namespace ValraNix
                                           () =>
                                           {
                                               UnityEngine.Debug.Log("create user failed");
+                                              _waiting = false;
                                           });
             }
             if (GUI.Button(new Rect(5, 125, 300, 25), "Back"))

@@ -147,13 +147,21 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SignInAndLogOutInTheMenu()
+        public void SignInAndLogOutInTheMenuAfterATakenNameAndAWrongPassword()
         {
             using var b = new Backend();
             string id = b.SignUp();
             UserManager.Logout();
-            Assert.True(b.Until(() => b.Shows("Sign-in")));
+            b.Click("Sign up");
+            b.Click("Create Account");
+            b.Logged("create user failed");
+            b.Click("Back");
             b.Click("Sign-in");
+            b.Type("Password", "wrong");
+            b.Click("Login");
+            Assert.True(b.Until(() => b.Shows("Login")), "the refused login ends the wait");
+            Assert.Null(ParseUser.CurrentUser);
+            b.Type("wrong", "Password");
             b.Click("Login");
             Assert.True(b.Until(() => b.Shows("Fetch Currency")), "the menu of a logged-in user shows");
             Assert.Equal(id, ParseUser.CurrentUser.ObjectId);
