@@ -304,8 +304,9 @@ namespace StubEngine
             }
             return dst;
         }
+        static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         static readonly HashSet<Type> engineBases = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform) };
-        static void Remap(Component k, Dictionary<Object, Object> map)
+        static void Remap(object k, Dictionary<Object, Object> map)
         {
             for (Type t = k.GetType(); t != null && !engineBases.Contains(t); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -331,6 +332,14 @@ namespace StubEngine
             {
                 var copy = (IList)Activator.CreateInstance(v.GetType());
                 foreach (var e in list) copy.Add(e == null ? null : RemapValue(e, map));
+                return copy;
+            }
+            // A plain [Serializable] class of the game's is serialized by value: the copy gets its own instance.
+            Type pt = v.GetType();
+            if (pt.IsClass && pt.IsSerializable && !(v is Delegate) && !pt.Assembly.GetName().Name.StartsWith("System"))
+            {
+                object copy = memberwiseClone.Invoke(v, null);
+                Remap(copy, map);
                 return copy;
             }
             return v;
