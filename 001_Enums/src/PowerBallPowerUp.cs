@@ -24,6 +24,10 @@ public class PowerBallPowerUp : PowerUp
 		if (_components.powerUpAnimator != null) _components.powerUpAnimator.Play(_ballAnimation);
 		if (ActivateSound != null) SoundManager.Instance.Play(ActivateSound);
 		_launched = true;
+		// The landing is taken from the player's own event: a tap buffered for that step jumps again before the
+		// next FixedUpdate could see the runner grounded.
+		_player.OnBecameGrounded -= Landed;
+		_player.OnBecameGrounded += Landed;
 	}
 
 	public override void OnHitObstacle(DeadlyObstacle obstacle)
@@ -41,12 +45,16 @@ public class PowerBallPowerUp : PowerUp
 		StartJump();
 	}
 
-	private void FixedUpdate()
+	private void Landed()
 	{
-		if (_launched && _player != null && _player.Grounded && _components.rigidbody.velocity.y <= 0f)
-		{
-			_launched = false;
-			OnUsedUp(true);
-		}
+		if (!_launched || _components.rigidbody.velocity.y > 0f) return;
+		_launched = false;
+		_player.OnBecameGrounded -= Landed;
+		OnUsedUp(true);
+	}
+
+	private void OnDestroy()
+	{
+		if (_player != null) _player.OnBecameGrounded -= Landed;
 	}
 }
