@@ -470,6 +470,7 @@ public class DeadlyObstacle : MonoBehaviour
                                 // A local player who hits the spike can no longer score from it. A
                                 // ghost is kept so KillObstacle can drop it later.
                                 _pointCollider.collider2D.enabled = false;
+                                DetermineCauseOfDeath(player as LocalPlayer);
                             }
                             else
                             {
