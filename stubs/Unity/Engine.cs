@@ -308,11 +308,15 @@ namespace StubEngine
         static readonly HashSet<Type> engineBases = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform) };
         static void Remap(object k, Dictionary<Object, Object> map)
         {
+            // A script's private field the engine does not serialize is not copied: the copy holds what its own
+            // initializer gives it (a plain object there is never shared with the original).
+            object own = k is MonoBehaviour && k.GetType().Assembly != typeof(Engine).Assembly ? Activator.CreateInstance(k.GetType(), true) : null;
             for (Type t = k.GetType(); t != null && !engineBases.Contains(t); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.FieldType.IsValueType || f.FieldType == typeof(string) || f.IsInitOnly) continue;
                     object v = f.GetValue(k);
+                    if (own != null && !(v is Object) && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) { f.SetValue(k, f.GetValue(own)); continue; }
                     if (v == null) continue;
                     object n = RemapValue(v, map);
                     if (!ReferenceEquals(n, v)) f.SetValue(k, n);
