@@ -65,6 +65,7 @@ public class LevelBuilder : MonoBehaviour
 
 		ActiveComponents = new Queue<LevelComponent>();
 		ActiveComponents.Enqueue(_startComponent);
+		_startComponent.LevelInfo = _levelSpawnInfo;
 		// Prefab groups need the floor bounds, so this runs after any skin change above has set
 		// them.
 		InitializePrefabGroups();
