@@ -30,6 +30,11 @@ public class PWFManager : MonoBehaviour {
         {
             Camera.main.GetComponent<AudioSource>().volume = 0;
         }
+        Hashtable h = new Hashtable();
+        h.Add("Rank", 0);
+        h.Add("RaceTime", 0.0f);
+        h.Add("Status", "Waiting");
+        PhotonNetwork.player.SetCustomProperties(h);
         StartCoroutine(Init());
         StaticInfo.gameMode = "PWF";
         StartCoroutine(LoadingText());
@@ -82,12 +87,6 @@ public class PWFManager : MonoBehaviour {
                 }
             }
         }
-        Hashtable h = new Hashtable();
-        h.Add("Rank", 0);
-        h.Add("RaceTime", 0.0f);
-        h.Add("Status", "Waiting");
-        PhotonNetwork.player.SetCustomProperties(h);
-
     }
 
     private void Update()

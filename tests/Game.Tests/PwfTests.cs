@@ -194,6 +194,7 @@ namespace Game.Tests
             using var run = new GameRun();
             using var rival = Together(run);
             var friend = PhotonNetwork.otherPlayers.Single();
+            Assert.True(Live(() => "Waiting".Equals(friend.CustomProperties["Status"]), 5), "the friend joins as waiting");
             // The friend is still in the last race (as when the host comes back first): its status says so.
             friend.SetCustomProperties(new Hashtable { { "Status", "Playing" } });
             run.Do("click Canvas/PlayBTN");
