@@ -28,6 +28,7 @@ public class AIManager : MonoBehaviour
         // before touching the scene.
         if (!StaticInfo.gameMode.Equals("AI")) { Destroy(gameObject); return; }
         StaticInfo.isAvailable = false;
+        StaticInfo.tp_kill = StaticInfo.tp_death = 0;
         Application.targetFrameRate = 30;
         playerInRoom = new List<GameObject>();
 

@@ -41,6 +41,7 @@ public class GameManager : Photon.MonoBehaviour
         else
         {
             StaticInfo.isAvailable = false;
+            StaticInfo.tp_kill = StaticInfo.tp_death = 0;
             Application.targetFrameRate = 30;
             playerInRoom = new List<GameObject>();
             mapLenght = GameObject.Find("Flag").transform.position.x;

@@ -103,6 +103,7 @@ namespace Game.Tests
             using var run = new GameRun();
             BotRace(run, "Map1");
             PlayerPrefs.SetInt("Map1", 1);
+            Assert.True(run.RunUntil(() => Me.animState.Equals(PlayerAIController.AnimationState.isDying), 10), "a death in the first race");
             // Whoever is at the flag first, the test fixes how many racers finished before the player.
             Assert.True(RaceUntil(run, () => { if (Me.transform.position.x > Race.FlagX - 2) Aim.rank = 1; return Me.isFinished; }, 40));
             Assert.Equal(2, Me.rank);
@@ -112,6 +113,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => Aim != null && Aim.rank == 0 && !Me.isFinished), "the map loads again");
             Assert.True(run.Scene("Map1"));
             Started(run);
+            Assert.Equal(0, StaticInfo.tp_death); // the summary's count starts again with the race
             Assert.True(RaceUntil(run, () => { if (Me.transform.position.x > Race.FlagX - 2) Aim.rank = 2; return Me.isFinished; }, 40));
             Assert.Equal(3, Me.rank);
             Assert.Equal(2, PlayerPrefs.GetInt("Map1"));
