@@ -490,9 +490,6 @@ public class AIManager : MonoBehaviour
                         if (!target3.GetComponent<PlayerAIController>().isInvincible)
                         {
                             GetKill(player.name + "-" + target3.name);
-                            // GetKill already increments tp_kill when the killer is the local
-                            // player, so this adds a second count for the same kill.
-                            StaticInfo.tp_kill++;
                             
                         }
                     }
@@ -503,7 +500,6 @@ public class AIManager : MonoBehaviour
                         if (!target3.GetComponent<PlayerAIController>().isInvincible)
                         {
                             GetKill(player.name + "-" + target3.name);
-                            StaticInfo.tp_kill++;
 
                         }
                         string s = e.Message;

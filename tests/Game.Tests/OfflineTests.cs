@@ -181,6 +181,9 @@ namespace Game.Tests
             Click("Canvas/TrollBTN");
             Assert.Equal("ClickFail", Me.aSource.lastPlayed.name);
             Assert.Equal("MAGNET", TrollImage.name);
+            TrollImage = StaticInfo.trollItemDict["LIGHTNING"];
+            Click("Canvas/TrollBTN");
+            Assert.Equal(1, StaticInfo.tp_kill);
 
             TrollImage = StaticInfo.trollItemDict["BUBBLE"];
             Click("Canvas/TrollBTN");
@@ -193,13 +196,13 @@ namespace Game.Tests
             for (int i = 0; i < 50 && !Me.animState.Equals(PlayerAIController.AnimationState.isDying); i++) { Aim.AIUseItem(0, bot); run.Frames(1); }
             Assert.Equal(1, StaticInfo.tp_death);
             Assert.Equal("BOT01 JUST KILLED Racer1", run.TextAt("Canvas/Guide/Text"));
-            Assert.Equal(0, StaticInfo.tp_kill);
+            Assert.Equal(1, StaticInfo.tp_kill);
 
             Assert.True(RaceUntil(run, () => Me.transform.position.x > Race.StepX + 5 && Me.animState.Equals(PlayerAIController.AnimationState.isRunning)), "the player gets up the step");
             TrollImage = StaticInfo.trollItemDict["SAW"];
             Click("Canvas/TrollBTN");
             Assert.Equal("Blank", TrollImage.name);
-            Assert.True(RaceUntil(run, () => StaticInfo.tp_kill > 0, 3), "the saw kills the bots behind");
+            Assert.True(RaceUntil(run, () => StaticInfo.tp_kill > 1, 3), "the saw kills the bots behind");
             Assert.Matches("^Racer1 JUST KILLED BOT0[123]$", run.TextAt("Canvas/Guide/Text"));
             run.Frames(10);
             Assert.Equal("0" + StaticInfo.tp_kill, Find<Text>("Canvas/ResultPanel/SummaryKill/Text").text);
