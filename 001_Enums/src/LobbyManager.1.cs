@@ -50,6 +50,13 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		offerwallPlacement = TJPlacement.CreatePlacement(placementName);
 		offerwallPlacement.RequestContent();
 		StartCoroutine("CheckForBalanceLoop");
+
+		// Back from a race against bots ("PWB"): the lobby opens on the bot panel.
+		if (StaticInfo.shortCut.Equals("PWB")) {
+			ShowSinglePlayerPanel();
+			ShowPlayWithBotPanel();
+		}
+		StaticInfo.shortCut = string.Empty;
 	}
 
 	void Update()

@@ -94,7 +94,8 @@ namespace Game.Tests
 
             run.Do("click Canvas/ResultPanel/MainMenuBTN");
             Assert.True(run.RunUntil(() => run.Scene("LobbyAlt")), "back in the lobby");
-            Assert.Equal("PWB", StaticInfo.shortCut);
+            Assert.True(run.Find("Canvas/BotPanel") != null && run.Find("Canvas/MainMenuPanel") == null, "the lobby opens on the bot panel");
+            Assert.Equal("", StaticInfo.shortCut);
         }
 
         [Fact]
@@ -284,7 +285,7 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => run.Find("Canvas/Announcement") != null && Tutor.transform.position.x == 0), "replay starts the tutorial again");
             run.Do("click Canvas/QuitBTN");
             Assert.True(run.RunUntil(() => run.Scene("LobbyAlt")), "quit goes back to the lobby");
-            Assert.Equal("GUIDE", StaticInfo.shortCut);
+            Assert.Equal("", StaticInfo.shortCut);
         }
 
         [Fact]
