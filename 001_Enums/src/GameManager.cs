@@ -845,6 +845,11 @@ public class GameManager : Photon.MonoBehaviour
                 {
                     StaticInfo.tp_kill++;
                     StaticInfo.kill++;
+                    // Once the rank's gold is set, a quick-play result pays the kill with goldEarned when it is saved.
+                    if (player.GetComponent<PlayerController>().rank.Equals(0) || !StaticInfo.gameMode.Equals("QUICKPLAY"))
+                    {
+                        StaticInfo.gold += 3;
+                    }
                     player.GetComponent<PlayerController>().goldEarned += 3;
                     if (StaticInfo.gameMode.Equals("QUICKPLAY"))
                     {

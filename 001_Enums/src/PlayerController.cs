@@ -258,7 +258,7 @@ public class PlayerController : Photon.MonoBehaviour
         switch (rank)
         {
             case 1:
-                goldEarned += 30;
+                goldEarned = 30;
                 leageEarned = 30;
                 winEarned = 1;
                 if (StaticInfo.gameMode.Equals("QUICKPLAY"))
@@ -273,7 +273,7 @@ public class PlayerController : Photon.MonoBehaviour
                 PhotonNetwork.player.SetCustomProperties(ht3);
                 break;
             case 2:
-                goldEarned += 20;
+                goldEarned = 20;
                 leageEarned = 15;
                 if (StaticInfo.gameMode.Equals("QUICKPLAY"))
                 {
@@ -286,7 +286,7 @@ public class PlayerController : Photon.MonoBehaviour
                 PhotonNetwork.player.SetCustomProperties(ht3);
                 break;
             case 3:
-                goldEarned += 10;
+                goldEarned = 10;
                 leageEarned = 5;
                 if (StaticInfo.gameMode.Equals("QUICKPLAY"))
                 {
@@ -301,7 +301,7 @@ public class PlayerController : Photon.MonoBehaviour
 
                 break;
             case 4:
-                goldEarned += 5;
+                goldEarned = 5;
                 if (StaticInfo.gameMode.Equals("QUICKPLAY"))
                 {
                     gm.canvasInGame.transform.Find("ResultPanel").Find("SummaryGold").Find("Text").GetComponent<Text>().text = "+" + (goldEarned > 9 ? string.Empty : "0") + goldEarned;

@@ -551,6 +551,7 @@ namespace Game.Tests
             Assert.Equal(1, StaticInfo.tp_use_saw);
             Assert.True(Live(() => StaticInfo.tp_kill == 1, 5), "the saw kills the rival, and the kill is the player's");
             Assert.Equal(3, Me.goldEarned);
+            Assert.Equal(2003, StaticInfo.gold); // the kill's gold is paid at once, in every mode
             Assert.Equal("01", Find<Text>("Canvas/ResultPanel/SummaryKill/Text").text);
             Assert.Equal("+03", Find<Text>("Canvas/ResultPanel/SummaryGold/Text").text);
             Assert.Equal("Racer1 JUST KILLED Racer2", run.TextAt("Canvas/Guide/Text"));
