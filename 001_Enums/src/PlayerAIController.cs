@@ -496,7 +496,7 @@ public class PlayerAIController : MonoBehaviour {
         case "SawDetection":
 			  
 			foreach(Transform t in transform){
-				if (t.name.Contains ("Bubble")&&!t.name.Contains("Mark")) {
+				if (t.name.ToUpper ().Contains ("BUBBLE")&&!t.name.Contains("Mark")) {
 					PhotonNetwork.Destroy (t.gameObject);
 					StartCoroutine ("Invincible");
 					isInvincible = true;
@@ -530,7 +530,7 @@ public class PlayerAIController : MonoBehaviour {
 
         case "BoxingGlove":
 			foreach(Transform t in transform){
-				if (t.name.Contains ("Bubble")&&!t.name.Contains("Mark")) {
+				if (t.name.ToUpper ().Contains ("BUBBLE")&&!t.name.Contains("Mark")) {
 					PhotonNetwork.Destroy (t.gameObject);
 					StartCoroutine ("Invincible");
 					isInvincible = true;
@@ -557,7 +557,7 @@ public class PlayerAIController : MonoBehaviour {
 		case "Zoombie":
 		case "SpikeDetection":
 			foreach(Transform t in transform){
-				if (t.name.Contains ("Bubble")&&!t.name.Contains("Mark")) {
+				if (t.name.ToUpper ().Contains ("BUBBLE")&&!t.name.Contains("Mark")) {
 					PhotonNetwork.Destroy (t.gameObject);
 					StartCoroutine ("Invincible");
 					isInvincible = true;

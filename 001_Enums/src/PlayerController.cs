@@ -193,7 +193,7 @@ public class PlayerController : Photon.MonoBehaviour
     { 
         foreach (Transform bubbleTransform in transform)
         {
-            if (bubbleTransform.name.Contains("BUBBLE") && !bubbleTransform.name.Contains("Mark"))
+            if (bubbleTransform.name.ToUpper().Contains("BUBBLE") && !bubbleTransform.name.Contains("Mark"))
             {
                 PhotonNetwork.Destroy(bubbleTransform.gameObject);
                 isInvincible = false;
@@ -541,7 +541,7 @@ public class PlayerController : Photon.MonoBehaviour
                 case "SawDetection":
                     foreach (Transform bubbleTransform in transform)
                     {
-                        if (bubbleTransform.name.Contains("Bubble") && !bubbleTransform.name.Contains("Mark"))
+                        if (bubbleTransform.name.ToUpper().Contains("BUBBLE") && !bubbleTransform.name.Contains("Mark"))
                         {
                             PhotonNetwork.Destroy(bubbleTransform.gameObject);
                             StartCoroutine("Invincible");
@@ -571,7 +571,7 @@ public class PlayerController : Photon.MonoBehaviour
                 case "BoxingGlove":
                     foreach (Transform bubbleTransform in transform)
                     {
-                        if (bubbleTransform.name.Contains("Bubble") && !bubbleTransform.name.Contains("Mark"))
+                        if (bubbleTransform.name.ToUpper().Contains("BUBBLE") && !bubbleTransform.name.Contains("Mark"))
                         {
                             PhotonNetwork.Destroy(bubbleTransform.gameObject);
                             StartCoroutine("Invincible");
@@ -596,7 +596,7 @@ public class PlayerController : Photon.MonoBehaviour
                 case "SpikeDetection":
                     foreach (Transform bubbleTransform in transform)
                     {
-                        if (bubbleTransform.name.Contains("Bubble") && !bubbleTransform.name.Contains("Mark"))
+                        if (bubbleTransform.name.ToUpper().Contains("BUBBLE") && !bubbleTransform.name.Contains("Mark"))
                         {
                             PhotonNetwork.Destroy(bubbleTransform.gameObject);
                             StartCoroutine("Invincible");
