@@ -10,13 +10,11 @@ using StubEngine;
 namespace BestHTTP
 {
     public enum HTTPMethods { Get, Head, Post, Put, Delete, Patch }
-    public enum HTTPRequestStates { Initial, Queued, Processing, Finished, Error, Aborted, ConnectionTimedOut, TimedOut }
     public delegate void OnRequestFinishedDelegate(HTTPRequest request, HTTPResponse response);
 
     public class HTTPResponse
     {
         public int StatusCode { get; internal set; }
-        public string Message { get; internal set; }
         public byte[] Data { get; internal set; }
         public string DataAsText => Data == null ? null : Encoding.UTF8.GetString(Data);
         public bool IsSuccess => StatusCode >= 200 && StatusCode < 300;
@@ -29,28 +27,15 @@ namespace BestHTTP
         public Uri Uri { get; }
         public HTTPMethods MethodType { get; }
         public byte[] RawData { get; set; }
-        public HTTPRequestStates State { get; private set; }
-        public Exception Exception { get; private set; }
-        public HTTPResponse Response { get; private set; }
 
-        public HTTPRequest(Uri uri) : this(uri, HTTPMethods.Get, null) { }
-        public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback) : this(uri, HTTPMethods.Get, callback) { }
         public HTTPRequest(Uri uri, HTTPMethods method, OnRequestFinishedDelegate callback)
         {
             Uri = uri; MethodType = method; this.callback = callback;
         }
         public void SetHeader(string name, string value) => headers[name] = value;
-        public void AddField(string name, string value)
-        {
-            string pair = Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(value ?? "");
-            string old = RawData == null ? "" : Encoding.UTF8.GetString(RawData) + "&";
-            RawData = Encoding.UTF8.GetBytes(old + pair);
-            if (!headers.ContainsKey("Content-Type")) headers["Content-Type"] = "application/x-www-form-urlencoded";
-        }
 
         public HTTPRequest Send()
         {
-            State = HTTPRequestStates.Queued;
             Task.Run(Run);
             return this;
         }
@@ -59,7 +44,6 @@ namespace BestHTTP
             HTTPResponse resp = null;
             try
             {
-                State = HTTPRequestStates.Processing;
                 var msg = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), Uri);
                 if (RawData != null) msg.Content = new ByteArrayContent(RawData);
                 foreach (var h in headers)
@@ -68,11 +52,9 @@ namespace BestHTTP
                     else msg.Headers.TryAddWithoutValidation(h.Key, h.Value);
                 }
                 using var r = await Http.Client.SendAsync(msg);
-                resp = new HTTPResponse { StatusCode = (int)r.StatusCode, Message = r.ReasonPhrase, Data = await r.Content.ReadAsByteArrayAsync() };
-                State = HTTPRequestStates.Finished;
+                resp = new HTTPResponse { StatusCode = (int)r.StatusCode, Data = await r.Content.ReadAsByteArrayAsync() };
             }
-            catch (Exception ex) { Exception = ex; State = HTTPRequestStates.Error; }
-            Response = resp;
+            catch (Exception) { }
             if (callback != null) Engine.Post(() => callback(this, resp));
         }
     }

@@ -16,27 +16,15 @@ namespace Facebook.Unity
     public interface IResult
     {
         string RawResult { get; }
-        string Error { get; }
-        bool Cancelled { get; }
-        IDictionary<string, object> ResultDictionary { get; }
     }
-    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+    public interface ILoginResult : IResult { }
     public interface IGraphResult : IResult { }
 
-    public class AccessToken
-    {
-        public static AccessToken CurrentAccessToken { get; internal set; }
-        public string UserId { get; internal set; }
-        public string TokenString { get; internal set; }
-    }
 
     class Result : ILoginResult, IGraphResult
     {
         public string RawResult { get; set; }
         public string Error { get; set; }
-        public bool Cancelled { get; set; }
-        public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
-        public AccessToken AccessToken { get; set; }
         public override string ToString() => RawResult ?? "";
     }
 
@@ -60,15 +48,13 @@ namespace Facebook.Unity
                 if (!string.IsNullOrEmpty(UserId))
                 {
                     IsLoggedIn = true;
-                    r.AccessToken = AccessToken.CurrentAccessToken = new AccessToken { UserId = UserId, TokenString = "token-" + UserId };
                     r.RawResult = "{\"user_id\":\"" + UserId + "\"}";
                 }
-                else { r.Cancelled = true; r.RawResult = "{\"cancelled\":true}"; }
+                else { r.RawResult = "{\"cancelled\":true}"; }
                 callback?.Invoke(r);
             });
         }
-        public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) => LogInWithReadPermissions(permissions, callback);
-        public static void LogOut() { IsLoggedIn = false; AccessToken.CurrentAccessToken = null; }
+        public static void LogOut() { IsLoggedIn = false; }
 
         static string[] UserList(string name) => (Environment.GetEnvironmentVariable(name) ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         static string Data(IEnumerable<string> ids) => "{\"data\":[" + string.Join(",", ids.Select(id => "{\"id\":\"" + id + "\"}")) + "]}";

@@ -13,7 +13,6 @@ namespace AnimationOrTween
 /// <summary>A call wired in the scene: a target's method by name (re-pointed into the copy by Instantiate).</summary>
 public class EventDelegate : UnityEngine.Events.UnityEventBase
 {
-    public EventDelegate() { }
     public EventDelegate(MonoBehaviour target, string methodName) { AddPersistentListener(target, methodName); }
     public void Execute() => InvokePersistent(null, false);
     public static void Execute(List<EventDelegate> list)
@@ -21,7 +20,6 @@ public class EventDelegate : UnityEngine.Events.UnityEventBase
         if (list == null) return;
         foreach (var d in list.ToArray()) d?.Execute();
     }
-    protected override void ClearRuntime() { }
     internal static bool CanPress(MonoBehaviour b) =>
         b != null && b.enabled && b.gameObject.activeInHierarchy && (b.collider == null || b.collider.enabled);
 }
@@ -63,8 +61,7 @@ public class UITexture : UIWidget
 
 public class UISpriteAnimation : MonoBehaviour
 {
-    public bool isPlaying { get; private set; }
-    public void Play() => isPlaying = true;
+    public void Play() { }
 }
 
 public class UIButton : MonoBehaviour
@@ -182,7 +179,6 @@ public abstract class UITweener : MonoBehaviour
     int dir = 1;
 
     public AnimationOrTween.Direction direction => dir < 0 ? AnimationOrTween.Direction.Reverse : AnimationOrTween.Direction.Forward;
-    public float tweenFactor => factor;
 
     public void PlayForward() => Play(true);
     public void PlayReverse() => Play(false);

@@ -8,14 +8,12 @@ using UnityEngine;
 
 public class NativeXAndroid
 {
-    public string appId;
-    public NativeXAndroid(string appId, object options) { this.appId = appId; }
+    public NativeXAndroid(string appId, object options) { }
 }
 
 public class NativeXiOS
 {
-    public string appId;
-    public NativeXiOS(string appId, object options) { this.appId = appId; }
+    public NativeXiOS(string appId, object options) { }
 }
 
 public class NativeXCurrencyBalance

@@ -71,7 +71,6 @@ public static class PhotonNetwork
     public static Room room => state == State.Joined ? currentRoom : null;
     public static PhotonPlayer[] playerList => state == State.Joined ? actors.Values.ToArray() : new PhotonPlayer[0];
     public static PhotonPlayer[] otherPlayers => state == State.Joined ? actors.Values.Where(p => !p.IsLocal).ToArray() : new PhotonPlayer[0];
-    public static PhotonPlayer masterClient => state == State.Joined ? FindPlayer(masterId) : null;
     public static bool isMasterClient => state == State.Joined && masterId == localPlayer.ID;
     /// <summary>The result of the last FindFriends.</summary>
     public static List<FriendInfo> Friends { get; internal set; }
@@ -787,7 +786,7 @@ public static class PhotonNetwork
         currentRoom = new Room
         {
             Name = (string)r["name"], maxPlayers = (byte)(int)r["max"], isOpen = (bool)r["open"], isVisible = (bool)r["visible"],
-            cleanupCacheOnLeave = (bool)r["cleanup"], propertiesListedInLobby = r["lobbyKeys"].AsArray().Select(k => (string)k).ToArray(),
+            cleanupCacheOnLeave = (bool)r["cleanup"],
             CustomProperties = (Hashtable)Typed.Decode(r["props"]),
         };
         actors.Clear();

@@ -53,7 +53,6 @@ public class PhotonStream
     }
 
     public bool isWriting => writing;
-    public bool isReading => !writing;
     internal int Count => data.Count;
 
     public void SendNext(object obj)
@@ -102,15 +101,6 @@ public class PhotonView : Photon.MonoBehaviour
         }
     }
 
-    public Component observed
-    {
-        get => ObservedComponents != null && ObservedComponents.Count > 0 ? ObservedComponents[0] : null;
-        set
-        {
-            if (ObservedComponents == null) ObservedComponents = new List<Component>();
-            if (ObservedComponents.Count == 0) ObservedComponents.Add(value); else ObservedComponents[0] = value;
-        }
-    }
 
     public object[] instantiationData
     {
@@ -118,8 +108,6 @@ public class PhotonView : Photon.MonoBehaviour
         set => instantiationDataField = value;
     }
 
-    internal bool isSceneView => viewIdField > 0 && viewIdField < PhotonNetwork.MaxViewIds;
-    public PhotonPlayer owner => PhotonNetwork.FindPlayer(ownerId);
     /// <summary>The owner is in the room (objects of the scene or room have none).</summary>
     internal bool isOwnerActive => ownerId != 0 && PhotonNetwork.room != null && PhotonNetwork.FindPlayer(ownerId) != null;
     /// <summary>This client controls the object: it is the owner, or it is the master client and the owner is not in

@@ -12,8 +12,6 @@ public class RoomInfo
     public string Name { get; internal set; }
     public int PlayerCount => playerCount;
     public byte MaxPlayers => maxPlayers;
-    public bool IsOpen => isOpen;
-    public bool IsVisible => isVisible;
     /// <summary>In the lobby's list: only the properties the room lists for the lobby. In a joined room: all of them.</summary>
     public Hashtable CustomProperties { get; internal set; } = new Hashtable();
 
@@ -23,17 +21,9 @@ public class RoomInfo
 public class Room : RoomInfo
 {
     internal bool cleanupCacheOnLeave = true;
-    internal string[] propertiesListedInLobby = new string[0];
-
-    /// <summary>Closing a room keeps it in the lobby's list, but nobody else can join it.</summary>
-    public new bool IsOpen
-    {
-        get => isOpen;
-        set { if (isOpen == value) return; isOpen = value; PhotonNetwork.SendRoomState(this); }
-    }
 
     /// <summary>A hidden room is not in the lobby's list; it can be joined by name.</summary>
-    public new bool IsVisible
+    public bool IsVisible
     {
         get => isVisible;
         set { if (isVisible == value) return; isVisible = value; PhotonNetwork.SendRoomState(this); }
@@ -96,9 +86,7 @@ public class PhotonPlayer
     /// <summary>The actor number in the current room (-1 for the local player outside a room).</summary>
     public int ID => id;
     public bool IsLocal => isLocalPlayer;
-    public bool isLocal => isLocalPlayer;
     public bool IsMasterClient => PhotonNetwork.room != null && PhotonNetwork.MasterId == id;
-    public bool isMasterClient => IsMasterClient;
 
     /// <summary>Only the local player's name can be set; the relay passes it on to the room and to FindFriends.</summary>
     public string NickName

@@ -26,7 +26,6 @@ namespace SA.Common.Pattern
                 return instance;
             }
         }
-        public static bool HasInstance => instance != null;
     }
 }
 
@@ -34,7 +33,6 @@ public class TWResult
 {
     public TWResult(bool ok) { IsSucceeded = ok; }
     public bool IsSucceeded { get; }
-    public bool IsFailed => !IsSucceeded;
 }
 
 public class TW_APIRequstResult
@@ -47,8 +45,6 @@ public class TW_APIRequstResult
 public class TwitterUserInfo
 {
     public string id = "";
-    public string name = "";
-    public string screen_name = "";
 }
 
 public class AndroidTwitterManager : SA.Common.Pattern.Singleton<AndroidTwitterManager>
@@ -74,7 +70,7 @@ public class AndroidTwitterManager : SA.Common.Pattern.Singleton<AndroidTwitterM
     {
         Engine.Post(() =>
         {
-            if (IsAuthed) userInfo = new TwitterUserInfo { id = UserId, name = Environment.GetEnvironmentVariable("TW_USER_NAME") ?? "" };
+            if (IsAuthed) userInfo = new TwitterUserInfo { id = UserId };
             OnUserDataRequestCompleteAction(new TWResult(IsAuthed));
         });
     }

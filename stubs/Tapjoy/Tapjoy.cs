@@ -10,9 +10,7 @@ namespace TapjoyUnity
 {
     public class TJActionRequest
     {
-        public string requestId, token;
         public void Completed() { }
-        public void Cancelled() { }
     }
 
     public class TJPlacement
@@ -44,7 +42,6 @@ namespace TapjoyUnity
         public static TJPlacement CreatePlacement(string name) => new TJPlacement(name);
         public void RequestContent() => Engine.Post(() => { OnRequestSuccess?.Invoke(this); OnContentReady?.Invoke(this); });
         public bool IsContentReady() => true;
-        public bool IsContentAvailable() => true;
         public void ShowContent() => Engine.Post(() => { OnContentShow?.Invoke(this); OnContentDismiss?.Invoke(this); });
     }
 
@@ -77,9 +74,6 @@ namespace TapjoyUnity
             if (amount > balance) { OnSpendCurrencyResponseFailure?.Invoke("balance too low"); return; }
             balance -= amount; OnSpendCurrencyResponse?.Invoke(Currency, balance);
         });
-        public static void AwardCurrency(int amount) => Engine.Post(() => OnAwardCurrencyResponseFailure?.Invoke("awarding is done by the offer wall"));
-        public static void ShowDefaultEarnedCurrencyAlert() { }
-        public static bool IsConnected => true;
     }
 
     public abstract class TapjoyRuntimeCallbacks : MonoBehaviour
@@ -92,8 +86,7 @@ namespace TapjoyUnity.Internal
 {
     public static class ApiBindingAndroid
     {
-        public static bool Installed { get; private set; }
-        public static void Install() => Installed = true;
+        public static void Install() { }
     }
     public static class UnityDependency
     {

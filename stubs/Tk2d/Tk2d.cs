@@ -47,7 +47,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
         CurrentFrame = 0; Playing = true;
     }
     public void Play() { if (CurrentClip != null) Playing = true; }
-    public void Play(tk2dSpriteAnimationClip clip) { CurrentClip = clip; CurrentFrame = 0; Playing = true; }
     public bool IsPlaying(string name) => Playing && CurrentClip != null && CurrentClip.name == name;
     public void Stop() => Playing = false;
     public void StopAndResetFrame() { Playing = false; CurrentFrame = 0; }

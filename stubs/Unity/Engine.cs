@@ -15,7 +15,7 @@ namespace StubEngine
 {
     public sealed class SceneData
     {
-        public string name; public int buildIndex; public bool loaded = true;
+        public string name; public int buildIndex;
         public readonly List<GameObject> roots = new List<GameObject>();
     }
 
@@ -27,7 +27,7 @@ namespace StubEngine
         internal static SceneData ddol = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<(MonoBehaviour owner, string method, float at, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
+        static readonly List<(MonoBehaviour owner, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
         static readonly List<(Object obj, float at)> timedDestroys = new List<(Object, float)>();
         static readonly List<Object> pendingDestroys = new List<Object>();
         static readonly ConcurrentQueue<Action> mainQueue = new ConcurrentQueue<Action>();
@@ -67,10 +67,8 @@ namespace StubEngine
             if (!registry.TryGetValue(name, out var entry)) throw new ArgumentException("no scene " + name);
             var old = active;
             foreach (var root in old.roots.ToArray()) DestroyNow(root);
-            old.loaded = false;
             if (old.buildIndex >= 0) SceneManager.RaiseUnloaded(new Scene(old));
             active = new SceneData { name = name, buildIndex = entry.index };
-            Time.OnLevelLoaded();
             building++;
             try { entry.build(); }
             finally { building--; }
@@ -260,7 +258,7 @@ namespace StubEngine
         }
 
         // ---------- instantiate ----------
-        internal static Object Instantiate(Object original, Vector3? pos, Quaternion? rot, Transform parent, bool worldStays = true)
+        internal static Object Instantiate(Object original, Vector3? pos, Quaternion? rot)
         {
             if (original is null || original.destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -269,13 +267,7 @@ namespace StubEngine
             GameObject clone = CloneTree(srcGo, map);
             clone.name = srcGo.name + "(Clone)";
             foreach (var kv in map) if (kv.Value is Component k && !(k is Transform)) Remap(k, map);
-            if (parent != null)
-            {
-                RegisterRoot(clone, parent.go.sceneData);
-                clone.transform.SetParent(parent, worldStays && pos == null);
-                if (pos == null && !worldStays) { }
-            }
-            else RegisterRoot(clone);
+            RegisterRoot(clone);
             if (pos != null) clone.transform.position = pos.Value;
             if (rot != null) clone.transform.rotation = rot.Value;
             if (building == 0 && clone.sceneData != null) WakeAll(new[] { clone });
@@ -402,7 +394,7 @@ namespace StubEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, root = routine, methodName = name };
+            var c = new Coroutine { owner = owner, methodName = name };
             c.stack.Push(routine);
             coroutines.Add(c);
             Advance(c);
@@ -464,9 +456,8 @@ namespace StubEngine
         }
 
         // ---------- invoke ----------
-        internal static void AddInvoke(MonoBehaviour b, string method, float time, float repeat) => invokes.Add((b, method, Time.time + time, repeat));
-        internal static void CancelInvoke(MonoBehaviour b, string method) => invokes.RemoveAll(i => i.owner == (object)b && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour b, string method) => invokes.Any(i => i.owner == (object)b && (method == null || i.method == method));
+        internal static void AddInvoke(MonoBehaviour b, string method, float time) => invokes.Add((b, method, Time.time + time));
+        internal static void CancelInvoke(MonoBehaviour b, string method) => invokes.RemoveAll(i => i.owner == (object)b && i.method == method);
         static void RunInvokes()
         {
             foreach (var inv in invokes.ToList())
@@ -474,7 +465,6 @@ namespace StubEngine
                 if (inv.at > Time.time || !invokes.Contains(inv)) continue;
                 invokes.Remove(inv);
                 if (inv.owner.destroyed) continue;
-                if (inv.repeat > 0) invokes.Add((inv.owner, inv.method, inv.at + inv.repeat, inv.repeat));
                 if (inv.owner.go.activeInHierarchy) Call(inv.owner, inv.method);
             }
         }

@@ -1,5 +1,5 @@
-// Stand-in for the engine's (Unity's) UnityEvent: runtime listeners plus persistent calls (target object + method name),
-// which the host uses to wire buttons in the scenes it builds and which Instantiate re-points into the copy.
+// Stand-in for the engine's (Unity's) UnityEvent: persistent calls (target object + method name), which the host uses
+// to wire buttons in the scenes it builds and which Instantiate re-points into the copy.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,10 +7,8 @@ using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     public abstract class UnityEventBase
     {
@@ -20,9 +18,6 @@ namespace UnityEngine.Events
         /// <summary>Adds a call wired in the scene: target's method by name, with an optional fixed argument.</summary>
         public void AddPersistentListener(Object target, string method) => persistent.Add(new Persistent { target = target, method = method });
         public void AddPersistentListener(Object target, string method, object arg) => persistent.Add(new Persistent { target = target, method = method, arg = arg, hasArg = true });
-        public int GetPersistentEventCount() => persistent.Count;
-        public string GetPersistentMethodName(int i) => persistent[i].method;
-        public Object GetPersistentTarget(int i) => persistent[i].target as Object;
 
         protected void InvokePersistent(object dynamicArg, bool hasDynamic)
         {
@@ -44,54 +39,23 @@ namespace UnityEngine.Events
         {
             var copy = (UnityEventBase)MemberwiseClone();
             copy.persistent = persistent.Select(p => new Persistent { target = remap(p.target), method = p.method, arg = p.arg is Object ? remap(p.arg) : p.arg, hasArg = p.hasArg }).ToList();
-            copy.ClearRuntime();
             return copy;
-        }
-        protected abstract void ClearRuntime();
-        protected static void Run(Action a)
-        {
-            try { a(); } catch (Exception ex) { Debug.LogException(ex); }
         }
     }
 
     public class UnityEvent : UnityEventBase
     {
-        List<UnityAction> calls = new List<UnityAction>();
-        public void AddListener(UnityAction a) => calls.Add(a);
-        public void RemoveListener(UnityAction a) => calls.Remove(a);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke()
         {
             InvokePersistent(null, false);
-            foreach (var c in calls.ToList()) Run(() => c());
         }
-        protected override void ClearRuntime() => calls = new List<UnityAction>();
     }
     public class UnityEvent<T0> : UnityEventBase
     {
-        List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> a) => calls.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => calls.Remove(a);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke(T0 v)
         {
             InvokePersistent(v, true);
-            foreach (var c in calls.ToList()) Run(() => c(v));
         }
-        protected override void ClearRuntime() => calls = new List<UnityAction<T0>>();
-    }
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        List<UnityAction<T0, T1>> calls = new List<UnityAction<T0, T1>>();
-        public void AddListener(UnityAction<T0, T1> a) => calls.Add(a);
-        public void RemoveListener(UnityAction<T0, T1> a) => calls.Remove(a);
-        public void RemoveAllListeners() => calls.Clear();
-        public void Invoke(T0 a, T1 b)
-        {
-            InvokePersistent(null, false);
-            foreach (var c in calls.ToList()) Run(() => c(a, b));
-        }
-        protected override void ClearRuntime() => calls = new List<UnityAction<T0, T1>>();
     }
 }
 
@@ -109,12 +73,6 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name ?? "";
         public int buildIndex => data?.buildIndex ?? -1;
         public string path => data == null ? "" : "Assets/Scenes/" + data.name + ".unity";
-        public bool isLoaded => data != null && data.loaded;
-        public bool IsValid() => data != null;
-        public int rootCount => data?.roots.Count ?? 0;
-        public GameObject[] GetRootGameObjects() => data?.roots.ToArray() ?? new GameObject[0];
-        public static bool operator ==(Scene a, Scene b) => a.data == b.data;
-        public static bool operator !=(Scene a, Scene b) => a.data != b.data;
         public override bool Equals(object o) => o is Scene s && s.data == data;
         public override int GetHashCode() => data?.GetHashCode() ?? 0;
     }
@@ -127,13 +85,8 @@ namespace UnityEngine.SceneManagement
         internal static void RaiseUnloaded(Scene s) => sceneUnloaded?.Invoke(s);
         public static Scene GetActiveScene() => new Scene(Engine.ActiveScene);
         public static int sceneCount => 1;
-        public static int sceneCountInBuildSettings => Engine.SceneNames.Count();
         public static Scene GetSceneAt(int i) => new Scene(Engine.ActiveScene);
-        public static Scene GetSceneByName(string n) => Engine.ActiveScene.name == n ? new Scene(Engine.ActiveScene) : default;
         public static void LoadScene(string name) => Engine.RequestLoad(name);
-        public static void LoadScene(string name, LoadSceneMode mode) => Engine.RequestLoad(name);
-        public static void LoadScene(int index) => Engine.RequestLoad(Engine.SceneNameAt(index));
-        public static AsyncOperation LoadSceneAsync(string name) { Engine.RequestLoad(name); return new AsyncOperation(); }
         internal static void ClearEvents() { sceneLoaded = null; sceneUnloaded = null; }
     }
 }

@@ -19,19 +19,12 @@ namespace UnityEngine
         public float gravityScale { get; set; } = 1f;
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public RigidbodyType2D bodyType { get; set; }
         public bool simulated { get; set; } = true;
         public bool fixedAngle { get => (constraints & RigidbodyConstraints2D.FreezeRotation) != 0; set => constraints = value ? constraints | RigidbodyConstraints2D.FreezeRotation : constraints & ~RigidbodyConstraints2D.FreezeRotation; }
-        public bool freezeRotation { get => fixedAngle; set => fixedAngle = value; }
         public RigidbodyConstraints2D constraints { get; set; }
-        public bool IsSleeping() => false;
-        public bool IsAwake() => true;
-        public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        public float rotation { get => transform.eulerAngles.z; set => transform.rotation = Quaternion.Euler(0, 0, value); }
         public void WakeUp() { }
-        public void Sleep() { }
         public void AddForce(Vector2 f) => AddForce(f, ForceMode2D.Force);
         public void AddForce(Vector2 f, ForceMode2D mode)
         {
@@ -39,18 +32,14 @@ namespace UnityEngine
             velocity += mode == ForceMode2D.Impulse ? f / mass : f / mass * Time.fixedDeltaTime;
         }
         public void AddForceAtPosition(Vector2 f, Vector2 p) => AddForce(f);
-        public void AddForceAtPosition(Vector2 f, Vector2 p, ForceMode2D m) => AddForce(f, m);
         public void AddTorque(float t) => AddTorque(t, ForceMode2D.Force);
         public void AddTorque(float t, ForceMode2D mode) { if (bodyType == RigidbodyType2D.Dynamic) angularVelocity += (mode == ForceMode2D.Impulse ? t : t * Time.fixedDeltaTime) / mass * Mathf.Rad2Deg; }
-        public void MovePosition(Vector2 p) => position = p;
-        public void MoveRotation(float a) => rotation = a;
     }
 
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
-        public PhysicsMaterial2D sharedMaterial { get; set; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
         internal virtual Vector2 LocalSize => Vector2.one;
         public Bounds bounds
@@ -63,8 +52,6 @@ namespace UnityEngine
                 return new Bounds(c, new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), 0));
             }
         }
-        public bool IsTouching(Collider2D other) => enabled && other != null && other.enabled && bounds.Intersects(other.bounds);
-        public bool OverlapPoint(Vector2 p) => bounds.Contains(p);
     }
     public class BoxCollider2D : Collider2D
     {
@@ -76,33 +63,24 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         internal override Vector2 LocalSize => new Vector2(radius * 2, radius * 2);
     }
-    public class PolygonCollider2D : BoxCollider2D { }
-    public class EdgeCollider2D : BoxCollider2D { }
-    public class CapsuleCollider2D : BoxCollider2D { }
-    public class PhysicsMaterial2D : Object { public float friction; public float bounciness; }
 
     public struct ContactPoint2D
     {
-        public Vector2 point, normal;
-        public Collider2D collider, otherCollider;
+        public Vector2 normal;
+        public Collider2D collider;
     }
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
-        public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public ContactPoint2D[] contacts { get; internal set; } = new ContactPoint2D[0];
-        public Vector2 relativeVelocity { get; internal set; }
     }
     public struct RaycastHit2D
     {
         public Collider2D collider;
         public Vector2 point, normal;
-        public float distance, fraction;
+        public float distance;
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
         public static implicit operator bool(RaycastHit2D h) => h.collider != null;
     }
 
@@ -111,21 +89,13 @@ namespace UnityEngine
         public static Vector2 gravity { get; set; } = new Vector2(0, -9.81f);
         public static bool queriesHitTriggers { get; set; } = true;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
         static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
-        static readonly HashSet<(Collider2D, Collider2D)> ignoredPairs = new HashSet<(Collider2D, Collider2D)>();
         static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 
         public static void IgnoreLayerCollision(int a, int b) => IgnoreLayerCollision(a, b, true);
         public static void IgnoreLayerCollision(int a, int b, bool ignore)
         {
             if (ignore) { ignoredLayers.Add((a, b)); ignoredLayers.Add((b, a)); } else { ignoredLayers.Remove((a, b)); ignoredLayers.Remove((b, a)); }
-        }
-        public static bool GetIgnoreLayerCollision(int a, int b) => ignoredLayers.Contains((a, b));
-        public static void IgnoreCollision(Collider2D a, Collider2D b) => IgnoreCollision(a, b, true);
-        public static void IgnoreCollision(Collider2D a, Collider2D b, bool ignore)
-        {
-            if (ignore) { ignoredPairs.Add((a, b)); ignoredPairs.Add((b, a)); } else { ignoredPairs.Remove((a, b)); ignoredPairs.Remove((b, a)); }
         }
 
         static List<Collider2D> Colliders() => Engine.AllGameObjects(false).SelectMany(g => g.GetComponents<Collider2D>()).Where(c => c.enabled).ToList();
@@ -159,7 +129,7 @@ namespace UnityEngine
                     Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
                     if (ra == null && rb == null) continue;
                     if (ra != null && ra == rb) continue;
-                    if (ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer)) || ignoredPairs.Contains((a, b))) continue;
+                    if (ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer))) continue;
                     Bounds ba = a.bounds, bb = b.bounds;
                     if (!ba.Intersects(bb)) continue;
                     var key = (a, b);
@@ -177,13 +147,13 @@ namespace UnityEngine
             foreach (var e in events)
             {
                 if (e.msg.StartsWith("OnTrigger")) { Send(e.a, e.msg, e.b); Send(e.b, e.msg, e.a); }
-                else { Send(e.a, e.msg, MakeCollision(e.b, e.a, e.normal)); Send(e.b, e.msg, MakeCollision(e.a, e.b, -e.normal)); }
+                else { Send(e.a, e.msg, MakeCollision(e.b, e.normal)); Send(e.b, e.msg, MakeCollision(e.a, -e.normal)); }
             }
         }
-        static Collision2D MakeCollision(Collider2D other, Collider2D self, Vector2 normal) => new Collision2D
+        static Collision2D MakeCollision(Collider2D other, Vector2 normal) => new Collision2D
         {
-            collider = other, otherCollider = self,
-            contacts = new[] { new ContactPoint2D { collider = other, otherCollider = self, normal = normal, point = other.bounds.center } }
+            collider = other,
+            contacts = new[] { new ContactPoint2D { collider = other, normal = normal } }
         };
         static void Send(Collider2D target, string msg, object arg)
         {
@@ -212,8 +182,6 @@ namespace UnityEngine
             if (into < 0) r.velocity -= n * into;
         }
 
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 dir) => Raycast(origin, dir, float.PositiveInfinity, DefaultRaycastLayers);
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 dir, float distance) => Raycast(origin, dir, distance, DefaultRaycastLayers);
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 dir, float distance, int layerMask) => RaycastAll(origin, dir, distance, layerMask).FirstOrDefault();
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 dir, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -225,7 +193,7 @@ namespace UnityEngine
                 if (c.isTrigger && !queriesHitTriggers) continue;
                 Bounds b = c.bounds;
                 if (SlabHit(origin, dir, b, out float t, out Vector2 n) && t <= distance)
-                    hits.Add(new RaycastHit2D { collider = c, distance = t, point = origin + dir * t, normal = n, fraction = float.IsInfinity(distance) ? 0 : t / distance });
+                    hits.Add(new RaycastHit2D { collider = c, distance = t, point = origin + dir * t, normal = n });
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
@@ -245,10 +213,6 @@ namespace UnityEngine
             }
             t = tmin; return true;
         }
-        public static Collider2D OverlapCircle(Vector2 p, float r) => OverlapCircle(p, r, DefaultRaycastLayers);
-        public static Collider2D OverlapCircle(Vector2 p, float r, int layerMask) =>
-            Colliders().FirstOrDefault(c => (layerMask & (1 << c.gameObject.layer)) != 0 && c.bounds.Intersects(new Bounds(p, new Vector3(2 * r, 2 * r, 0))));
-        public static Collider2D OverlapPoint(Vector2 p) => Colliders().FirstOrDefault(c => c.bounds.Contains(p));
-        internal static void Reset() { touching.Clear(); ignoredLayers.Clear(); ignoredPairs.Clear(); }
+        internal static void Reset() { touching.Clear(); ignoredLayers.Clear(); }
     }
 }

@@ -28,17 +28,6 @@ namespace StubEngine
 
 namespace UnityEngine
 {
-    public class WWWForm
-    {
-        readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-        public Dictionary<string, string> headers { get; } = new Dictionary<string, string> { ["Content-Type"] = "application/x-www-form-urlencoded" };
-        public void AddField(string name, string value) => fields.Add(new KeyValuePair<string, string>(name, value ?? ""));
-        public void AddField(string name, int value) => AddField(name, value.ToString());
-        public void AddBinaryData(string name, byte[] data) => AddField(name, Convert.ToBase64String(data));
-        public void AddBinaryData(string name, byte[] data, string file, string mime) => AddBinaryData(name, data);
-        public byte[] data => new FormUrlEncodedContent(fields).ReadAsByteArrayAsync().Result;
-    }
-
     public class WWW : CustomYieldInstruction, IDisposable
     {
         volatile bool done;
@@ -46,31 +35,19 @@ namespace UnityEngine
         public string text { get; private set; } = "";
         public byte[] bytes { get; private set; } = new byte[0];
         public string error { get; private set; }
-        public bool isDone => done;
-        public float progress => done ? 1f : 0f;
         public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
         public override bool keepWaiting => !done;
 
-        public WWW(string url) : this(url, (byte[])null, null) { }
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        public WWW(string url)
         {
             this.url = url;
-            Task.Run(() => Fetch(postData, headers));
+            Task.Run(() => Fetch());
         }
-        async Task Fetch(byte[] postData, Dictionary<string, string> headers)
+        async Task Fetch()
         {
             try
             {
-                var req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
-                if (postData != null)
-                {
-                    req.Content = new ByteArrayContent(postData);
-                    if (headers != null && headers.TryGetValue("Content-Type", out var ct)) req.Content.Headers.TryAddWithoutValidation("Content-Type", ct);
-                }
-                if (headers != null)
-                    foreach (var h in headers) if (h.Key != "Content-Type") req.Headers.TryAddWithoutValidation(h.Key, h.Value);
+                var req = new HttpRequestMessage(HttpMethod.Get, url);
                 using var resp = await Http.Client.SendAsync(req);
                 bytes = await resp.Content.ReadAsByteArrayAsync();
                 text = Encoding.UTF8.GetString(bytes);
@@ -80,10 +57,8 @@ namespace UnityEngine
             catch (Exception ex) { error = ex.InnerException?.Message ?? ex.Message; }
             finally { done = true; }
         }
-        public Texture2D texture => new Texture2D(4, 4);
         public void LoadImageIntoTexture(Texture2D tex) { }
         public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
         public void Dispose() { }
     }
 }

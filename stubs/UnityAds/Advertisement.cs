@@ -9,18 +9,10 @@ namespace UnityEngine.Advertisements
     public class ShowOptions
     {
         public Action<ShowResult> resultCallback { get; set; }
-        public string gamerSid { get; set; }
     }
     public static class Advertisement
     {
-        public static bool isInitialized => true;
-        public static bool isShowing { get; private set; }
-        public static void Initialize(string gameId) { }
-        public static void Initialize(string gameId, bool testMode) { }
         public static bool IsReady() => true;
-        public static bool IsReady(string placementId) => true;
-        public static void Show() => Show(null, null);
-        public static void Show(string placementId) => Show(placementId, null);
         public static void Show(string placementId, ShowOptions options)
         {
             Debug.Log("[Ads] blank ad shown for " + (placementId ?? "default"));

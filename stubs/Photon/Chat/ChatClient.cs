@@ -20,9 +20,6 @@ namespace ExitGames.Client.Photon.Chat
         /// <summary>Online, but friends see Offline.</summary>
         public const int Invisible = 1;
         public const int Online = 2;
-        public const int Away = 3;
-        public const int DND = 4;
-        public const int LFG = 5;
         public const int Playing = 6;
     }
 
@@ -229,9 +226,6 @@ namespace ExitGames.Client.Photon.Chat
         /// <summary>Those who have this user as a friend get OnStatusUpdate (Invisible looks like Offline to them).</summary>
         public bool SetOnlineStatus(int status) =>
             Send("SetOnlineStatus", new JsonObject { ["op"] = "status", ["status"] = status, ["hasMsg"] = false });
-
-        public bool SetOnlineStatus(int status, object message) =>
-            Encoded("SetOnlineStatus", message, msg => new JsonObject { ["op"] = "status", ["status"] = status, ["hasMsg"] = true, ["msg"] = msg });
 
         /// <summary>Status updates of these users come from now on; those online answer with OnStatusUpdate at once.</summary>
         public bool AddFriends(string[] friends) =>

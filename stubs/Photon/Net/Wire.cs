@@ -33,8 +33,6 @@ namespace StubPhoton.Net
             stream.Flush();
         }
 
-        public static void Write(Stream stream, JsonObject message) => Write(stream, Encode(message));
-
         /// <summary>Reads one message; null when the other side closed the connection.</summary>
         public static JsonObject Read(Stream stream)
         {
