@@ -134,6 +134,7 @@ namespace Host
             else if (t.GetComponent<tk2dUIItem>() != null) line += " [button]";
             var img = t.GetComponent<Image>();
             if (img != null && img.sprite != null && img.sprite.name != t.name) line += " <" + img.sprite.name + ">";
+            if (t.GetComponent<tk2dSpriteAnimator>() is tk2dSpriteAnimator anim && anim.Library != null) line += " <" + anim.Library.name + ": " + anim.CurrentClip?.name + ">";
             sb.AppendLine(line);
             foreach (Transform c in t) Describe(c, depth + 1, sb);
         }
