@@ -262,7 +262,7 @@ public class DeadlyObstacle : MonoBehaviour
             case (NightType.Single):
                 {
                     obstacle.Obstacle = ObstacleType.NightSpikeFloor;
-                    obstacle.Death = obstacle.Death == DeathType.KillFloor ? DeathType.KillNightFloor : DeathType.KillNightCeiling;
+                    obstacle.Death = _deathType == DeathType.KillFloor ? DeathType.KillNightFloor : DeathType.KillNightCeiling;
                     _sprite.SetSprite("Night/Spike/01");
                 }
                 break;
