@@ -23,6 +23,9 @@ namespace Host
                 .Select(l => l.Split(',')).Select(c => (c[0].Trim(), c[1].Trim())).ToList();
         }
 
+        /// <summary>A character's look on a level skin; the Classic look keeps the character's own name.</summary>
+        public static string SkinLibrary(Enums.PlayerSkinType skin, Enums.LevelSkinType level) => level == Enums.LevelSkinType.Classic ? skin.ToString() : skin + "" + level;
+
         public static void Register()
         {
             foreach (var s in Sounds) Resources.Register("Sounds/" + s, AudioClip.Create(s));
@@ -30,11 +33,12 @@ namespace Host
             for (int i = 1; i <= Emblems; i++) Resources.Register("UI/Emblems/" + i, Sprite.Blank(i.ToString()));
             Resources.Register("UI/TrollItems/TELE", Sprite.Blank("TELE"));
             foreach (Enums.PlayerSkinType skin in Enum.GetValues(typeof(Enums.PlayerSkinType)))
+            foreach (var level in RunnerAssets.Skins)
             {
-                var library = new GameObject(skin.ToString());
+                var library = new GameObject(SkinLibrary(skin, level));
                 var clips = new[] { "Idle", "Run", "Jump", "Fall", "Die" };
                 library.AddComponent<tk2dSpriteAnimation>().clips = Array.ConvertAll(clips, c => new tk2dSpriteAnimationClip { name = c });
-                Resources.Register("AnimationLibraries/" + skin, library);
+                Resources.Register("AnimationLibraries/" + library.name, library);
             }
             foreach (var (type, name) in Catalogue())
             {

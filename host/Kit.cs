@@ -1,5 +1,6 @@
 // Helpers the host's scenes are built with: plain objects, uGUI pieces and persistent button calls, blank art.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -115,7 +116,7 @@ namespace Host
                 psd._playerSkins.Add(new PlayerSkin
                 {
                     Description = type.ToString(), Type = type,
-                    Levels = new System.Collections.Generic.List<LevelLibrary> { new LevelLibrary { Level = Enums.LevelSkinType.Classic, AnimationLibrary = type.ToString() } }
+                    Levels = RunnerAssets.Skins.Select(level => new LevelLibrary { Level = level, AnimationLibrary = Assets.SkinLibrary(type, level) }).ToList()
                 });
             return psd;
         }

@@ -86,7 +86,7 @@ namespace Game.Tests
         [Fact]
         public void TheShopSellsASkinForGemsAndTheRunnerWearsIt()
         {
-            using var p = new RunnerPlay(runsPlayed: 1);
+            using var p = new RunnerPlay(runsPlayed: 1, before: () => PlayerPrefs.SetString("CurrentLevelSkin", "Jungle"));
             p.Face.GemScore = 600;
             Click(p, "Shop/Skins");
             Assert.True(p.Run.Find("SkinsTab/1Classic/Toggle").GetComponent<UIToggle>().value, "the skin worn is checked");
@@ -106,7 +106,7 @@ namespace Game.Tests
             Assert.False(Shown(p, "Buy(Clone)"));
             Click(p, "SkinsTab/1Elsa/Toggle");
             Assert.Equal(Enums.PlayerSkinType.Elsa, UnlockManager.Instance.CurrentPlayerSkin);
-            Assert.Equal("Elsa", SkinShown(p));
+            Assert.Equal("ElsaJungle", SkinShown(p));
             Assert.True(Shown(p, "EquipEffect(Clone)"), "the equip effect plays");
             Click(p, "Shop/CloseCollider");
             Assert.False(Shown(p, "Shop/SkinsTab"));
