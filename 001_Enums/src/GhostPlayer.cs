@@ -84,6 +84,8 @@ public class GhostPlayer : Player
     {
         EventManager.OnStartGame += AddEventsToBeCalledAfterStart;
         EventManager.OnStartGame += OnPlayerStartGame;
+        EventManager.OnStartJumpTutorial += AddEventsToBeCalledAfterStart;
+        EventManager.OnStartJumpTutorial += OnPlayerStartGame;
         OnEquipPowerUp += EquipPowerUp;
 
         //more transparency!
@@ -104,6 +106,8 @@ public class GhostPlayer : Player
     {
         EventManager.OnStartGame -= AddEventsToBeCalledAfterStart;
         EventManager.OnStartGame -= OnPlayerStartGame;
+        EventManager.OnStartJumpTutorial -= AddEventsToBeCalledAfterStart;
+        EventManager.OnStartJumpTutorial -= OnPlayerStartGame;
         OnEquipPowerUp -= EquipPowerUp;
     }
 

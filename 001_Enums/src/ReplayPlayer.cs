@@ -45,11 +45,13 @@ public class ReplayPlayer : MonoBehaviour
 	private void OnEnable()
 	{
 		EventManager.OnStartGame += BeginRun;
+		EventManager.OnStartJumpTutorial += BeginRun;
 	}
 
 	private void OnDisable()
 	{
 		EventManager.OnStartGame -= BeginRun;
+		EventManager.OnStartJumpTutorial -= BeginRun;
 	}
 
 	/// <summary>Sets up the challenge to race: its ghost takes its place beside the player.</summary>
