@@ -50,6 +50,7 @@ namespace Host
             if (b != null)
             {
                 if (!b.interactable) return go.transform.Path() + " is not interactable";
+                if (CoveredBy(go.transform) is Transform cover) return go.transform.Path() + " is under " + cover.Path();
                 b.Press();
                 return "clicked " + go.transform.Path();
             }
@@ -65,6 +66,22 @@ namespace Host
             if (Engine.SendMessageTo(go, "OnMouseDown", null, false) | Engine.SendMessageTo(go, "OnClick", null, false))
                 return "clicked " + go.transform.Path();
             return "nothing to click at " + path;
+        }
+
+        /// <summary>
+        /// The engine's tap goes to the top-most graphic under the finger: an active image drawn later than the
+        /// button (a later sibling of the button or of one of its parents) and stretched over that parent covers it.
+        /// </summary>
+        static Transform CoveredBy(Transform t)
+        {
+            for (; t.parent != null; t = t.parent)
+            {
+                var later = t.parent.Cast<Transform>().SkipWhile(c => c != t).Skip(1);
+                var cover = later.OfType<RectTransform>().FirstOrDefault(c => c.gameObject.activeInHierarchy && c.GetComponent<Image>() != null
+                    && c.anchorMin == Vector2.zero && c.anchorMax == Vector2.one);
+                if (cover != null) return cover;
+            }
+            return null;
         }
 
         /// <summary>

@@ -360,8 +360,16 @@ namespace Host.Scenes
             var row = ListOf(panel, name);
             Texts(row, "Description", "Progress", "Quantity", "ID");
             Button("Coin", row, "CLAIM").On(lm, "ClaimReward", row);
-            Image("CompleteMask", row, false);
+            Cover(Image("CompleteMask", row, false));
             return row;
+        }
+
+        /// <summary>Lays a graphic over its whole parent (anchors stretched), so a tap on the parent stops at it.</summary>
+        static void Cover(Image mask)
+        {
+            var rect = (RectTransform)mask.transform;
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
         }
 
         /// <summary>A fixed social mission row: its action button, the Gem claim button (no Coin shown) and the texts.</summary>
@@ -373,7 +381,7 @@ namespace Host.Scenes
             if (method != null) act.On(lm, method);
             Image("Coin", row, false);
             Button("Gem", row, "CLAIM").On(lm, "ClaimReward", row).interactable = false;
-            Image("CompleteMask", row, false);
+            Cover(Image("CompleteMask", row, false));
             return act.gameObject;
         }
 

@@ -257,6 +257,12 @@ namespace Game.Tests
             Assert.Equal((2000 + first.reward).ToString(), run.TextAt("Canvas/TopBarPanel/Coin"));
             Assert.True(run.RunUntil(() => (string)Bundle(run)[1].First(t => (int)t["_id"] == first.id)["_claimCheck"] == "YES"), "the claim is saved");
             Assert.Equal(2000 + first.reward, (int)Saved(run)["_gold"]);
+            // Back in the lobby the claimed row's mask lies over its CLAIM button.
+            run.Do("click Canvas/TopBarPanel/HomeBTN");
+            BackToTheLobby(run);
+            run.Do("click Canvas/TopBarPanel/MissionBTN");
+            Assert.Contains("is under", run.Do("click " + daily + "/DailyMissionPrefab(Clone)/Coin"));
+            Assert.Equal((2000 + first.reward).ToString(), run.TextAt("Canvas/TopBarPanel/Coin"));
 
             // An unfinished mission cannot be claimed.
             const string weekly = Missions + "/WeeklyTaskPanel/ListContainer/Content";
