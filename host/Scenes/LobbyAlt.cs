@@ -460,13 +460,23 @@ namespace Host.Scenes
             return go;
         }
 
-        /// <summary>An information notification: its CloseBTN removes it and hides the notification panel.</summary>
+        /// <summary>An information notification: its CloseBTN removes it and lowers the lobby's count of notifications;
+        /// the panel hides with the last one, as the lobby's own handlers do.</summary>
         static GameObject Closable(GameObject note)
         {
             var destroyer = note.AddComponent<UIDestroyPopup>();
             RunnerAssets.Set(destroyer, "_popup", note);
-            Button("CloseBTN", note, "OK").On(destroyer, "ClickDestroyEvent").On(notes, "SetActive", false);
+            Button("CloseBTN", note, "OK").On(destroyer, "ClickDestroyEvent").On(note.AddComponent<NoticeClose>(), "Close");
             return note;
+        }
+
+        /// <summary>The scene's close of an information notification.</summary>
+        class NoticeClose : MonoBehaviour
+        {
+            public void Close()
+            {
+                if (--lm.notificationCount == 0) notes.SetActive(false);
+            }
         }
 
         /// <summary>A message box with its texts and an OK button that hides it.</summary>

@@ -394,6 +394,16 @@ namespace Game.Tests
             Assert.Equal("GRATZ!\nYOU JUST GOT 5 GEMS", run.TextAt(Notes + "/SpinMessagePrefab(Clone)/Text"));
             Assert.Equal("1005", run.TextAt("Canvas/TopBarPanel/Gem"));
             Assert.True(run.RunUntil(() => (int)Saved(run)["_gem"] == 1005), "the gems are saved");
+
+            // A second video's notice waits beside the first: closing one leaves the other shown.
+            run.Do("click " + Missions + "/EarnGemTaskPanel/WatchAdsBTN");
+            Assert.True(run.RunUntil(() => run.TextAt("Canvas/TopBarPanel/Gem") == "1010"), "the second video pays");
+            run.Do("click " + Notes + "/SpinMessagePrefab(Clone)/CloseBTN");
+            run.Frames(2);
+            Assert.True(Shown(run, Notes + "/SpinMessagePrefab(Clone)/CloseBTN"), "the second notice is still shown");
+            run.Do("click " + Notes + "/SpinMessagePrefab(Clone)/CloseBTN");
+            run.Frames(2);
+            Assert.False(Shown(run, Notes), "the panel hides with the last notice");
         }
 
         /// <summary>Back in the lobby after another scene (the tutorial, quitted at once), as after any match.</summary>
