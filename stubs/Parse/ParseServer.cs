@@ -1,6 +1,6 @@
 // Stand-in for the Parse server (a game server), in-process: objects by class with objectIds, createdAt/updatedAt and
-// ACLs; users with hashed passwords, sessions and Facebook links; equality queries; the cloud functions (CloudCode.cs);
-// the request limit (error 155). Kept in memory, or in the JSON file named by the setting PARSE_STORE.
+// ACLs; users with hashed passwords, sessions (rows of _Session) and Facebook links; equality queries; the cloud functions
+// (CloudCode.cs); the request limit (error 155). Kept in memory, or in the JSON file named by the setting PARSE_STORE.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,10 +19,9 @@ namespace StubParse
     {
         const int DefaultLimit = 100, MaxLimit = 1000;
         /// <summary>Classes only the server writes (cloud code, or the store file): clients may read them, not save them.</summary>
-        static readonly HashSet<string> serverWritten = new HashSet<string> { "Currency", "Inventory", "_Product", "GameItem", "Leaderboard", "Challenge" };
+        static readonly HashSet<string> serverWritten = new HashSet<string> { "Currency", "Inventory", "_Product", "GameItem", "Leaderboard", "Challenge", "_Session" };
         static readonly HashSet<string> hiddenKeys = new HashSet<string> { "_hashed_password", "authData" };
         static readonly object gate = new object();
-        static readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
         static readonly Queue<double> recent = new Queue<double>();
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static Dictionary<string, List<Row>> classes;
@@ -41,7 +40,7 @@ namespace StubParse
         {
             lock (gate)
             {
-                sessions.Clear(); recent.Clear(); RejectedRequests = 0;
+                recent.Clear(); RejectedRequests = 0;
                 Load(file);
             }
         }
@@ -127,7 +126,6 @@ namespace StubParse
                 if (string.IsNullOrEmpty(password)) throw new ParseException(Code.PasswordMissing, "Cannot sign up user with an empty password.");
                 if (Table("_User").Any(u => (string)u["username"] == username)) throw new ParseException(Code.UsernameTaken, "Account already exists for this username.");
                 var user = NewUser(new Row { { "username", username }, { "email", email }, { "_hashed_password", Hash(password) } });
-                Persist();
                 return StartSession(user);
             }
         }
@@ -154,14 +152,18 @@ namespace StubParse
                     ?? NewUser(new Row { { "username", NewId(25).ToLowerInvariant() } });
                 user["authData"] = new Row { { "facebook", new Row { { "id", facebookId }, { "access_token", accessToken }, { "expiration_date", Codec.FormatDate(expiration) } } } };
                 Touch(user);
-                Persist();
                 return StartSession(user);
             }
         }
 
         internal static void LogOut(string sessionToken)
         {
-            lock (gate) sessions.Remove(sessionToken);
+            lock (gate)
+            {
+                EnsureLoaded();
+                Table("_Session").RemoveAll(s => (string)s["sessionToken"] == sessionToken);
+                Persist();
+            }
         }
 
         internal static object CallFunction(string session, string name, Row parameters)
@@ -241,7 +243,8 @@ namespace StubParse
         static Row StartSession(Row user)
         {
             string token = "r:" + NewId(32);
-            sessions[token] = (string)user["objectId"];
+            Add("_Session", new Row { { "sessionToken", token }, { "user", Ptr("_User", user) } }, new Row());
+            Persist();
             var json = ToClient("_User", user);
             json["sessionToken"] = token;
             return json;
@@ -250,7 +253,8 @@ namespace StubParse
         static Row SessionUser(string token)
         {
             if (token == null) return null;
-            if (sessions.TryGetValue(token, out var id) && Table("_User").FirstOrDefault(u => (string)u["objectId"] == id) is Row user) return user;
+            if (Table("_Session").FirstOrDefault(s => (string)s["sessionToken"] == token) is Row session
+                && Table("_User").FirstOrDefault(u => Matches(Ptr("_User", u), session["user"])) is Row user) return user;
             throw new ParseException(Code.InvalidSessionToken, "Invalid session token");
         }
 
@@ -335,7 +339,7 @@ namespace StubParse
             File.Move(tmp, storeFile, true);
         }
 
-        static object FromJson(JsonElement e)
+        internal static object FromJson(JsonElement e)
         {
             switch (e.ValueKind)
             {

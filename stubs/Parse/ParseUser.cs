@@ -1,7 +1,9 @@
 // Stand-in for the Parse SDK's users: ParseUser (sign up, log in, log out, the current user) and ParseFacebookUtils
-// (log in with a Facebook user id). The users and their sessions live in the in-process store StubParse.ParseServer.
+// (log in with a Facebook user id). The users and their sessions live in the in-process store StubParse.ParseServer;
+// the current user (its fields and session token) is kept on the device, in PlayerPrefs, as the SDK keeps it.
 using System;
 using System.Collections.Generic;
+using System.Text.Json;
 using System.Threading.Tasks;
 using StubParse;
 
@@ -10,7 +12,10 @@ namespace Parse
     [ParseClassName("_User")]
     public class ParseUser : ParseObject
     {
-        static volatile ParseUser current;
+        const string SavedKey = "ParseCurrentUser";
+        static readonly object currentGate = new object();
+        static ParseUser current;
+        static string currentSaved = "";
         internal string sessionToken;
         string password;
 
@@ -18,9 +23,24 @@ namespace Parse
         public string Email { get => GetProperty<string>("email"); set => SetProperty(value, "email"); }
         public string Password { set => password = value; }
 
-        /// <summary>The user of this device's session; null when logged out.</summary>
-        public static ParseUser CurrentUser => current;
-        internal static string CurrentSessionToken => current?.sessionToken;
+        /// <summary>The user of this device's session; null when logged out. Read from the device's storage when it
+        /// changed there (a new start of the app, another device's prefs).</summary>
+        public static ParseUser CurrentUser
+        {
+            get
+            {
+                lock (currentGate)
+                {
+                    string saved = UnityEngine.PlayerPrefs.GetString(SavedKey);
+                    if (saved == currentSaved) return current;
+                    current = saved.Length == 0 ? null : new ParseUser();
+                    current?.Merge((IDictionary<string, object>)ParseServer.FromJson(JsonDocument.Parse(saved).RootElement));
+                    currentSaved = saved;
+                    return current;
+                }
+            }
+        }
+        internal static string CurrentSessionToken => CurrentUser?.sessionToken;
 
         /// <summary>Creates the account (the username must be free) and makes it the current user.</summary>
         public Task SignUpAsync()
@@ -28,9 +48,10 @@ namespace Parse
             string name = Username, email = Email, pass = password;
             return Task.Run(() =>
             {
-                Merge(ParseServer.SignUp(name, pass, email));
+                var json = ParseServer.SignUp(name, pass, email);
+                Merge(json);
                 password = null;
-                current = this;
+                SetCurrent(this, json);
             });
         }
 
@@ -40,17 +61,29 @@ namespace Parse
         /// <summary>Ends the session on the server and forgets the current user.</summary>
         public static void LogOut()
         {
-            var user = current;
-            current = null;
-            if (user?.sessionToken != null) ParseServer.LogOut(user.sessionToken);
+            var user = CurrentUser;
+            if (user == null) return;
+            SetCurrent(null, null);
+            if (user.sessionToken != null) ParseServer.LogOut(user.sessionToken);
         }
 
         internal static ParseUser Become(IDictionary<string, object> json)
         {
             var user = new ParseUser();
             user.Merge(json);
-            current = user;
+            SetCurrent(user, json);
             return user;
+        }
+
+        /// <summary>Makes the user current and keeps it (its JSON form with the session token) on the device.</summary>
+        static void SetCurrent(ParseUser user, IDictionary<string, object> json)
+        {
+            lock (currentGate)
+            {
+                currentSaved = json == null ? "" : JsonSerializer.Serialize(json);
+                UnityEngine.PlayerPrefs.SetString(SavedKey, currentSaved);
+                current = user;
+            }
         }
     }
 

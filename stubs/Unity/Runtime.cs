@@ -56,13 +56,15 @@ namespace UnityEngine
         public static void LogException(Exception ex) => Write("Exception: ", ex.GetType().Name + ": " + ex.Message + "\n" + ex.StackTrace);
     }
 
-    /// <summary>Key-value store kept in a JSON file, like the device's (setting GAME_PREFS, default ./playerprefs.json).</summary>
+    /// <summary>Key-value store kept in a JSON file, like the device's (setting GAME_PREFS, default ./playerprefs.json).
+    /// Safe from any thread: the Parse SDK keeps its current user here from its tasks.</summary>
     public static class PlayerPrefs
     {
+        static readonly object gate = new object();
         static Dictionary<string, object> data;
         static string file;
         /// <summary>Points the store at another file (the host and tests use it); null reads the setting again.</summary>
-        public static void UseFile(string path) { file = path; data = null; }
+        public static void UseFile(string path) { lock (gate) { file = path; data = null; } }
         static string FilePath => file ?? (file = Environment.GetEnvironmentVariable("GAME_PREFS") is string s && s.Length > 0 ? s : Path.GetFullPath("playerprefs.json"));
         static Dictionary<string, object> Data
         {
@@ -79,18 +81,21 @@ namespace UnityEngine
         }
         public static void Save()
         {
-            string dir = Path.GetDirectoryName(FilePath);
-            if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-            File.WriteAllText(FilePath, System.Text.Json.JsonSerializer.Serialize(Data, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+            lock (gate)
+            {
+                string dir = Path.GetDirectoryName(FilePath);
+                if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
+                File.WriteAllText(FilePath, System.Text.Json.JsonSerializer.Serialize(Data, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+            }
         }
         public static string GetString(string key) => GetString(key, "");
-        public static string GetString(string key, string def) => Data.TryGetValue(key, out var v) && v is string s ? s : def;
+        public static string GetString(string key, string def) { lock (gate) return Data.TryGetValue(key, out var v) && v is string s ? s : def; }
         public static int GetInt(string key) => GetInt(key, 0);
-        public static int GetInt(string key, int def) => Data.TryGetValue(key, out var v) && v is int i ? i : def;
-        public static void SetString(string key, string value) { Data[key] = value ?? ""; Save(); }
-        public static void SetInt(string key, int value) { Data[key] = value; Save(); }
-        public static bool HasKey(string key) => Data.ContainsKey(key);
-        public static void DeleteAll() { Data.Clear(); Save(); }
+        public static int GetInt(string key, int def) { lock (gate) return Data.TryGetValue(key, out var v) && v is int i ? i : def; }
+        public static void SetString(string key, string value) { lock (gate) { Data[key] = value ?? ""; Save(); } }
+        public static void SetInt(string key, int value) { lock (gate) { Data[key] = value; Save(); } }
+        public static bool HasKey(string key) { lock (gate) return Data.ContainsKey(key); }
+        public static void DeleteAll() { lock (gate) { Data.Clear(); Save(); } }
     }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }

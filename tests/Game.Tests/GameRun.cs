@@ -113,6 +113,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            Parse.ParseUser.LogOut();
             Engine.Quit();
             PhotonNetwork.Disconnect();
             Engine.Reset();

@@ -603,6 +603,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALoggedInPlayerIsStillLoggedInAtTheNextStart()
+        {
+            string store = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "parse-" + Guid.NewGuid().ToString("N") + ".json");
+            ParseServer.Reset(store);
+            using (var p = new RunnerPlay(runsPlayed: 1))
+            {
+                LogIn(p);
+                string user = ParseUser.CurrentUser.ObjectId;
+                ParseServer.Reset(store);
+                p.Run.Device("device-1");
+                p.Run.Load(Runner.BootScene);
+                Assert.True(p.Run.RunUntil(() => p.Run.Scene(Runner.GameScene) && Interface.Instance != null), "the game starts again");
+                p.Run.Frames(2);
+                Assert.Equal(user, ParseUser.CurrentUser?.ObjectId);
+                Assert.NotNull(new ParseQuery<ParseUser>().WhereEqualTo("objectId", user).FirstAsync().Result);
+                Click(p, "ChallengeMenu/Leaderboard");
+                Assert.True(Shown(p, "LeaderboardTab/SearchGUI") && !Shown(p, "LeaderboardTab/LoginGUI"), "the tab offers the search");
+            }
+            System.IO.File.Delete(store);
+        }
+
+        [Fact]
         public void AReturningPlayerTakesTheServersDataOnLoginAndKeepsTheDevicesGemsAndPowerUps()
         {
             string user = ParseServer.Insert("_User", new Dictionary<string, object> { { "username", "ann" }, { "authData", new Dictionary<string, object> { { "facebook", new Dictionary<string, object> { { "id", "fb-1" } } } } } });
