@@ -55,19 +55,16 @@ public class CachedDataManager : MonoBehaviour
 		SavePlayerData();
 	}
 
-	/// <summary>
-	/// Takes the server's player data and top challenges in place of the device's; the device keeps its own gems
-	/// (the server's copy holds only what the last sync sent).
-	/// </summary>
+	/// <summary>Takes the server's player data and top challenges in place of the device's.</summary>
 	public void UpdateFromServer(PlayerData playerData, List<GoatBatchedRequestManager.LeaderboardAndChallengeData> leaderboards)
 	{
 		if (playerData != null && !string.IsNullOrEmpty(playerData.Data))
 		{
-			int gems = LocalPlayerData.Currency;
 			LocalPlayerData = LitJson.JsonMapper.ToObject<GoatPlayerData>(playerData.Data);
-			LocalPlayerData.Currency = gems;
 			if (LocalPlayerData.Unlocks == null) LocalPlayerData.Unlocks = new Dictionary<string, int>();
 			SavePlayerData();
+			// The wallet shown is the server's now.
+			if (Interface.Instance != null) Interface.Instance.GemScore = LocalPlayerData.Currency;
 		}
 		if (leaderboards != null)
 		{

@@ -4,8 +4,7 @@ using ValraNix;
 
 /// <summary>
 /// Persistent singleton that keeps the device's player data and the server's in step: SyncData sends the
-/// device's data and the runs waiting to be posted; FetchData takes the server's data in place of the device's,
-/// all but the device's gems.
+/// device's data and the runs waiting to be posted; FetchData takes the server's data in place of the device's.
 /// </summary>
 public class LocalDataManager : MonoBehaviour
 {
@@ -41,8 +40,8 @@ public class LocalDataManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Takes the server's player data (not its gems) and top challenges; with updateUnlocks the unlocks follow the
-	/// server's. The login that asked for it is then done.
+	/// Takes the server's player data and top challenges; with updateUnlocks the unlocks follow the server's. The
+	/// login that asked for it is then done.
 	/// </summary>
 	public void FetchData(bool updateUnlocks)
 	{

@@ -86,10 +86,11 @@ public class UnlockManager : MonoBehaviour {
     /// Syncs unlock data from server locally
     /// </summary>
     public void UpdateUnlocksFromServer() {
-        // Local unlocks are wiped first so the server list decides what is unlocked; power-up
-        // amounts never reach that list (only unlocked items are saved to it), so they are kept.
+        // Local state is wiped first so the server list decides what is unlocked and how many of
+        // each item are owned.
         foreach (Unlockable unlock in _unlocks) {
             unlock.Unlocked = false;
+            unlock.Amount = 0;
         }
 
         foreach (KeyValuePair<string, int> kvp in CachedDataManager.Instance.LocalPlayerData.Unlocks) {

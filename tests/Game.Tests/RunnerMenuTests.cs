@@ -625,24 +625,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AReturningPlayerTakesTheServersDataOnLoginAndKeepsTheDevicesGemsAndPowerUps()
+        public void AReturningPlayerTakesTheServersDataOnLogin()
         {
             string user = ParseServer.Insert("_User", new Dictionary<string, object> { { "username", "ann" }, { "authData", new Dictionary<string, object> { { "facebook", new Dictionary<string, object> { { "id", "fb-1" } } } } } });
             ParseServer.Insert("PlayerData", new Dictionary<string, object> { { "User", ParseServer.Pointer("_User", user) }, { "GameId", 2 },
-                { "Data", "{\"Currency\":83,\"Unlocks\":{\"PlayerSkin_Classic\":0,\"LevelSkin_Classic\":0,\"PlayerSkin_Elsa\":0},\"HighScore\":12}" } });
+                { "Data", "{\"Currency\":777,\"Unlocks\":{\"PlayerSkin_Classic\":0,\"LevelSkin_Classic\":0,\"PlayerSkin_Elsa\":0,\"Powerup_Bear\":3},\"HighScore\":12}" } });
             using var p = new RunnerPlay(runsPlayed: 1);
             var face = p.Face;
-            face.GemScore = 88;
-            Unlock("Powerup_Bear").Amount = 3;
             Environment.SetEnvironmentVariable("FB_USER_ID", "fb-1");
             Click(p, "ChallengeMenu/Leaderboard");
             Click(p, "LoginGUI/Login");
-            Assert.True(p.Run.RunUntil(() => Unlock("PlayerSkin_Elsa").Unlocked && !ObmeLorLoginManager.Instance.LoggingIn), "the server's data comes");
+            Assert.True(p.Run.RunUntil(() => p.Face.GemScore == 777 && !ObmeLorLoginManager.Instance.LoggingIn), "the server's data comes");
             Assert.Equal(user, ParseUser.CurrentUser.ObjectId);
+            Assert.True(Unlock("PlayerSkin_Elsa").Unlocked);
             Assert.Equal(3, Unlock("Powerup_Bear").Amount);
             Assert.Equal(12, CachedDataManager.Instance.LocalPlayerData.HighScore);
-            Assert.Equal(88, p.Face.GemScore);
-            Assert.Equal("88", Label(p, "HUD/Gems"));
+            Assert.Equal("777", Label(p, "HUD/Gems"));
             Click(p, "ChallengeMenu/Leaderboard");
             Click(p, "ChallengeMenu/Leaderboard");
             Assert.True(Shown(p, "LeaderboardTab/SearchGUI") && !Shown(p, "LeaderboardTab/LoginGUI"), "the tab offers the search now");
