@@ -41,7 +41,7 @@ public class LocalDataManager : MonoBehaviour
 
 	/// <summary>
 	/// Takes the server's player data and top challenges; with updateUnlocks the unlocks follow the server's. The
-	/// login that asked for it is then done.
+	/// login that asked for it is then done, and its level loads again.
 	/// </summary>
 	public void FetchData(bool updateUnlocks)
 	{
@@ -60,8 +60,11 @@ public class LocalDataManager : MonoBehaviour
 			});
 	}
 
+	/// <summary>Ends the login as a new user's ends: the level loads again (unless the run is over), so every screen
+	/// shows the logged-in state and the fetched data.</summary>
 	private void Done()
 	{
+		if (Interface.Instance != null && Interface.Instance.CurrentGameState != Enums.GameState.Dead) Application.LoadLevel(Application.loadedLevel);
 		if (ObmeLorLoginManager.Instance != null) ObmeLorLoginManager.Instance.LoggingIn = false;
 	}
 }

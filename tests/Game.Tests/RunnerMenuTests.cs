@@ -631,20 +631,15 @@ namespace Game.Tests
             ParseServer.Insert("PlayerData", new Dictionary<string, object> { { "User", ParseServer.Pointer("_User", user) }, { "GameId", 2 },
                 { "Data", "{\"Currency\":777,\"Unlocks\":{\"PlayerSkin_Classic\":0,\"LevelSkin_Classic\":0,\"PlayerSkin_Elsa\":0,\"Powerup_Bear\":3},\"HighScore\":12}" } });
             using var p = new RunnerPlay(runsPlayed: 1);
-            var face = p.Face;
-            Environment.SetEnvironmentVariable("FB_USER_ID", "fb-1");
-            Click(p, "ChallengeMenu/Leaderboard");
-            Click(p, "LoginGUI/Login");
-            Assert.True(p.Run.RunUntil(() => p.Face.GemScore == 777 && !ObmeLorLoginManager.Instance.LoggingIn), "the server's data comes");
+            LogIn(p);
             Assert.Equal(user, ParseUser.CurrentUser.ObjectId);
+            Assert.Equal(777, p.Face.GemScore);
             Assert.True(Unlock("PlayerSkin_Elsa").Unlocked);
             Assert.Equal(3, Unlock("Powerup_Bear").Amount);
             Assert.Equal(12, CachedDataManager.Instance.LocalPlayerData.HighScore);
             Assert.Equal("777", Label(p, "HUD/Gems"));
             Click(p, "ChallengeMenu/Leaderboard");
-            Click(p, "ChallengeMenu/Leaderboard");
-            Assert.True(Shown(p, "LeaderboardTab/SearchGUI") && !Shown(p, "LeaderboardTab/LoginGUI"), "the tab offers the search now");
-            Assert.Same(face, Interface.Instance);
+            Assert.True(Shown(p, "LeaderboardTab/SearchGUI") && !Shown(p, "LeaderboardTab/LoginGUI"), "the tab offers the search");
         }
 
         [Fact]
