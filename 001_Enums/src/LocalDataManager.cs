@@ -50,7 +50,11 @@ public class LocalDataManager : MonoBehaviour
 			(playerData, leaderboards) =>
 			{
 				CachedDataManager.Instance.UpdateFromServer(playerData, leaderboards);
-				if (updateUnlocks && UnlockManager.Instance != null) UnlockManager.Instance.UpdateUnlocksFromServer();
+				if (updateUnlocks && UnlockManager.Instance != null)
+				{
+					UnlockManager.Instance.UpdateUnlocksFromServer();
+					UnlockManager.Instance.SaveAll();
+				}
 				Done();
 			},
 			(error) =>

@@ -635,6 +635,7 @@ namespace Game.Tests
             Assert.Equal(user, ParseUser.CurrentUser.ObjectId);
             Assert.Equal(777, p.Face.GemScore);
             Assert.True(Unlock("PlayerSkin_Elsa").Unlocked);
+            Assert.Equal(1, PlayerPrefs.GetInt("Unlock:PlayerSkin_Elsa"));
             Assert.Equal(3, Unlock("Powerup_Bear").Amount);
             Assert.Equal(12, CachedDataManager.Instance.LocalPlayerData.HighScore);
             Assert.Equal("777", Label(p, "HUD/Gems"));
