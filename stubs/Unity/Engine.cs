@@ -536,7 +536,12 @@ namespace StubEngine
         public static void Reset()
         {
             foreach (var b in behaviours.Where(b => b.awoken && b.enabledFlag && !b.destroyed && b.go.activeInHierarchy).ToList()) Call(b, "OnDisable");
-            foreach (var s in LoadedScenes) foreach (var r in s.roots.ToArray()) { r.destroyed = true; }
+            foreach (var s in LoadedScenes)
+                foreach (var t in s.roots.ToArray().SelectMany(r => r.transform.SelfAndDescendants()))
+                {
+                    foreach (var c in t.go.components) c.destroyed = true;
+                    t.go.destroyed = true;
+                }
             active = new SceneData { name = "", buildIndex = -1 };
             ddol = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
             behaviours.Clear(); coroutines.Clear(); invokes.Clear(); timedDestroys.Clear(); pendingDestroys.Clear();
