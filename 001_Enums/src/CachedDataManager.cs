@@ -9,6 +9,7 @@ using ValraNix;
 public class CachedDataManager : MonoBehaviour
 {
 	private const string PLAYER_DATA_KEY = "PlayerData";
+	private const string TOP_CHALLENGES_KEY = "TopChallenges";
 
 	public static CachedDataManager Instance { get; private set; }
 
@@ -34,12 +35,14 @@ public class CachedDataManager : MonoBehaviour
 		PendingRuns = new List<GoatBatchedRequestManager.RunData>();
 	}
 
-	/// <summary>Reads the player data the device keeps (a new player starts empty).</summary>
+	/// <summary>Reads the player data and the top challenges the device keeps (a new player starts empty).</summary>
 	public void Load()
 	{
 		string json = PlayerPrefs.GetString(PLAYER_DATA_KEY, string.Empty);
 		LocalPlayerData = string.IsNullOrEmpty(json) ? new GoatPlayerData() : LitJson.JsonMapper.ToObject<GoatPlayerData>(json);
 		if (LocalPlayerData.Unlocks == null) LocalPlayerData.Unlocks = new Dictionary<string, int>();
+		string top = PlayerPrefs.GetString(TOP_CHALLENGES_KEY, string.Empty);
+		LocalTopLeaderboards = string.IsNullOrEmpty(top) ? new List<GoatChallenge>() : LitJson.JsonMapper.ToObject<List<GoatChallenge>>(top);
 	}
 
 	/// <summary>Keeps the player data on the device.</summary>
@@ -55,7 +58,7 @@ public class CachedDataManager : MonoBehaviour
 		SavePlayerData();
 	}
 
-	/// <summary>Takes the server's player data and top challenges in place of the device's.</summary>
+	/// <summary>Takes the server's player data and top challenges in place of the device's, and keeps them.</summary>
 	public void UpdateFromServer(PlayerData playerData, List<GoatBatchedRequestManager.LeaderboardAndChallengeData> leaderboards)
 	{
 		if (playerData != null && !string.IsNullOrEmpty(playerData.Data))
@@ -73,6 +76,7 @@ public class CachedDataManager : MonoBehaviour
 			{
 				if (entry.Challenge != null) LocalTopLeaderboards.Add(GoatChallenge.CreateGoatChallengeFromChallenge(entry.Challenge));
 			}
+			PlayerPrefs.SetString(TOP_CHALLENGES_KEY, LitJson.JsonMapper.ToJson(LocalTopLeaderboards));
 		}
 	}
 }

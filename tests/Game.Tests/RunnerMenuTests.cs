@@ -607,10 +607,12 @@ namespace Game.Tests
         {
             string store = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "parse-" + Guid.NewGuid().ToString("N") + ".json");
             ParseServer.Reset(store);
+            StoredRun("Bob Runner", 42);
             using (var p = new RunnerPlay(runsPlayed: 1))
             {
                 LogIn(p);
                 string user = ParseUser.CurrentUser.ObjectId;
+                Assert.True(p.Run.RunUntil(() => CachedDataManager.Instance.LocalTopLeaderboards.Count == 1), "the login's sync fetches the top runs");
                 ParseServer.Reset(store);
                 p.Run.Device("device-1");
                 p.Run.Load(Runner.BootScene);
@@ -620,6 +622,8 @@ namespace Game.Tests
                 Assert.NotNull(new ParseQuery<ParseUser>().WhereEqualTo("objectId", user).FirstAsync().Result);
                 Click(p, "ChallengeMenu/Leaderboard");
                 Assert.True(Shown(p, "LeaderboardTab/SearchGUI") && !Shown(p, "LeaderboardTab/LoginGUI"), "the tab offers the search");
+                Assert.True(p.Run.RunUntil(() => p.Run.Find("Board").transform.childCount == 1), "the top runs fetched before are on the tab");
+                Assert.Equal("Bob Runner", p.Run.Find("Board").transform.GetChild(0).Find("Name").GetComponent<UILabel>().text);
             }
             System.IO.File.Delete(store);
         }
