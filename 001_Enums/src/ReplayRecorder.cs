@@ -67,7 +67,9 @@ public class ReplayRecorder : MonoBehaviour
 	/// <summary>The recorded run as a challenge of this version, queued with its score to be posted.</summary>
 	public void SaveRunToCache()
 	{
-		_run.Owner = ObmeLorLoginManager.CurrentUsername;
+		// The login kept from an earlier start has the player's name on its user only.
+		Parse.ParseUser user = Parse.ParseUser.CurrentUser;
+		_run.Owner = user != null && user.ContainsKey("FBName") ? (string)user["FBName"] : ObmeLorLoginManager.CurrentUsername;
 		_run.Score = Interface.Instance.Score;
 		_run.Version = BootLoader.VERSION_NUMBER;
 		string json = LitJson.JsonMapper.ToJson(_run);

@@ -75,6 +75,18 @@ namespace Parse
             return user;
         }
 
+        /// <summary>A save of the current user is kept on the device too, with the fields it sent.</summary>
+        internal void KeepIfCurrent(IDictionary<string, object> changes)
+        {
+            lock (currentGate)
+            {
+                if (current != this) return;
+                var json = (IDictionary<string, object>)ParseServer.FromJson(JsonDocument.Parse(currentSaved).RootElement);
+                foreach (var kv in changes) json[kv.Key] = kv.Value;
+                SetCurrent(this, json);
+            }
+        }
+
         /// <summary>Makes the user current and keeps it (its JSON form with the session token) on the device.</summary>
         static void SetCurrent(ParseUser user, IDictionary<string, object> json)
         {

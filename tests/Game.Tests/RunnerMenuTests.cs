@@ -615,6 +615,9 @@ namespace Game.Tests
                 Assert.True(p.Run.RunUntil(() => CachedDataManager.Instance.LocalTopLeaderboards.Count == 1), "the login's sync fetches the top runs");
                 ParseServer.Reset(store);
                 p.Run.Device("device-1");
+                // The statics start as a new process has them: no name from Facebook, the SDK's user read from the device.
+                ObmeLorLoginManager.CurrentUsername = "Null";
+                typeof(ParseUser).GetField("currentSaved", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
                 p.Run.Load(Runner.BootScene);
                 Assert.True(p.Run.RunUntil(() => p.Run.Scene(Runner.GameScene) && Interface.Instance != null), "the game starts again");
                 p.Run.Frames(2);
@@ -624,6 +627,11 @@ namespace Game.Tests
                 Assert.True(Shown(p, "LeaderboardTab/SearchGUI") && !Shown(p, "LeaderboardTab/LoginGUI"), "the tab offers the search");
                 Assert.True(p.Run.RunUntil(() => p.Run.Find("Board").transform.childCount == 1), "the top runs fetched before are on the tab");
                 Assert.Equal("Bob Runner", p.Run.Find("Board").transform.GetChild(0).Find("Name").GetComponent<UILabel>().text);
+                PlayAPostableRun(p);
+                Click(p, "GameOver/Flag");
+                Click(p, "FlagRecord(Clone)/Gems");
+                Assert.True(p.Run.RunUntil(() => ParseServer.Rows("Challenge").Count == 2), "the run is posted");
+                Assert.Equal("Ann Goat", LitJson.JsonMapper.ToObject<GoatChallenge>((string)ParseServer.Rows("Challenge")[1]["Data"]).Owner);
             }
             System.IO.File.Delete(store);
         }
