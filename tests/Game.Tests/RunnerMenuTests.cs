@@ -617,7 +617,7 @@ namespace Game.Tests
                 p.Run.Device("device-1");
                 // The statics start as a new process has them: no name from Facebook, the SDK's user read from the device.
                 ObmeLorLoginManager.CurrentUsername = "Null";
-                typeof(ParseUser).GetField("currentSaved", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
+                SetStatic(typeof(ParseUser), "currentSaved", "");
                 p.Run.Load(Runner.BootScene);
                 Assert.True(p.Run.RunUntil(() => p.Run.Scene(Runner.GameScene) && Interface.Instance != null), "the game starts again");
                 p.Run.Frames(2);
