@@ -571,10 +571,10 @@ public class GameManager : Photon.MonoBehaviour
             StaticInfo.gold += player.GetComponent<PlayerController>().goldEarned;
             StaticInfo.win += player.GetComponent<PlayerController>().winEarned;
             StaticInfo.tp_win += player.GetComponent<PlayerController>().winEarned;
-            string q = "update playerInfo set _gold = " + StaticInfo.gold + ",_league = " + StaticInfo.league + " where _username = '" + SqlEscape(StaticInfo.playerName) + "';";
+            string q = "update playerInfo set _gold = " + StaticInfo.gold + ",_league = " + StaticInfo.league + " where _username = @name;";
             q += StaticInfo.UpdateMissionProgress();
 
-            ExecuteQuery(q);
+            ExecuteQuery(q, "@name", StaticInfo.playerName);
             PhotonNetwork.LeaveRoom();
             SceneManager.LoadScene("QuickPlay");
         }
@@ -594,10 +594,10 @@ public class GameManager : Photon.MonoBehaviour
             StaticInfo.gold += player.GetComponent<PlayerController>().goldEarned;
             StaticInfo.win += player.GetComponent<PlayerController>().winEarned;
             StaticInfo.tp_win += player.GetComponent<PlayerController>().winEarned;
-            string q = "update playerInfo set _gold = " + StaticInfo.gold + ",_league = " + StaticInfo.league + " where _username = '" + SqlEscape(StaticInfo.playerName) + "';";
+            string q = "update playerInfo set _gold = " + StaticInfo.gold + ",_league = " + StaticInfo.league + " where _username = @name;";
             q += StaticInfo.UpdateMissionProgress();
 
-            ExecuteQuery(q);
+            ExecuteQuery(q, "@name", StaticInfo.playerName);
         }
         
         PhotonNetwork.LeaveRoom();
@@ -611,8 +611,8 @@ public class GameManager : Photon.MonoBehaviour
 
     public void AcceptFriend(Text sender)
     {
-        string q = "update playerFriend set _status = 'YES' where _receiver = '" + SqlEscape(StaticInfo.playerName) + "' and _sender = '" + SqlEscape(sender.text) + "'  ;";
-        ExecuteQuery(q);
+        string q = "update playerFriend set _status = 'YES' where _receiver = @name and _sender = @sender  ;";
+        ExecuteQuery(q, "@name", StaticInfo.playerName, "@sender", sender.text);
 
         Destroy(sender.transform.parent.gameObject);
         GameObject.Find(sender.text).transform.Find("RankBar").gameObject.SetActive(false);
@@ -628,8 +628,8 @@ public class GameManager : Photon.MonoBehaviour
     }
     public void RejectFriend(Text sender)
     {
-        string q = "delete from playerFriend  where _receiver = '" + SqlEscape(StaticInfo.playerName) + "' and _sender = '" + SqlEscape(sender.text) + "'  ;";
-        ExecuteQuery(q);
+        string q = "delete from playerFriend  where _receiver = @name and _sender = @sender  ;";
+        ExecuteQuery(q, "@name", StaticInfo.playerName, "@sender", sender.text);
 
         Destroy(sender.transform.parent.gameObject);
     }
@@ -681,14 +681,9 @@ public class GameManager : Photon.MonoBehaviour
         Debug.Log("Request Finished! Text received: " + response.DataAsText);
     }
 
-    private static string SqlEscape(string value)
+    public void ExecuteQuery(string query, params object[] values)
     {
-        return value == null ? null : value.Replace("'", "''");
-    }
-
-    public void ExecuteQuery(string query)
-    {
-        string data = "{\"writeQuery\":\"" + query + "\",\"typeQuery\":\"\",\"param1\":\"" + StaticInfo.playerName + "\",\"param2\":\"" + StaticInfo.clan + "\"}";
+        string data = StaticInfo.PostData(query, "", StaticInfo.playerName, StaticInfo.clan, values);
         HTTPRequest request = new HTTPRequest(new Uri("http://game-api.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, OnRequestFinished);
         request.SetHeader("Content-Type", "application/json");
         request.SetHeader("Accept", "application/json");

@@ -458,18 +458,13 @@ public class PlayerController : Photon.MonoBehaviour
         transform.Find("RankBar").gameObject.SetActive(false);
         GameObject.Find("Manager").GetComponent<GameManager>().canvasInGame.transform.Find("AddFriendNotification").gameObject.SetActive(true);
 
-        string sender = EscapeSql(StaticInfo.playerName);
-        string receiver = EscapeSql(gameObject.name);
-        string query = "delete from playerFriend where _sender ='" + sender + "' and _receiver ='" + receiver + "';";
-        query += "delete from playerFriend where _receiver ='" + sender + "' and _sender ='" + receiver + "';";
-        query += "insert into playerFriend (_sender,_receiver,_status) values ('" + sender + "','" + receiver + "','NO')";
+        string sender = StaticInfo.playerName;
+        string receiver = gameObject.name;
+        string query = "delete from playerFriend where _sender =@sender and _receiver =@receiver;";
+        query += "delete from playerFriend where _receiver =@sender and _sender =@receiver;";
+        query += "insert into playerFriend (_sender,_receiver,_status) values (@sender,@receiver,'NO')";
 
-        gm.ExecuteQuery(query);
-    }
-
-    private static string EscapeSql(string value)
-    {
-        return value == null ? null : value.Replace("'", "''");
+        gm.ExecuteQuery(query, "@sender", sender, "@receiver", receiver);
     }
 
     public void Grounding()

@@ -222,6 +222,18 @@ public static class StaticInfo
 		return query;
 	}
 
+	/// <summary>The JSON body of a write to the web service. The SQL names its values (@name) and the service binds
+	/// them from "values", given here as name, value pairs.</summary>
+	public static string PostData(string writeQuery, string typeQuery, string param1, string param2, params object[] values)
+	{
+		Newtonsoft.Json.Linq.JObject bound = new Newtonsoft.Json.Linq.JObject();
+		for (int i = 0; i + 1 < values.Length; i += 2) {
+			bound[(string)values[i]] = new Newtonsoft.Json.Linq.JValue(values[i + 1]);
+		}
+		return new Newtonsoft.Json.Linq.JObject { { "writeQuery", writeQuery }, { "typeQuery", typeQuery }, { "param1", param1 },
+			{ "param2", param2 }, { "values", bound } }.ToString(Newtonsoft.Json.Formatting.None);
+	}
+
 	/// <summary>Shuffles the list in place.</summary>
 	public static void Shuffle<T>(List<T> list)
 	{

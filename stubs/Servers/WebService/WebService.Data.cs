@@ -85,7 +85,7 @@ CREATE TABLE IF NOT EXISTS itemInfo (_id INTEGER PRIMARY KEY AUTOINCREMENT, _typ
                 tx = db.BeginTransaction();
                 string json = Json(w =>
                 {
-                    using SqliteCommand cmd = Command(sql);
+                    using SqliteCommand cmd = Command(sql, Values(f[4]));
                     switch (type)
                     {
                         case "FB": case "TW": case "GP": case "GC":
@@ -194,6 +194,20 @@ CREATE TABLE IF NOT EXISTS itemInfo (_id INTEGER PRIMARY KEY AUTOINCREMENT, _typ
             Rows(w, Stats + " WHERE _username = @p OR _username IN (SELECT _receiver FROM playerFriend WHERE _sender = @p AND _status = 'YES'"
                 + " UNION SELECT _sender FROM playerFriend WHERE _receiver = @p AND _status = 'YES') ORDER BY _league DESC, _id", ("@p", player));
             w.WriteEndArray();
+        }
+
+        // The request's "values": the SQL's @names and what the service binds to them.
+        static (string, object)[] Values(string json)
+        {
+            if (string.IsNullOrEmpty(json)) return Array.Empty<(string, object)>();
+            using JsonDocument doc = JsonDocument.Parse(json);
+            return doc.RootElement.EnumerateObject().Select(p => (p.Name, p.Value.ValueKind switch
+            {
+                JsonValueKind.String => p.Value.GetString(),
+                JsonValueKind.Number => p.Value.TryGetInt64(out long l) ? l : (object)p.Value.GetDouble(),
+                JsonValueKind.True => true, JsonValueKind.False => false,
+                _ => (object)DBNull.Value
+            })).ToArray();
         }
 
         SqliteCommand Command(string sql, params (string, object)[] ps)

@@ -141,16 +141,16 @@ namespace StubServers
 
         static string Error(string message) => JsonSerializer.Serialize(new Dictionary<string, string> { ["Message"] = message });
 
-        static readonly string[] Fields = { "writeQuery", "typeQuery", "param1", "param2" };
+        static readonly string[] Fields = { "writeQuery", "typeQuery", "param1", "param2", "values" };
 
         // The client splices raw SQL into the JSON text, so strict parsing may fail; then the four fields are cut out by hand.
         static string[] ParseBody(string body)
         {
-            var f = new string[4];
+            var f = new string[5];
             try
             {
                 using JsonDocument doc = JsonDocument.Parse(body, new JsonDocumentOptions { AllowTrailingCommas = true });
-                for (int k = 0; k < 4; k++)
+                for (int k = 0; k < 5; k++)
                     f[k] = !doc.RootElement.TryGetProperty(Fields[k], out JsonElement v) || v.ValueKind == JsonValueKind.Null ? ""
                         : v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
                 return f;
