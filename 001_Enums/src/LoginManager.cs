@@ -291,7 +291,7 @@ public class LoginManager : MonoBehaviour {
 						if(isNewDay && !isJustCreate) {
 							Debug.Log("NEW DAY");
 							
-							string newQuery = "update playerInfo set _taskDay = current_date where _username = '" + StaticInfo.playerName + "';";
+							string newQuery = "update playerInfo set _taskDay = current_date where _username = @name;";
 							
 							List<int> dailyIDs = new List<int>();
 							dailyIDs.Add(StaticInfo.dailyTaskList[0].id);
@@ -336,7 +336,7 @@ public class LoginManager : MonoBehaviour {
 								
 							}
 							
-							ExecuteQuery(newQuery);
+							ExecuteQuery(newQuery, "@name", StaticInfo.playerName);
 						}
 						
 					}
@@ -613,7 +613,7 @@ public class LoginManager : MonoBehaviour {
 						if(isNewDay  && !isJustCreate) { 
 							Debug.Log("NEW DAY");
 							
-							string newQuery = "update playerInfo set _taskDay = current_date where _username = '" + StaticInfo.playerName + "';";
+							string newQuery = "update playerInfo set _taskDay = current_date where _username = @name;";
 							
 							List<int> dailyIDs = new List<int>();
 							dailyIDs.Add(StaticInfo.dailyTaskList[0].id);
@@ -656,7 +656,7 @@ public class LoginManager : MonoBehaviour {
 								
 							}
 							
-							ExecuteQuery(newQuery);
+							ExecuteQuery(newQuery, "@name", StaticInfo.playerName);
 						}
 					} break;
 				case 2:{
@@ -695,8 +695,8 @@ public class LoginManager : MonoBehaviour {
 		}
 	}
 	
-	public void ExecuteQuery(string query) {
-		string empty = "{\"writeQuery\":\"" + query + "\",\"typeQuery\":\"" + "" + "\",\"param1\":\""+StaticInfo.playerName+"\",\"param2\":\""+ StaticInfo.clan +"\"}";
+	public void ExecuteQuery(string query, params object[] values) {
+		string empty = StaticInfo.PostData(query, "", StaticInfo.playerName, StaticInfo.clan, values);
 		
 		BestHTTP.HTTPRequest request = new BestHTTP.HTTPRequest(new Uri("http://api.example/LIG2WS/api/IO/Post"), BestHTTP.HTTPMethods.Post, OnRequestFinished);
 		
@@ -805,12 +805,12 @@ public class LoginManager : MonoBehaviour {
 			return;
 		}
 		
-		string newQuery = "insert into playerInfo (_username,_gold,_gem,_deviceID) values('"+ inputTXT.text + "',2000,1000,'"+StaticInfo.uniqueID +"');";
+		string newQuery = "insert into playerInfo (_username,_gold,_gem,_deviceID) values(@name,2000,1000,@device);";
 		
 		foreach(StaticInfo.TaskInfo temp in StaticInfo.lifetimeTaskList) {
 			temp.id = 0;
-			newQuery += "insert into playerTask (_username,_description,_action,_target,_require,_resetTime,_reward) values ('"; 
-			newQuery += inputTXT.text + "','" + temp.description +"','" + temp.action + "','" + temp.target + "',"+ temp.require  +",'LIFETIME',"+ temp.reward +");";
+			newQuery += "insert into playerTask (_username,_description,_action,_target,_require,_resetTime,_reward) values (@name,'"; 
+			newQuery += temp.description +"','" + temp.action + "','" + temp.target + "',"+ temp.require  +",'LIFETIME',"+ temp.reward +");";
 		} 
 		
 		for(int i = StaticInfo.dailyTaskList.Count - 4; i > 0; i--){
@@ -818,7 +818,7 @@ public class LoginManager : MonoBehaviour {
 		}
 		Debug.Log("LENGH : " + StaticInfo.dailyTaskList.Count);
 		for(int i = 0; i<4; i++) {
-			newQuery += "insert into playerTask (_username,_description,_action ,_target,_require,_reward,_resetTime) values ('" + inputTXT.text + "','"+ StaticInfo.dailyTaskList[i].description +"','"+ StaticInfo.dailyTaskList[i].action +"','"+ StaticInfo.dailyTaskList[i].target +"'," + StaticInfo.dailyTaskList[i].require + "," + StaticInfo.dailyTaskList[i].reward +",'DAY');";
+			newQuery += "insert into playerTask (_username,_description,_action ,_target,_require,_reward,_resetTime) values (@name,'"+ StaticInfo.dailyTaskList[i].description +"','"+ StaticInfo.dailyTaskList[i].action +"','"+ StaticInfo.dailyTaskList[i].target +"'," + StaticInfo.dailyTaskList[i].require + "," + StaticInfo.dailyTaskList[i].reward +",'DAY');";
 		}
 		
 		for(int i = StaticInfo.weeklyTaskList.Count - 4; i > 0; i--){
@@ -826,13 +826,13 @@ public class LoginManager : MonoBehaviour {
 		}
 		
 		for(int i = 0; i<4 ; i++) {
-			newQuery += "insert into playerTask (_username,_description,_action ,_target,_require,_reward,_resetTime) values ('" + inputTXT.text + "','"+ StaticInfo.weeklyTaskList[i].description +"','"+ StaticInfo.weeklyTaskList[i].action +"','"+ StaticInfo.weeklyTaskList[i].target +"'," + StaticInfo.weeklyTaskList[i].require + "," + StaticInfo.weeklyTaskList[i].reward +",'WEEK');";
+			newQuery += "insert into playerTask (_username,_description,_action ,_target,_require,_reward,_resetTime) values (@name,'"+ StaticInfo.weeklyTaskList[i].description +"','"+ StaticInfo.weeklyTaskList[i].action +"','"+ StaticInfo.weeklyTaskList[i].target +"'," + StaticInfo.weeklyTaskList[i].require + "," + StaticInfo.weeklyTaskList[i].reward +",'WEEK');";
 		}
 		
 		createAccountPanel.SetActive(false);
 		loadingIndicator.SetActive(true);
 		
-		string empty = "{\"writeQuery\":\"" + newQuery + "\",\"typeQuery\":\"" + "DeviceID" + "\",\"param1\":\""+StaticInfo.uniqueID +"\",\"param2\":\""+ inputTXT.text +"\"}";
+		string empty = StaticInfo.PostData(newQuery, "DeviceID", StaticInfo.uniqueID, inputTXT.text, "@name", inputTXT.text, "@device", StaticInfo.uniqueID);
 		
 		BestHTTP.HTTPRequest request = new BestHTTP.HTTPRequest(new Uri("http://api.example/LIG2WS/api/IO/Post"), BestHTTP.HTTPMethods.Post, OnCreateAccountRespone);
 		
