@@ -80,13 +80,12 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		joined.transform.Find("Clan").GetComponent<Text>().text = StaticInfo.clan;
 
 		//UPDATE CLAN INFO INTO DATABASE
-		string writeSTR = "update playerInfo set _clan = '"+clanName+"' where _username = '" +StaticInfo.playerName+"' ;";
-		writeSTR += "insert into activityLog (_clan,_username,_activity) values ('"+clanName+"','$NA', '"+
-			StaticInfo.playerName+" HAS JOINED');"; 
-		writeSTR += "insert into clanChat (_clan,_username,_content) values ('"+StaticInfo.clan+"','#SYSTEM','"+
-			StaticInfo.playerName+" HAS JOINED!');";
+		string writeSTR = "update playerInfo set _clan = @clan where _username = @name ;";
+		writeSTR += "insert into activityLog (_clan,_username,_activity) values (@clan,'$NA', @activity);"; 
+		writeSTR += "insert into clanChat (_clan,_username,_content) values (@clan,'#SYSTEM',@content);";
 		
-		string jsonWrite = "{\"writeQuery\":\""+writeSTR+"\",\"typeQuery\":\"ClanInfo\",\"param1\":\""+StaticInfo.playerName+"\",\"param2\":\""+StaticInfo.clan+"\"}";
+		string jsonWrite = StaticInfo.PostData(writeSTR, "ClanInfo", StaticInfo.playerName, StaticInfo.clan, "@clan", clanName, "@name", StaticInfo.playerName,
+			"@activity", StaticInfo.playerName+" HAS JOINED", "@content", StaticInfo.playerName+" HAS JOINED!");
 		HTTPRequest requestWrite = new HTTPRequest(new Uri("http://game-server.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, OnAcceptClanRespone);
 		requestWrite.SetHeader ("Content-Type", "application/json");
 		requestWrite.SetHeader ("Accept", "application/json");
