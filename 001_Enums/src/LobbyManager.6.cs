@@ -162,12 +162,11 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 	{
 		Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["Click"]);
 		//UPDATE CLAN INFO
-		string writeSTR = "update playerInfo set _clan = '"+StaticInfo.clan+"' where _username = '" +go.GetComponent<Text>().text+"' ;";
-		writeSTR+= "insert into activityLog (_clan,_username,_activity) values ('"+StaticInfo.clan+"','$NA', '"+
-			go.GetComponent<Text>().text+" HAS JOINED');"; 
-		writeSTR += "insert into clanChat (_clan,_username,_content) values ('"+StaticInfo.clan+"','#SYSTEM','"+
-			go.GetComponent<Text>().text+" HAS JOINED!');";
-		string jsonWrite = "{\"writeQuery\":\""+writeSTR+"\",\"typeQuery\":\"ClanInfo\",\"param1\":\""+StaticInfo.playerName+"\",\"param2\":\""+StaticInfo.clan+"\"}";
+		string writeSTR = "update playerInfo set _clan = @clan where _username = @member ;";
+		writeSTR+= "insert into activityLog (_clan,_username,_activity) values (@clan,'$NA', @activity);"; 
+		writeSTR += "insert into clanChat (_clan,_username,_content) values (@clan,'#SYSTEM',@content);";
+		string jsonWrite = StaticInfo.PostData(writeSTR, "ClanInfo", StaticInfo.playerName, StaticInfo.clan, "@clan", StaticInfo.clan, "@member", go.GetComponent<Text>().text,
+			"@activity", go.GetComponent<Text>().text+" HAS JOINED", "@content", go.GetComponent<Text>().text+" HAS JOINED!");
 		HTTPRequest requestWrite = new HTTPRequest(new Uri("http://game-server.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, OnAcceptMemberRespone);
 		requestWrite.SetHeader ("Content-Type", "application/json");
 		requestWrite.SetHeader ("Accept", "application/json");
