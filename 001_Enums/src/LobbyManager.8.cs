@@ -255,8 +255,8 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
         PlayerPrefs.SetString("FBID", fbID);
 
-	string qe = "select * from playerInfo where _fbID ='" + fbID.Replace("'", "''") + "'";
-	string UpDateQueryRQ = "{\"writeQuery\":\"" + qe + "\",\"typeQuery\":\"FB\",\"param1\":\"" + fbID + "\",\"param2\":\"" + StaticInfo.clan + "\"}";
+	string qe = "select * from playerInfo where _fbID =@id";
+	string UpDateQueryRQ = StaticInfo.PostData(qe, "FB", fbID, StaticInfo.clan, "@id", fbID);
 
 	BestHTTP.HTTPRequest post_request = new BestHTTP.HTTPRequest(new Uri("http://game-server.example/LIG2WS/api/IO/Post"), BestHTTP.HTTPMethods.Post, OnFBCheckRespone);
 	post_request.SetHeader("Content-Type", "application/json");
