@@ -76,10 +76,10 @@ public partial class LobbyManager : Photon.MonoBehaviour
         {
 
             StaticInfo.twID = AndroidTwitterManager.Instance.userInfo.id;
-            string writeQuery = "select * from playerInfo where _twID ='" + EscapeSqlLiteral(StaticInfo.twID) + "';";
+            string writeQuery = "select * from playerInfo where _twID =@id;";
 
 
-            string tempQuery = "{\"writeQuery\":\"" + writeQuery + "\",\"typeQuery\":\"TW\",\"param1\":\"" + StaticInfo.twID + "\",\"param2\":\"" + StaticInfo.clan + "\"}";
+            string tempQuery = StaticInfo.PostData(writeQuery, "TW", StaticInfo.twID, StaticInfo.clan, "@id", StaticInfo.twID);
             HTTPRequest request = new HTTPRequest(new Uri("http://lobby-api.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, OnTWCheckRespone);
             request.SetHeader("Content-Type", "application/json");
             request.SetHeader("Accept", "application/json");
