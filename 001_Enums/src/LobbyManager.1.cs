@@ -71,9 +71,9 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		}
 	}
 
-	public void ExecuteQuery(string query)
+	public void ExecuteQuery(string query, params object[] values)
 	{
-		string data = "{\"writeQuery\":\"" + query + "\",\"typeQuery\":\"\",\"param1\":\"" + StaticInfo.playerName + "\",\"param2\":\"" + StaticInfo.clan + "\"}";
+		string data = StaticInfo.PostData(query, "", StaticInfo.playerName, StaticInfo.clan, values);
 		HTTPRequest request = new HTTPRequest(new Uri("http://game-server.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, OnRequestFinished);
 		request.SetHeader("Content-Type", "application/json");
 		request.SetHeader("Accept", "application/json");
@@ -98,8 +98,8 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
 	void CheckSocialID(string column, string type, string id, OnRequestFinishedDelegate callback)
 	{
-		string writeQuery = "select * from playerInfo where " + column + " ='" + EscapeSqlLiteral(id) + "';";
-		string tempQuery = "{\"writeQuery\":\"" + writeQuery + "\",\"typeQuery\":\"" + type + "\",\"param1\":\"" + id + "\",\"param2\":\"" + StaticInfo.clan + "\"}";
+		string writeQuery = "select * from playerInfo where " + column + " =@id;";
+		string tempQuery = StaticInfo.PostData(writeQuery, type, id, StaticInfo.clan, "@id", id);
 		HTTPRequest request = new HTTPRequest(new Uri("http://lobby-api.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, callback);
 		request.SetHeader("Content-Type", "application/json");
 		request.SetHeader("Accept", "application/json");
@@ -171,7 +171,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		Tapjoy.SpendCurrency(balance);
 		StaticInfo.gem += balance;
 		playerGem.text = StaticInfo.gem + string.Empty;
-		ExecuteQuery("update playerInfo set _gem = " + StaticInfo.gem + " where _username = '" + EscapeSqlValue(StaticInfo.playerName) + "';");
+		ExecuteQuery("update playerInfo set _gem = " + StaticInfo.gem + " where _username = @name;", "@name", StaticInfo.playerName);
 
 		notificationCount++;
 		notificationPanel.SetActive(true);

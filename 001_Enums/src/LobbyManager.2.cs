@@ -58,7 +58,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 						Debug.Log ("GENERATE NEW TASK");
 						StaticInfo.dailyTaskList.Clear ();
 						StaticInfo.GenerateDailyTask ();
-						string tmpQuery = "update playerInfo set _taskDay = current_date where _username = '" + SqlEscape (StaticInfo.playerName) + "';";
+						string tmpQuery = "update playerInfo set _taskDay = current_date where _username = @name;";
 
 
 						int randomTask = StaticInfo.dailyTaskList.Count - 4;
@@ -95,7 +95,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 							}
 						}
 
-						ExecuteQuery (tmpQuery);
+						ExecuteQuery (tmpQuery, "@name", StaticInfo.playerName);
 						PlayerPrefs.SetString ("DailySpin", "NO");
 						LoadAllMission ();
 					} else {
@@ -178,8 +178,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 				go.transform.Find ("Progress").GetComponent<Text>().text = befor_ +"/"+ after_ +"]";
 
 				string updatePlayer = "update playerTask set _level = _level+ 1, _reward = _reward*1.5, _require = _require*2  where _id = "+ go.transform.Find ("ID").GetComponent<Text> ().text+";";
-				updatePlayer +="update playerInfo set _gold = "+StaticInfo.gold+" where _username = '"+ SqlEscape (StaticInfo.playerName) +"';";
-				ExecuteQuery (updatePlayer);
+				updatePlayer +="update playerInfo set _gold = "+StaticInfo.gold+" where _username = @name;";
+				ExecuteQuery (updatePlayer, "@name", StaticInfo.playerName);
 
 			}else{
 				go.transform.Find ("CompleteMask").gameObject.SetActive (true);
@@ -187,8 +187,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 				StaticInfo.gold += int.Parse (go.transform.Find("Quantity").GetComponent<Text>().text);
 				playerCoin.text = StaticInfo.gold + "";
 				string updatePlayer = "update playerTask set _claimCheck = 'YES' where _id = "+ go.transform.Find ("ID").GetComponent<Text> ().text+";";
-				updatePlayer +="update playerInfo set _gold = "+StaticInfo.gold+" where _username = '"+ SqlEscape (StaticInfo.playerName) +"';";
-				ExecuteQuery (updatePlayer);	
+				updatePlayer +="update playerInfo set _gold = "+StaticInfo.gold+" where _username = @name;";
+				ExecuteQuery (updatePlayer, "@name", StaticInfo.playerName);	
 			}
 
 		} else {
@@ -197,8 +197,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 			StaticInfo.gem += int.Parse (go.transform.Find("Quantity").GetComponent<Text>().text);
 			playerGem.text = StaticInfo.gem + "";
 			string updatePlayer = "update playerTask set _claimCheck = 'YES' where _id = "+ go.transform.Find ("ID").GetComponent<Text> ().text+";";
-			updatePlayer +="update playerInfo set _gem = "+StaticInfo.gem+" where _username = '"+ SqlEscape (StaticInfo.playerName) +"';";
-			ExecuteQuery (updatePlayer);	
+			updatePlayer +="update playerInfo set _gem = "+StaticInfo.gem+" where _username = @name;";
+			ExecuteQuery (updatePlayer, "@name", StaticInfo.playerName);	
 		}
 
 		foreach (StaticInfo.TaskInfo tmp in StaticInfo.dailyTaskList) {

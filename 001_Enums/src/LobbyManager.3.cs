@@ -426,10 +426,10 @@ public partial class LobbyManager : Photon.MonoBehaviour
 			StaticInfo.gem -= int.Parse(buySkinBTN.transform.Find("Quantity").GetComponent<Text>().text);
 		}
 		
-		string query = "update playerInfo set _gold = " + StaticInfo.gold + ", _gem = " + StaticInfo.gem + " where _username = '" + EscapeSql(StaticInfo.playerName) + "';";
+		string query = "update playerInfo set _gold = " + StaticInfo.gold + ", _gem = " + StaticInfo.gem + " where _username = @name;";
 
-		query += "insert into playerItem (_username,_item,_type)  values ('"+EscapeSql(StaticInfo.playerName)+"','"+EscapeSql(buySkinBTN.transform.Find("ItemName").GetComponent<Text>().text)+"','"+EscapeSql(buySkinBTN.transform.Find ("Type").GetComponent<Text>().text)+"');";
-		ExecuteQuery(query);
+		query += "insert into playerItem (_username,_item,_type)  values (@name,@item,@type);";
+		ExecuteQuery(query, "@name", StaticInfo.playerName, "@item", buySkinBTN.transform.Find("ItemName").GetComponent<Text>().text, "@type", buySkinBTN.transform.Find ("Type").GetComponent<Text>().text);
 
 		if(buySkinBTN.transform.Find ("Type").GetComponent<Text>().text.Equals("Character"))
 		{
@@ -460,12 +460,6 @@ public partial class LobbyManager : Photon.MonoBehaviour
 				notAbleToBuyMessageBox.transform.Find("Gem").gameObject.SetActive(true);
 			}
 		}
-	}
-
-	//Escape single quotes for SQL string literals
-	private static string EscapeSql(string value)
-	{
-		return value == null ? string.Empty : value.Replace("'", "''");
 	}
 
 	//Close not able to buy

@@ -242,9 +242,9 @@ public partial class LobbyManager : Photon.MonoBehaviour
             {
                 StaticInfo.gem -= int.Parse(buyItemBTN.transform.Find("Quantity").GetComponent<Text>().text);
             }
-            string query = "update playerInfo set _gold = " + StaticInfo.gold + ", _gem = " + StaticInfo.gem + " where _username = '" + EscapeSql(StaticInfo.playerName) + "';";
-            query += "insert into playerItem (_username,_item,_type)  values ('" + EscapeSql(StaticInfo.playerName) + "','" + EscapeSql(buyItemBTN.transform.Find("ItemName").GetComponent<Text>().text) + "','" + EscapeSql(buyItemBTN.transform.Find("Type").GetComponent<Text>().text) + "');";
-            ExecuteQuery(query);
+            string query = "update playerInfo set _gold = " + StaticInfo.gold + ", _gem = " + StaticInfo.gem + " where _username = @name;";
+            query += "insert into playerItem (_username,_item,_type)  values (@name,@item,@type);";
+            ExecuteQuery(query, "@name", StaticInfo.playerName, "@item", buyItemBTN.transform.Find("ItemName").GetComponent<Text>().text, "@type", buyItemBTN.transform.Find("Type").GetComponent<Text>().text);
             switch (buyItemBTN.transform.Find("Type").GetComponent<Text>().text)
             {
                 case "BALLOON":

@@ -53,10 +53,10 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		//TOO MUCH MESSAGES , DELETE ON DATABASE
 		if (total > 200)
 		{
-			string writeSTR = "DELETE FROM clanChat WHERE _id IN (SELECT _id FROM clanChat WHERE _clan = '"+
-				StaticInfo.clan+"' ORDER BY _id ASC LIMIT " + (total-200) + ")";
+			string writeSTR = "DELETE FROM clanChat WHERE _id IN (SELECT _id FROM clanChat WHERE _clan = @clan ORDER BY _id ASC LIMIT " +
+				(total-200) + ")";
 			
-			ExecuteQuery (writeSTR);
+			ExecuteQuery (writeSTR, "@clan", StaticInfo.clan);
 		}
 	}
 
@@ -108,9 +108,9 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 
 
 
-		string writeSTR = "update playerInfo set _clan ='$NA' where _username = '"+StaticInfo.playerName+"';";
+		string writeSTR = "update playerInfo set _clan ='$NA' where _username = @name;";
 
-		ExecuteQuery (writeSTR);
+		ExecuteQuery (writeSTR, "@name", StaticInfo.playerName);
 
 	}
 
@@ -121,10 +121,9 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 	{
 		StartCoroutine("LoadHOFData");
 		Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["Click"]);
-		string writeSTR = "update playerInfo set _clan = '#"+go.GetComponent<Text>().text+"' where _username = '" +
-			StaticInfo.playerName+"';";
+		string writeSTR = "update playerInfo set _clan = @clan where _username = @name;";
 
-		ExecuteQuery (writeSTR);
+		ExecuteQuery (writeSTR, "@clan", "#"+go.GetComponent<Text>().text, "@name", StaticInfo.playerName);
 
 		StaticInfo.clan = "#"+go.GetComponent<Text>().text;
 		applyClanMessageBox.transform.Find("ClanName").GetComponent<Text>().text = go.GetComponent<Text>().text;
@@ -138,9 +137,9 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 	public void CancelClanApply(GameObject go)
 	{
 		Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["Click"]);
-		string writeSTR = "update playerInfo set _clan = '$NA' where _username = '" +StaticInfo.playerName+"';";
+		string writeSTR = "update playerInfo set _clan = '$NA' where _username = @name;";
 		
-		ExecuteQuery (writeSTR);
+		ExecuteQuery (writeSTR, "@name", StaticInfo.playerName);
 		StaticInfo.clan = "$NA";
 		StartCoroutine("LoadHOFData");
 		cancelClanMessageBox.SetActive(true);
@@ -189,9 +188,9 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 	public void RejectMember(GameObject go)
 	{
 		Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["Click"]);
-		string writeSTR = "update playerInfo set _clan = '$NA' where _username = '" +go.GetComponent<Text>().text+"' ;";
+		string writeSTR = "update playerInfo set _clan = '$NA' where _username = @member ;";
 
-		ExecuteQuery (writeSTR);
+		ExecuteQuery (writeSTR, "@member", go.GetComponent<Text>().text);
 		pcm.cc.SendPrivateMessage(go.GetComponent<Text>().text,"#ClanRequestRejected-"+go.GetComponent<Text>().text+"-"+StaticInfo.clan);
 		//DESTROY NOTIFICATION
 		notificationCount--;
@@ -230,8 +229,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 							{
 								inviteDoneMessageBox.transform.Find("InvitedName").GetComponent<Text>().text = inputTXT.text;
 								inviteDoneMessageBox.SetActive(true);
-								string writeSTR = "update playerInfo set _clan = '@"+StaticInfo.clan+"' where _username = '"+inputTXT.text+"' ;";
-								ExecuteQuery (writeSTR);
+								string writeSTR = "update playerInfo set _clan = @clan where _username = @member ;";
+								ExecuteQuery (writeSTR, "@clan", "@"+StaticInfo.clan, "@member", inputTXT.text);
 								pcm.cc.SendPrivateMessage(inputTXT.text,"#ClanInvite-"+inputTXT.text+"-"+StaticInfo.clan);
 								yield break;
 							}
@@ -260,10 +259,10 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 						}
 						else if(type.Equals("ADDFRIEND"))
 						{
-							string writeSTR = "delete from playerFriend where _sender ='" +StaticInfo.playerName+"' and _receiver ='"+userName+"';";
-							writeSTR += "delete from playerFriend where _receiver ='"+StaticInfo.playerName+"' and _sender ='"+userName+"';";
-							writeSTR += "insert into playerFriend (_sender,_receiver,_status) values ('"+StaticInfo.playerName+"','"+userName+"','NO')";
-							ExecuteQuery (writeSTR);
+							string writeSTR = "delete from playerFriend where _sender =@name and _receiver =@friend;";
+							writeSTR += "delete from playerFriend where _receiver =@name and _sender =@friend;";
+							writeSTR += "insert into playerFriend (_sender,_receiver,_status) values (@name,@friend,'NO')";
+							ExecuteQuery (writeSTR, "@name", StaticInfo.playerName, "@friend", userName);
 							inputTXT.text = string.Empty;
 							addFriendMessageBox.transform.Find("Text").GetComponent<Text>().text = "REQUEST HAS BEEN SENT.\nPLEASE WAIT FOR REPLY!";
 							addFriendMessageBox.SetActive(true);
@@ -354,12 +353,11 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		}
 		if(StaticInfo.p_clanMemberList.Contains(inputTXT.text))
 		{
-			string writeSTR = "update playerInfo set _clan = '$NA' where _username = '" +inputTXT.text+"' ;";
-			writeSTR+= "insert into activityLog (_clan,_username,_activity) values ('"+StaticInfo.clan+"','$NA', '"+
-				inputTXT.text+" HAS BEEN KICKED.');"; 
-			writeSTR += "insert into clanChat (_clan,_username,_content) values ('"+StaticInfo.clan+"','#SYSTEM','"+
-				inputTXT.text+" HAS BEEN KICKED!');";
-			string jsonWrite = "{\"writeQuery\":\""+writeSTR+"\",\"typeQuery\":\"ClanInfo\",\"param1\":\""+StaticInfo.playerName+"\",\"param2\":\""+StaticInfo.clan+"\"}";
+			string writeSTR = "update playerInfo set _clan = '$NA' where _username = @member ;";
+			writeSTR+= "insert into activityLog (_clan,_username,_activity) values (@clan,'$NA', @activity);"; 
+			writeSTR += "insert into clanChat (_clan,_username,_content) values (@clan,'#SYSTEM',@content);";
+			string jsonWrite = StaticInfo.PostData(writeSTR, "ClanInfo", StaticInfo.playerName, StaticInfo.clan, "@member", inputTXT.text, "@clan", StaticInfo.clan,
+				"@activity", inputTXT.text+" HAS BEEN KICKED.", "@content", inputTXT.text+" HAS BEEN KICKED!");
 			HTTPRequest requestWrite = new HTTPRequest(new Uri("http://game-server.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, OnKickMemberRespone);
 			requestWrite.SetHeader ("Content-Type", "application/json");
 			requestWrite.SetHeader ("Accept", "application/json");
@@ -390,9 +388,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 			return;
 		}
 		Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["Click"]);
-		string writeSTR = "insert into clanChat (_clan,_username,_content) values ('"+StaticInfo.clan+"','"+
-			StaticInfo.playerName+"','"+inputTXT.text.Replace("'", "''")+"');";
-		ExecuteQuery (writeSTR);
+		string writeSTR = "insert into clanChat (_clan,_username,_content) values (@clan,@name,@content);";
+		ExecuteQuery (writeSTR, "@clan", StaticInfo.clan, "@name", StaticInfo.playerName, "@content", inputTXT.text);
 		pcm.cc.PublishMessage(StaticInfo.clan,inputTXT.text);
 		GameObject go = Instantiate(clanChatPrefab) as GameObject;
 		go.SetActive(true);
@@ -487,12 +484,11 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 	public void QuitClan()
 	{
 		Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["Click"]);
-		string writeSTR = "update playerInfo set _clan = '$NA' where _username = '" +StaticInfo.playerName+"' ;";
-		writeSTR+= "insert into activityLog (_clan,_username,_activity) values ('"+StaticInfo.clan+"','$NA', '"+
-			StaticInfo.playerName+" HAS WITHDREW');"; 
-		writeSTR += "insert into clanChat (_clan,_username,_content) values ('"+StaticInfo.clan+"','#SYSTEM','"+
-			StaticInfo.playerName+" HAS WITHDREW');";
-		string jsonWrite = "{\"writeQuery\":\""+writeSTR+"\",\"typeQuery\":\"ClanInfo\",\"param1\":\""+StaticInfo.playerName+"\",\"param2\":\""+StaticInfo.clan+"\"}";
+		string writeSTR = "update playerInfo set _clan = '$NA' where _username = @name ;";
+		writeSTR+= "insert into activityLog (_clan,_username,_activity) values (@clan,'$NA', @activity);"; 
+		writeSTR += "insert into clanChat (_clan,_username,_content) values (@clan,'#SYSTEM',@activity);";
+		string jsonWrite = StaticInfo.PostData(writeSTR, "ClanInfo", StaticInfo.playerName, StaticInfo.clan, "@name", StaticInfo.playerName, "@clan", StaticInfo.clan,
+			"@activity", StaticInfo.playerName+" HAS WITHDREW");
 		HTTPRequest requestWrite = new HTTPRequest(new Uri("http://game-server.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, OnQuitClanRespone);
 		requestWrite.SetHeader ("Content-Type", "application/json");
 		requestWrite.SetHeader ("Accept", "application/json");
@@ -542,12 +538,13 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		StaticInfo.clan = clanName;
 		StaticInfo.clanEmblem = clanEmblem;
 		StaticInfo.gold -= 500;
-		string writeSTR = "insert into clanInfo (_name,_leader,_emblem,_league) values('"+
-			clanName+"','"+ StaticInfo.playerName+"','"+clanEmblem+"',"+scoreRequire.GetComponentInChildren<Text>().text+");";
-		writeSTR += "update playerInfo set _clan = '"+ createClanName.text+ "', _gold = "+StaticInfo.gold+" where _username = '" +StaticInfo.playerName+"';";
-		writeSTR+= "insert into activityLog (_clan,_username,_activity) values ('"+createClanName.text+"','$NA', 'CLAN "+createClanName.text+" HAS BEEN CREATED.');"; 
+		string writeSTR = "insert into clanInfo (_name,_leader,_emblem,_league) values(@clan,@name,@emblem,"+
+			scoreRequire.GetComponentInChildren<Text>().text+");";
+		writeSTR += "update playerInfo set _clan = @clan, _gold = "+StaticInfo.gold+" where _username = @name;";
+		writeSTR+= "insert into activityLog (_clan,_username,_activity) values (@clan,'$NA', @activity);"; 
 
-		string jsonWrite = "{\"writeQuery\":\""+writeSTR+"\",\"typeQuery\":\"ClanInfo\",\"param1\":\""+StaticInfo.playerName+"\",\"param2\":\""+StaticInfo.clan+"\"}";
+		string jsonWrite = StaticInfo.PostData(writeSTR, "ClanInfo", StaticInfo.playerName, StaticInfo.clan, "@clan", clanName, "@name", StaticInfo.playerName,
+			"@emblem", clanEmblem, "@activity", "CLAN "+createClanName.text+" HAS BEEN CREATED.");
 		HTTPRequest requestWrite = new HTTPRequest(new Uri("http://game-server.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, OnCreateClanRespone);
 		requestWrite.SetHeader ("Content-Type", "application/json");
 		requestWrite.SetHeader ("Accept", "application/json");

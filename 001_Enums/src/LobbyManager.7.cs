@@ -22,11 +22,11 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		}
 		else if(StaticInfo.p_clanMemberList.Contains(inputTXT.text))
 		{
-			string s1 = "update clanInfo set _leader = '" + EscapeSql(inputTXT.text) + "' where _name = '" + EscapeSql(StaticInfo.clan) + "' ;";
-			s1 += "insert into activityLog (_clan,_username,_activity) values ('" + EscapeSql(StaticInfo.clan) + "','$NA', '" + EscapeSql(inputTXT.text) + " IS NEW LEADER');";
-			s1 += "insert into clanChat (_clan,_username,_content) values ('" + EscapeSql(StaticInfo.clan) + "','#SYSTEM','" + EscapeSql(inputTXT.text) + " HAS BEEN APOINTED AS NEW LEADER');";
+			string s1 = "update clanInfo set _leader = @leader where _name = @clan ;";
+			s1 += "insert into activityLog (_clan,_username,_activity) values (@clan,'$NA', @activity);";
+			s1 += "insert into clanChat (_clan,_username,_content) values (@clan,'#SYSTEM',@content);";
 
-			ExecuteQuery(s1);
+			ExecuteQuery(s1, "@leader", inputTXT.text, "@clan", StaticInfo.clan, "@activity", inputTXT.text + " IS NEW LEADER", "@content", inputTXT.text + " HAS BEEN APOINTED AS NEW LEADER");
 			StaticInfo.isClanMaster = false;
 			appointLeaderDoneMessageBox.transform.Find("AssignedName").GetComponent<Text>().text = inputTXT.text;
 			appointLeaderDoneMessageBox.SetActive(true);
@@ -212,8 +212,8 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["Click"]);
 		StaticInfo.friendList.Add(go.GetComponent<Text>().text);
 
-		string s1 = "update playerFriend set _status = 'YES' where _receiver = '" + EscapeSql(StaticInfo.playerName) + "' and _sender = '" + EscapeSql(go.GetComponent<Text>().text) + "';";
-		string jsonQueryObj = "{\"writeQuery\":\"" + s1 + "\",\"typeQuery\":\"HOFInfo\",\"param1\":\"" + StaticInfo.playerName + "\",\"param2\":\"" + StaticInfo.clan + "\"}";
+		string s1 = "update playerFriend set _status = 'YES' where _receiver = @name and _sender = @sender;";
+		string jsonQueryObj = StaticInfo.PostData(s1, "HOFInfo", StaticInfo.playerName, StaticInfo.clan, "@name", StaticInfo.playerName, "@sender", go.GetComponent<Text>().text);
 		
 		HTTPRequest request = new HTTPRequest(new System.Uri("http://lobby.example/LIG2WS/api/IO/Post"), HTTPMethods.Post, OnAcceptFriendRespone);
 		request.SetHeader("Content-Type", "application/json");
@@ -234,8 +234,8 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	public void RejectFriendRequest(GameObject go)
 	{
 		Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["Click"]);
-		string s1 = "delete from playerFriend where _receiver = '" + EscapeSql(StaticInfo.playerName) + "' and _sender = '" + EscapeSql(go.GetComponent<Text>().text) + "';";
-		ExecuteQuery(s1);
+		string s1 = "delete from playerFriend where _receiver = @name and _sender = @sender;";
+		ExecuteQuery(s1, "@name", StaticInfo.playerName, "@sender", go.GetComponent<Text>().text);
 		
 		notificationCount--;
 

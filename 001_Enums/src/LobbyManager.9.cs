@@ -162,9 +162,9 @@ public partial class LobbyManager : Photon.MonoBehaviour
                 earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectFBPrefab").Find("Progress").GetComponent<Text>().text = "[1/1]";
                 string sqlQuery = "update playerTask set _progress = 1  where _id = " + earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectFBPrefab").Find("ID").GetComponent<Text>().text + ";";
 
-                sqlQuery += "update playerInfo set _fbID = '" + EscapeSqlLiteral(StaticInfo.fbID) + "'  where _username = '" + EscapeSqlLiteral(StaticInfo.playerName) + "';";
+                sqlQuery += "update playerInfo set _fbID = @id  where _username = @name;";
 
-                ExecuteQuery(sqlQuery);
+                ExecuteQuery(sqlQuery, "@id", StaticInfo.fbID, "@name", StaticInfo.playerName);
                 Debug.Log("LOGIN FB ID : " + earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectFBPrefab").Find("ID").GetComponent<Text>().text);
 
                 if (!StaticInfo.isFBLiked)
@@ -263,9 +263,9 @@ public partial class LobbyManager : Photon.MonoBehaviour
                 earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectTWPrefab").Find("Progress").GetComponent<Text>().text = "[1/1]";
                 string sqlQuery = "update playerTask set _progress = 1  where _id = " + earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectTWPrefab").Find("ID").GetComponent<Text>().text + ";";
 
-                sqlQuery += "update playerInfo set _twID = '" + EscapeSqlLiteral(StaticInfo.twID) + "'  where _username = '" + EscapeSqlLiteral(StaticInfo.playerName) + "';";
+                sqlQuery += "update playerInfo set _twID = @id  where _username = @name;";
 
-                ExecuteQuery(sqlQuery);
+                ExecuteQuery(sqlQuery, "@id", StaticInfo.twID, "@name", StaticInfo.playerName);
                 PlayerPrefs.SetString("TWID", StaticInfo.twID);
                 Debug.Log("LOGIN TW ID : " + earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectTWPrefab").Find("ID").GetComponent<Text>().text);
 
@@ -357,9 +357,9 @@ public partial class LobbyManager : Photon.MonoBehaviour
                 earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectGPPrefab").Find("Progress").GetComponent<Text>().text = "[1/1]";
                 string sqlQuery = "update playerTask set _progress = 1  where _id = " + earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectGPPrefab").Find("ID").GetComponent<Text>().text + ";";
 
-                sqlQuery += "update playerInfo set _gpgID = '" + EscapeSqlLiteral(StaticInfo.gpID) + "'  where _username = '" + EscapeSqlLiteral(StaticInfo.playerName) + "';";
+                sqlQuery += "update playerInfo set _gpgID = @id  where _username = @name;";
 
-                ExecuteQuery(sqlQuery);
+                ExecuteQuery(sqlQuery, "@id", StaticInfo.gpID, "@name", StaticInfo.playerName);
 
                 PlayerPrefs.SetString("GPID", StaticInfo.gpID);
                 Debug.Log("LOGIN GP ID : " + earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectGPPrefab").Find("ID").GetComponent<Text>().text);
@@ -452,9 +452,9 @@ public partial class LobbyManager : Photon.MonoBehaviour
                 earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectGCPrefab").Find("Progress").GetComponent<Text>().text = "[1/1]";
                 string sqlQuery = "update playerTask set _progress = 1  where _id = " + earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectGCPrefab").Find("ID").GetComponent<Text>().text + ";";
 
-                sqlQuery += "update playerInfo set _gcID = '" + EscapeSqlLiteral(StaticInfo.gcID) + "'  where _username = '" + EscapeSqlLiteral(StaticInfo.playerName) + "';";
+                sqlQuery += "update playerInfo set _gcID = @id  where _username = @name;";
 
-                ExecuteQuery(sqlQuery);
+                ExecuteQuery(sqlQuery, "@id", StaticInfo.gcID, "@name", StaticInfo.playerName);
                 PlayerPrefs.SetString("GCID", StaticInfo.gcID);
                 Debug.Log("LOGIN GC ID : " + earnGemTaskPanel.transform.Find("ListContainer").Find("Content").Find("ConnectGCPrefab").Find("ID").GetComponent<Text>().text);
 
@@ -559,11 +559,6 @@ public partial class LobbyManager : Photon.MonoBehaviour
             go.transform.Find("Text").GetComponent<Text>().text = "CONNECT WITH GC";
             go.GetComponent<Button>().interactable = true;
         }
-    }
-
-    private static string EscapeSqlLiteral(string value)
-    {
-        return value == null ? null : value.Replace("'", "''");
     }
 
 }

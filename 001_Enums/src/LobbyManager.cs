@@ -324,8 +324,8 @@ public partial class LobbyManager : Photon.MonoBehaviour
         StaticInfo.gem = StaticInfo.gem + 1000;
 		playerGem.text = StaticInfo.gem+string.Empty;
         
-        string Query = "update playerInfo set _gem = "+StaticInfo.gem+"  where _username = '"+EscapeSqlValue(StaticInfo.playerName)+"';";
-		ExecuteQuery(Query);
+        string Query = "update playerInfo set _gem = "+StaticInfo.gem+"  where _username = @name;";
+		ExecuteQuery(Query, "@name", StaticInfo.playerName);
     }
 
     public void OnPurchaseComplete2()
@@ -333,8 +333,8 @@ public partial class LobbyManager : Photon.MonoBehaviour
         StaticInfo.gem = StaticInfo.gem + 2500;
 		playerGem.text = StaticInfo.gem+string.Empty;
 
-        string Query = "update playerInfo set _gem = "+StaticInfo.gem+"  where _username = '"+EscapeSqlValue(StaticInfo.playerName)+"';";
-		ExecuteQuery(Query);
+        string Query = "update playerInfo set _gem = "+StaticInfo.gem+"  where _username = @name;";
+		ExecuteQuery(Query, "@name", StaticInfo.playerName);
     }
 
     public void OnPurchaseComplete3()
@@ -342,8 +342,8 @@ public partial class LobbyManager : Photon.MonoBehaviour
         StaticInfo.gem = StaticInfo.gem + 5000;
 		playerGem.text = StaticInfo.gem+string.Empty;
 
-        string Query = "update playerInfo set _gem = "+StaticInfo.gem+"  where _username = '"+EscapeSqlValue(StaticInfo.playerName)+"';";
-		ExecuteQuery(Query);
+        string Query = "update playerInfo set _gem = "+StaticInfo.gem+"  where _username = @name;";
+		ExecuteQuery(Query, "@name", StaticInfo.playerName);
     }
 
     public void OnPurchaseComplete4()
@@ -351,8 +351,8 @@ public partial class LobbyManager : Photon.MonoBehaviour
         StaticInfo.gem = StaticInfo.gem + 10000;
 		playerGem.text = StaticInfo.gem+string.Empty;
 
-        string Query = "update playerInfo set _gem = "+StaticInfo.gem+"  where _username = '"+EscapeSqlValue(StaticInfo.playerName)+"';";
-		ExecuteQuery(Query);
+        string Query = "update playerInfo set _gem = "+StaticInfo.gem+"  where _username = @name;";
+		ExecuteQuery(Query, "@name", StaticInfo.playerName);
     }
 
     public void OnPurchaseFail1()
@@ -514,7 +514,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
             StaticInfo.gold += int.Parse(spinReward.Split('C')[0]);
 
-            Query = "update playerInfo set _gold = "+StaticInfo.gold+"  where _username = '"+EscapeSqlValue(StaticInfo.playerName)+"';";
+            Query = "update playerInfo set _gold = "+StaticInfo.gold+"  where _username = @name;";
         }
         else
         {
@@ -524,14 +524,14 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
             StaticInfo.gem += int.Parse(spinReward.Split('G')[0]);
 
-            Query = "update playerInfo set _gem = "+StaticInfo.gem+"  where _username = '"+EscapeSqlValue(StaticInfo.playerName)+"';";
+            Query = "update playerInfo set _gem = "+StaticInfo.gem+"  where _username = @name;";
         }
 
         playerCoin.text = StaticInfo.gold + string.Empty;
         playerGem.text = StaticInfo.gem + string.Empty;
 
         Debug.Log(Query);
-        ExecuteQuery(Query);
+        ExecuteQuery(Query, "@name", StaticInfo.playerName);
 
         PlayerPrefs.SetString("DailySpin", "YES");
     }
@@ -709,9 +709,9 @@ public partial class LobbyManager : Photon.MonoBehaviour
                 
                 playerGem.text = StaticInfo.gem + string.Empty;
 
-                string Query = "update playerInfo set _gem = "+StaticInfo.gem+" where _username = '"+EscapeSqlValue(StaticInfo.playerName)+"';";
+                string Query = "update playerInfo set _gem = "+StaticInfo.gem+" where _username = @name;";
 
-                ExecuteQuery(Query);
+                ExecuteQuery(Query, "@name", StaticInfo.playerName);
 
             }
             break;
@@ -772,11 +772,4 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
     }
 
-    private static string EscapeSqlValue(string value)
-    {
-        if(value == null)
-            return string.Empty;
-
-        return value.Replace("\\", "\\\\").Replace("'", "''");
-    }
 }
