@@ -49,11 +49,6 @@ public class PhotonChatManager : MonoBehaviour,IChatClientListener {
 		Debug.Log("Request Finished! Text received: " + response.DataAsText);
 	}
 
-	private static string JsonEscape(string value)
-	{
-		return value.Replace ("\\", "\\\\").Replace ("\"", "\\\"");
-	}
-
 	public IEnumerator UpdateStatusToServer()
 	{
 		while (true) {
@@ -68,9 +63,8 @@ public class PhotonChatManager : MonoBehaviour,IChatClientListener {
 						Debug.Log ("UPDATE STATUS");
 
 						string uniqueId = string.Empty + StaticInfo.uniqueID;
-						string safeName = StaticInfo.playerName.Replace ("'", "''");
-						string writeQuery = "update playerInfo set _status = '" + (uniqueId + StaticInfo.playerName).Replace ("'", "''") + "' where _username = '" + safeName + "';";
-						string postData = "{\"writeQuery\":\"" + JsonEscape (writeQuery) + "\",\"typeQuery\":\"UpdateStatus\",\"param1\":\"" + JsonEscape (StaticInfo.playerName) + "\",\"param2\":\"" + JsonEscape (uniqueId) + "\"}";
+						string writeQuery = "update playerInfo set _status = @status where _username = @name;";
+						string postData = StaticInfo.PostData (writeQuery, "UpdateStatus", StaticInfo.playerName, uniqueId, "@status", uniqueId + StaticInfo.playerName, "@name", StaticInfo.playerName);
 						HTTPRequest request = new HTTPRequest(new Uri("http://gameserver.example/api/IO/Post"), HTTPMethods.Post, OnRequestFinished);
 						request.SetHeader("Content-Type", "application/json");
 						request.SetHeader("Accept", "application/json");
