@@ -706,6 +706,9 @@ namespace Game.Tests
             run.Frames(10);
             Assert.Equal(rows, RowTexts(run, chat).Length);
             Assert.Equal(heard, boss.Channel.Count);
+
+            Type(run, ClanPanel + "/ClanLogPanel/ChatInput", @"it's ""GG"" \o/");
+            Assert.True(run.RunUntil(() => ClanRows(run, "TEAM")[3].Any(r => (string)r["_content"] == @"it's ""GG"" \o/")), "a message with quotes is kept as typed");
         }
 
         // ---------- J16 clan membership ----------

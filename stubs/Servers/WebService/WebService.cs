@@ -143,61 +143,14 @@ namespace StubServers
 
         static readonly string[] Fields = { "writeQuery", "typeQuery", "param1", "param2", "values" };
 
-        // The client splices raw SQL into the JSON text, so strict parsing may fail; then the four fields are cut out by hand.
         static string[] ParseBody(string body)
         {
             var f = new string[5];
-            try
-            {
-                using JsonDocument doc = JsonDocument.Parse(body, new JsonDocumentOptions { AllowTrailingCommas = true });
-                for (int k = 0; k < 5; k++)
-                    f[k] = !doc.RootElement.TryGetProperty(Fields[k], out JsonElement v) || v.ValueKind == JsonValueKind.Null ? ""
-                        : v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
-                return f;
-            }
-            catch (JsonException) { }
-            // Fields come in the order above; later keys are searched from the end so text inside the SQL cannot cut it short.
-            int limit = body.LastIndexOf('}');
-            if (limit < 0) limit = body.Length;
-            for (int k = 3; k >= 0; k--)
-            {
-                string key = "\"" + Fields[k] + "\"";
-                int m = k == 0 ? body.IndexOf(key, StringComparison.Ordinal) : body.Substring(0, limit).LastIndexOf(key, StringComparison.Ordinal);
-                int colon = m < 0 ? -1 : body.IndexOf(':', m + key.Length);
-                if (colon < 0 || colon >= limit) { f[k] = ""; continue; }
-                string raw = body.Substring(colon + 1, limit - colon - 1).Trim().TrimEnd(',').Trim();
-                if (raw.StartsWith("\"")) raw = raw.Substring(1);
-                if (raw.EndsWith("\"")) raw = raw.Substring(0, raw.Length - 1);
-                f[k] = Unescape(raw);
-                limit = m;
-            }
+            using JsonDocument doc = JsonDocument.Parse(body, new JsonDocumentOptions { AllowTrailingCommas = true });
+            for (int k = 0; k < 5; k++)
+                f[k] = !doc.RootElement.TryGetProperty(Fields[k], out JsonElement v) || v.ValueKind == JsonValueKind.Null ? ""
+                    : v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
             return f;
-        }
-
-        static string Unescape(string s)
-        {
-            if (s.IndexOf('\\') < 0) return s;
-            var sb = new StringBuilder();
-            for (int i = 0; i < s.Length; i++)
-            {
-                char c = s[i];
-                if (c == '\\' && i + 1 < s.Length)
-                {
-                    string simple = s[i + 1] switch
-                    {
-                        '"' => "\"", '\\' => "\\", '/' => "/", 'n' => "\n", 'r' => "\r", 't' => "\t", 'b' => "\b", 'f' => "\f", _ => null
-                    };
-                    if (simple != null) { sb.Append(simple); i++; continue; }
-                    if (s[i + 1] == 'u' && i + 5 < s.Length && ushort.TryParse(s.AsSpan(i + 2, 4), NumberStyles.HexNumber, null, out ushort u))
-                    {
-                        sb.Append((char)u);
-                        i += 5;
-                        continue;
-                    }
-                }
-                sb.Append(c);
-            }
-            return sb.ToString();
         }
     }
 }
