@@ -16,6 +16,9 @@ namespace ValraNix {
 		private static Queue<Action> _queuedActions;
 		#endregion
 
+		// The engine refuses to add the bare MonoBehaviour type; the coroutine runs on this empty script.
+		private class InvocationHost : MonoBehaviour { }
+
 		#region Initialization
 		internal static void Initialize() {
 			InitializeQueuedActions();
@@ -30,7 +33,7 @@ namespace ValraNix {
 		}
 		
 		private static void StartInvocationRoutineOnCoroutineObject() {
-			MonoBehaviour scriptHost = _coroutineGameObject.AddComponent<MonoBehaviour>();
+			MonoBehaviour scriptHost = _coroutineGameObject.AddComponent<InvocationHost>();
 			scriptHost.StartCoroutine(WaitAndInvoke());
 		}
 
