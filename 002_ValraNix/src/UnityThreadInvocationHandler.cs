@@ -85,8 +85,8 @@ namespace ValraNix {
 		private static void InvokeActions(IEnumerable<Action> actionsToInvoke) {
 			if(actionsToInvoke != null) {
 				foreach(var actionToInvoke in actionsToInvoke) {
-					// An exception here ends the coroutine and drops the rest of this batch.
-					actionToInvoke();
+					// An exception here is logged; the rest of this batch and the coroutine go on.
+					try { actionToInvoke(); } catch(Exception exception) { Debug.LogException(exception); }
 				}
 			}
 		}

@@ -418,11 +418,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LoggedOutCallsFailOnTheMainThread()
+        public void LoggedOutCallsFailOnTheMainThreadPastACallbackThatThrows()
         {
             using var b = new Backend();
             var failed = new System.Collections.Concurrent.ConcurrentDictionary<string, int>();
             Action Fail(string job) => () => failed[job] = Environment.CurrentManagedThreadId;
+            CurrencyManager.FetchCurrency(null, () => throw new InvalidOperationException("a caller's slip"));
             CurrencyManager.FetchCurrency(null, Fail("currency"));
             InventoryManager.FetchInventory(null, Fail("inventory"));
             PlayerDataManager.FetchPlayerData(null, Fail("player data"));
