@@ -39,7 +39,7 @@ namespace ValraNix {
 		#region Public Functions
 		public static void Login(string username, string password, Action successCallback = null, Action failureCallback = null) {
 			ParseUser.LogInAsync(username, password).ContinueWith((task) => {
-				ParseTaskDelegateWithoutResult<ParseUser>.Create(successCallback, failureCallback).HandleComplete(task, null);
+				ParseTaskDelegateWithoutResult<ParseUser>.Create(() => { _userLoggedIn.SafeInvoke(); successCallback.SafeInvoke(); }, failureCallback).HandleComplete(task, null);
 			});
 		}
 
@@ -81,7 +81,7 @@ namespace ValraNix {
 
 		public static void LoginWithFacebook(string userId, string accessToken, DateTime tokenExpiration, Action successCallback = null, Action failureCallback = null) {
 			ParseFacebookUtils.LogInAsync(userId, accessToken, tokenExpiration).ContinueWith((task) => {
-				ParseTaskDelegateWithoutResult<ParseUser>.Create(successCallback, failureCallback).HandleComplete(task, null);
+				ParseTaskDelegateWithoutResult<ParseUser>.Create(() => { _userLoggedIn.SafeInvoke(); successCallback.SafeInvoke(); }, failureCallback).HandleComplete(task, null);
 			});
 		}
 

@@ -150,6 +150,9 @@ namespace Game.Tests
         public void SignInAndLogOutInTheMenuAfterATakenNameAndAWrongPassword()
         {
             using var b = new Backend();
+            int logins = 0;
+            Action counted = () => Interlocked.Increment(ref logins);
+            UserManager.UserLoggedIn += counted;
             string id = b.SignUp();
             UserManager.Logout();
             b.Click("Sign up");
@@ -166,6 +169,8 @@ namespace Game.Tests
             Assert.True(b.Until(() => b.Shows("Fetch Currency")), "the menu of a logged-in user shows");
             Assert.Equal(id, ParseUser.CurrentUser.ObjectId);
             Assert.Equal("UserName", ParseUser.CurrentUser.Username);
+            Assert.True(b.Until(() => logins == 2), "the sign-up and the login are told, not the refusals: " + logins);
+            UserManager.UserLoggedIn -= counted;
             b.Click("Logout");
             b.Logged("Logged Out");
             Assert.Null(ParseUser.CurrentUser);
@@ -176,9 +181,14 @@ namespace Game.Tests
         public void FacebookLoginFindsItsUserAndANewPlayerSyncsFirst()
         {
             using var b = new Backend();
+            int logins = 0;
+            Action counted = () => Interlocked.Increment(ref logins);
+            UserManager.UserLoggedIn += counted;
             string id = b.FacebookLogin("fb-1", "Ann Goat");
             UserManager.Logout();
             Assert.Equal(id, b.FacebookLogin("fb-1", "Ann Goat"));
+            UserManager.UserLoggedIn -= counted;
+            Assert.Equal(2, logins);
             Assert.Equal("Ann Goat", ParseServer.Rows("_User").Single()["FBName"]);
 
             // The runner's setup query (ObmeLorLoginManager.cs:144-150): no PlayerData yet means a new player...
