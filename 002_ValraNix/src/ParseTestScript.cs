@@ -410,11 +410,11 @@ namespace ValraNix
             if (GUI.Button(new Rect(5, 5, 300, 25), "Purchase Product"))
             {
                 // This uses whatever list the last product fetch left. With no fetch yet the list
-                // is empty, and Current after a failed MoveNext is undefined.
+                // is empty and nothing is bought.
                 IEnumerable<Product> products = ProductManager.Products;
                 IEnumerator<Product> prodIt = products.GetEnumerator();
-                prodIt.MoveNext();
-                ProductManager.PurchaseProduct(prodIt.Current, (Dictionary<string, object> dictionary) =>
+                if (prodIt.MoveNext())
+                    ProductManager.PurchaseProduct(prodIt.Current, (Dictionary<string, object> dictionary) =>
                                                 {
                                                     // Indexing throws KeyNotFoundException if the server
                                                     // reply has no "message" entry.
