@@ -343,11 +343,10 @@ namespace ValraNix
             }
             // text fields don't move to next line
             _levelNumber = GUI.TextField(new Rect(5, 155, 40, 25), _levelNumber);
-            if (GUI.Button(new Rect(50, 155, 255, 25), "Fetch Puzzle Level"))
+            if (GUI.Button(new Rect(50, 155, 255, 25), "Fetch Puzzle Level") && Int32.TryParse(_levelNumber, out int levelNumber))
             {
-                // Int32.Parse throws FormatException on the placeholder "num" or on empty input,
-                // and that exception escapes OnGUI.
-                LevelManager<PuzzleLevel>.FetchLevel(Int32.Parse(_levelNumber), ()=>
+                // The placeholder "num" or empty input is no number, and nothing is fetched.
+                LevelManager<PuzzleLevel>.FetchLevel(levelNumber, ()=>
                 {
                     // The text field is parsed again when the callback runs, so if it was edited
                     // meanwhile the lookup uses the new number, not the one fetched.
@@ -361,14 +360,15 @@ namespace ValraNix
             _setLevelNumber = GUI.TextField(new Rect(5, 185, 40, 25), _setLevelNumber);
             _setStars = GUI.TextField(new Rect(50, 185, 40, 25), _setStars);
             _setScore = GUI.TextField(new Rect(95, 185, 40, 25), _setScore);
-            if (GUI.Button(new Rect(140, 185, 165, 25), "Store Puzzle Level"))
+            if (GUI.Button(new Rect(140, 185, 165, 25), "Store Puzzle Level") && Int32.TryParse(_setLevelNumber, out int setLevelNumber)
+                && Int32.TryParse(_setStars, out int setStars) && Int32.TryParse(_setScore, out int setScore))
             {
                 // All three fields must parse as integers before anything is sent; the placeholder
-                // text makes this throw.
+                // text sends nothing.
                 PuzzleLevel level = new PuzzleLevel{
-                    LevelNumber = Int32.Parse(_setLevelNumber),
-                    Stars = Int32.Parse(_setStars),
-                    Score = Int32.Parse(_setScore)
+                    LevelNumber = setLevelNumber,
+                    Stars = setStars,
+                    Score = setScore
                 };
                 LevelManager<PuzzleLevel>.StoreLevel(level, () =>
                 {
@@ -494,10 +494,10 @@ namespace ValraNix
                                                 });
             }
             _searchScore = GUI.TextField(new Rect(5, 125, 50, 25), _searchScore);
-            if (GUI.Button(new Rect(60, 125, 245, 25), "Goat Search By Score"))
+            if (GUI.Button(new Rect(60, 125, 245, 25), "Goat Search By Score") && int.TryParse(_searchScore, out int searchScore))
             {
-                // int.Parse throws on the placeholder "score" before any request is made.
-                GoatChallengeSearchManager.FetchChallengesByScore(int.Parse(_searchScore), (List<Challenge> challenges) =>
+                // The placeholder "score" is no number, and no request is made.
+                GoatChallengeSearchManager.FetchChallengesByScore(searchScore, (List<Challenge> challenges) =>
                                                                   {
                                                                     Debug.Log("Fetched " + challenges.Count + " challenges");
                                                                     foreach (Challenge challenge in challenges)
