@@ -348,9 +348,8 @@ namespace ValraNix
                 // The placeholder "num" or empty input is no number, and nothing is fetched.
                 LevelManager<PuzzleLevel>.FetchLevel(levelNumber, ()=>
                 {
-                    // The text field is parsed again when the callback runs, so if it was edited
-                    // meanwhile the lookup uses the new number, not the one fetched.
-                    PuzzleLevel level = LevelManager<PuzzleLevel>.GetLevelByLevelNumber(Int32.Parse(_levelNumber));
+                    // The lookup uses the number fetched, even if the text field was edited meanwhile.
+                    PuzzleLevel level = LevelManager<PuzzleLevel>.GetLevelByLevelNumber(levelNumber);
                     Debug.Log("Fetched level: " + level.LevelNumber + " " + level.Stars + " " + level.Score);
                 }, ()=>
                 {
