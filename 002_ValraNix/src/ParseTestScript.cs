@@ -92,10 +92,16 @@ namespace ValraNix
             // Initialization runs before the login events are hooked, so every manager call below
             // has a current game id to filter by.
             ValraNixManager.Initialize(_gameId);
-            // These subscriptions are never removed, so the static events keep this object alive
-            // after the scene is unloaded.
+            // These subscriptions are removed in OnDestroy, so the static events do not keep this
+            // object alive after the scene is unloaded.
             UserManager.UserLoggedOut += OnUserLoggedOut;
             UserManager.UserLoggedIn += OnUserLoggedIn;
+        }
+
+        void OnDestroy()
+        {
+            UserManager.UserLoggedOut -= OnUserLoggedOut;
+            UserManager.UserLoggedIn -= OnUserLoggedIn;
         }
 
         /// <summary>
