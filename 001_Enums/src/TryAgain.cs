@@ -39,12 +39,12 @@ public class TryAgain : MonoBehaviour
             5,
             15,
             30,
-            Int32.MaxValue
+            300
 
         };
 
         // Run time buckets: up to 20s in 2s steps, then 5s, 15s and 30s steps; above 300s falls in
-        // the last range.
+        // the last range, in 300s steps.
         _timeGrouping = new DataRangeGrouping(ranges, strides);
 
         ranges = new System.Collections.Generic.List<int[]>(){
@@ -60,12 +60,12 @@ public class TryAgain : MonoBehaviour
             5,
             10,
             30,
-            Int32.MaxValue
+            500
 
         };
 
         // Score buckets: up to 30 exact (stride 1), then 5, 10 and 30 wide; above 500 falls in the
-        // last range.
+        // last range, 500 wide.
         _scoreGrouping = new DataRangeGrouping(ranges, strides);
     }
 
