@@ -23,6 +23,7 @@ public class UIFlagRecordPopup : MonoBehaviour {
 	[SerializeField] private UIButton _backgroundCollider;
 
 	private bool _isFlagFree;
+	private bool _paidWithGems;
 
 	public Action OnSuccessfulPost;
 
@@ -70,14 +71,15 @@ public class UIFlagRecordPopup : MonoBehaviour {
 
 
 	public void ClickBuyWithGems() {
-		// Gems are spent before posting, so a cancelled login or failed post still keeps the
-		// deduction.
+		// Gems are spent before posting; going offline or a cancelled login gives them back, as
+		// nothing is posted then.
 		if(!_isFlagFree && Interface.Instance.GemScore < _gemCost) {
 			_statusMessage.enabled = true;
 			_statusMessage.text = Language.Get(Enums.TextKeys.FLAG_POPUP_ERROR_GEMS.ToString());
 		} else {
 			if(!_isFlagFree) {
 				Interface.Instance.GemScore -= _gemCost;
+				_paidWithGems = true;
 			}
 
 			PostRecord();			
@@ -127,7 +129,15 @@ public class UIFlagRecordPopup : MonoBehaviour {
 				StartCoroutine(WaitForPost());
 			}
 		} else {
+			RefundGems();
 			Instantiate(Interface.Instance.PopupNoConnectivity, new Vector3(-50.5f, 0f, 0f), Quaternion.identity);
+		}
+	}
+
+	private void RefundGems() {
+		if(_paidWithGems) {
+			Interface.Instance.GemScore += _gemCost;
+			_paidWithGems = false;
 		}
 	}
 
@@ -145,6 +155,7 @@ public class UIFlagRecordPopup : MonoBehaviour {
 		if(ParseUser.CurrentUser != null || FacebookCombo.isSessionValid()) {	
 			StartCoroutine(WaitForPost());
 		} else {
+			RefundGems();
 			FlurryCombo.Instance.LogEvent("Facebook_Login_Cancelled");
 			UpsightManager.CustomEvent("Cancelled", "Social_Media", null, "Facebook", "Login");
 		}

@@ -687,6 +687,14 @@ namespace Game.Tests
             Click(p, "FlagRecord(Clone)/Gems");
             Assert.Equal("Not enough gems!", Label(p, "FlagRecord(Clone)/Status"));
             Assert.Equal(99, p.Face.GemScore);
+            // Paid for with gems while the network is gone: nothing is posted, and the gems come back.
+            p.Face.GemScore = 100;
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Click(p, "FlagRecord(Clone)/Gems");
+            Assert.True(Shown(p, "NoConnectivity(Clone)"));
+            Assert.Equal(100, p.Face.GemScore);
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            p.Face.GemScore = 99;
             Click(p, "FlagRecord(Clone)/Video");
             Assert.True(p.Run.RunUntil(() => Shown(p, "FlagCongrats(Clone)")), "the run is posted after the video");
             Assert.True(p.Run.RunUntil(() => ParseServer.Rows("Challenge").Count == 1));
