@@ -147,7 +147,7 @@ public class ObmeLorLoginManager : MonoBehaviour {
 		
 		while (!qTask.IsCompleted) yield return null;
 		
-		if (qTask.IsFaulted) 
+		if (qTask.IsFaulted && (qTask.Exception.InnerException as ParseException)?.Code == ParseException.ErrorCode.ObjectNotFound) 
 		{
 			Debug.Log("New User");
 			CachedDataManager.Instance.UpdateAllPlayerData();
@@ -160,7 +160,7 @@ public class ObmeLorLoginManager : MonoBehaviour {
 
 			LoggingIn = false;
 		}
-		else if(qTask.Result != null)
+		else if(!qTask.IsFaulted && qTask.Result != null)
 		{
 			Debug.Log("Existing User");
 			LocalDataManager.Instance.FetchData(true);

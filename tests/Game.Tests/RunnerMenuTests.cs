@@ -656,6 +656,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AReturningPlayerWhoseDataCannotBeFetchedKeepsTheServersData()
+        {
+            string user = ParseServer.Insert("_User", new Dictionary<string, object> { { "username", "ann" }, { "authData", new Dictionary<string, object> { { "facebook", new Dictionary<string, object> { { "id", "fb-1" } } } } } });
+            ParseServer.Insert("PlayerData", new Dictionary<string, object> { { "User", ParseServer.Pointer("_User", user) }, { "GameId", 2 }, { "Data", "{\"Currency\":777}" } });
+            using var p = new RunnerPlay(runsPlayed: 1);
+            Environment.SetEnvironmentVariable("FB_USER_ID", "fb-1");
+            Click(p, "ChallengeMenu/Leaderboard");
+            // The server answers the login and the name's save, refuses the query of the player's data (its request
+            // limit), then answers again.
+            ParseServer.RequestLimitPerSecond = 2;
+            var answersAgain = System.Threading.Tasks.Task.Run(() =>
+            {
+                System.Threading.SpinWait.SpinUntil(() => ParseServer.RejectedRequests > 0, 10000);
+                ParseServer.RequestLimitPerSecond = 0;
+            });
+            Click(p, "LoginGUI/Login");
+            Assert.True(p.Run.RunUntil(() => answersAgain.IsCompleted && !ObmeLorLoginManager.Instance.LoggingIn));
+            p.Run.Frames(30);
+            Assert.Equal("{\"Currency\":777}", ParseServer.Rows("PlayerData").Single()["Data"]);
+        }
+
+        [Fact]
         public void PostingNeedsTheMinimumScore()
         {
             using var p = new RunnerPlay(runsPlayed: 1);
