@@ -94,9 +94,9 @@ public class UnlockManager : MonoBehaviour {
         }
 
         foreach (KeyValuePair<string, int> kvp in CachedDataManager.Instance.LocalPlayerData.Unlocks) {
-            // An ID the server knows but the local list does not throws here, leaving earlier
-            // entries updated and later ones wiped.
+            // An ID the server knows but the local list does not is skipped.
             Unlockable remoteUnlock = GetUnlockable(kvp.Key);
+            if (remoteUnlock == null) continue;
             remoteUnlock.Unlocked = true;
             remoteUnlock.Amount = kvp.Value;
         }

@@ -641,7 +641,7 @@ namespace Game.Tests
         {
             string user = ParseServer.Insert("_User", new Dictionary<string, object> { { "username", "ann" }, { "authData", new Dictionary<string, object> { { "facebook", new Dictionary<string, object> { { "id", "fb-1" } } } } } });
             ParseServer.Insert("PlayerData", new Dictionary<string, object> { { "User", ParseServer.Pointer("_User", user) }, { "GameId", 2 },
-                { "Data", "{\"Currency\":777,\"Unlocks\":{\"PlayerSkin_Classic\":0,\"LevelSkin_Classic\":0,\"PlayerSkin_Elsa\":0,\"Powerup_Bear\":3},\"HighScore\":12}" } });
+                { "Data", "{\"Currency\":777,\"Unlocks\":{\"PlayerSkin_Classic\":0,\"LevelSkin_Classic\":0,\"PlayerSkin_Retired\":0,\"PlayerSkin_Elsa\":0,\"Powerup_Bear\":3},\"HighScore\":12}" } });
             using var p = new RunnerPlay(runsPlayed: 1);
             LogIn(p);
             Assert.Equal(user, ParseUser.CurrentUser.ObjectId);
