@@ -503,9 +503,9 @@ public class Player : MonoBehaviour
         // X is rounded to two decimals before comparing: 12.341 and 12.344 both round to 12.34 and
         // count as the same spot, while 12.34 and 12.36 do not.
         bool isPositionSame = Round(Components.parentTransform.position.x, 2) == Round(_movement.LastStuckCheckPosition.x, 2);
-        // The player counts as stuck only while Running and moving vertically; a steady y with no
-        // x progress never triggers OnStuck.
-        bool isStuck = isPositionSame && (_currentPlayerState == Enums.PlayerState.Running && _movement.CurrentYDirection != Enums.YDirection.Constant);
+        // The player counts as stuck only while Running, on the ground (a wall in front) as in the
+        // air (against a wall's side).
+        bool isStuck = isPositionSame && (_currentPlayerState == Enums.PlayerState.Running);
         if (isStuck && (OnStuck != null)) OnStuck();
         // The reference x is stored after every check, so each test covers only the last interval.
         _movement.LastStuckCheckPosition = Components.parentTransform.position;
