@@ -121,7 +121,7 @@ public class LevelBuilder : MonoBehaviour
 	{
 		LevelComponent newLevel = ((GameObject)Instantiate(toSpawn)).GetComponent<LevelComponent>();
 
-		toSpawn.SetActive(true);
+		newLevel.gameObject.SetActive(true);
 		newLevel.SetToPoint(CurrentPoint);
 		newLevel.gameObject.isStatic = true;
 		newLevel.LevelInfo = _levelSpawnInfo;
