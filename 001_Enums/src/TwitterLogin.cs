@@ -36,10 +36,11 @@ public class TwitterLogin : MonoBehaviour
 		{
 			_loggedInButton.SetActive(true);
 			this.gameObject.SetActive(false);
+			return;
 		}
 
-		// The handlers are added on every enable and removed in OnDisable, and the two must stay
-		// paired to avoid duplicate callbacks.
+		// The handlers are added on every enable that stays enabled and removed in OnDisable, and
+		// the two must stay paired to avoid duplicate callbacks.
 		TwitterManager.loginSucceededEvent += SocialMediaManager.Instance.TWTLoginSucceededCallback;
 		TwitterManager.loginFailedEvent += SocialMediaManager.Instance.TWTLoginFailedCallback;
 		TwitterManager.requestDidFinishEvent += SocialMediaManager.Instance.TWTRequestSucceededCallback;

@@ -323,6 +323,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AKeptTwitterLoginShowsTheLoggedInButtonAndAPostAnswersOnce()
+        {
+            Environment.SetEnvironmentVariable("TW_USER_ID", "tw-1");
+            SetStatic(typeof(TwitterCombo), "userId", "tw-1");
+            using var p = new RunnerPlay(runsPlayed: 1);
+            Click(p, "ChallengeMenu/Settings");
+            Assert.True(Shown(p, "SettingsTab/TwitterLoggedIn"));
+            Assert.False(Shown(p, "SettingsTab/Twitter"));
+            p.Start();
+            p.PlayToTheEnd();
+            Click(p, "GameOver/Twitter");
+            Assert.True(p.Run.RunUntil(() => !SocialMediaManager.Instance.OtherAppFocus));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(SocialMediaManager.Instance.DebugMsg, "Twitter request succeeded"));
+        }
+
+        [Fact]
         public void TheLeaderboardButtonSignsInToTheGameService()
         {
             Environment.SetEnvironmentVariable("GP_USER_ID", "gp-1");
