@@ -3,15 +3,16 @@ using UnityEngine;
 public class UIInstantiatePopup : MonoBehaviour {
 
 	[SerializeField] private GameObject _popup;
+	private GameObject _copy;
 
 	/// <summary>
 	/// Creates a copy of the assigned popup prefab each time.
 	/// </summary>
 	public void ClickCreateEvent() {
-		Instantiate(_popup);
+		_copy = (GameObject)Instantiate(_popup);
 	}
 
 	public void ClickDestroyEvent() {
-		Destroy(_popup);
+		Destroy(_copy);
 	}
 }

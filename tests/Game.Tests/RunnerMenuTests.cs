@@ -277,6 +277,14 @@ namespace Game.Tests
             Assert.False(Shown(p, "LifetimeStats(Clone)"));
             Click(p, "SettingsTrain/Stats");
             Assert.Equal("1,234,567", Label(p, "LifetimeStats(Clone)/Score"));
+            Click(p, "LifetimeStats(Clone)/Close");
+            // The settings button's destroy event takes the copy it showed away; its next click shows another.
+            Click(p, "SettingsTab/Stats");
+            p.Run.Find("SettingsTab/Stats").GetComponent<UIInstantiatePopup>().ClickDestroyEvent();
+            p.Run.Frames(1);
+            Assert.False(Shown(p, "LifetimeStats(Clone)"));
+            Click(p, "SettingsTab/Stats");
+            Assert.True(Shown(p, "LifetimeStats(Clone)"));
         }
 
         [Fact]
