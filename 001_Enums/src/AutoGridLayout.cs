@@ -29,17 +29,17 @@ public class AutoGridLayout : MonoBehaviour {
 			// ration. Rows only gives square cells. If neither is set, cellSize is left unchanged.
 			if (rowCount > 0 && collumnCount > 0) {
 
-				// Example: width 1000, scaleFactor 1, 4 columns, paddingX 10 gives 1000/4 - 10*3 =
-				// 220. In columns-only mode the height is 220/2.5 = 88.
-				gridLayoutGroup.cellSize = new Vector2 (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1), rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1));
+				// Example: width 1000, scaleFactor 1, 4 columns, paddingX 10 gives (1000 - 10*3)/4 =
+				// 242.5. In columns-only mode the height is 242.5/2.5 = 97.
+				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.width*cv.scaleFactor - paddingX * (collumnCount-1))/collumnCount, (rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount);
 
 			} else if (rowCount <= 0 && collumnCount > 0) {
 
-				gridLayoutGroup.cellSize = new Vector2 (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1), (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1))/ration);
+				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.width*cv.scaleFactor - paddingX * (collumnCount-1))/collumnCount, ((rect.rect.width*cv.scaleFactor - paddingX * (collumnCount-1))/collumnCount)/ration);
 
 			} else if (rowCount > 0 && collumnCount <= 0) {
 
-				gridLayoutGroup.cellSize = new Vector2 (rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1), rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1));
+				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount, (rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount);
 
 			}
 
@@ -58,15 +58,15 @@ public class AutoGridLayout : MonoBehaviour {
 
 			if (rowCount > 0 && collumnCount > 0) {
 
-				gridLayoutGroup.cellSize = new Vector2 (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1), rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1));
+				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.width*cv.scaleFactor - paddingX * (collumnCount-1))/collumnCount, (rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount);
 
 			} else if (rowCount <= 0 && collumnCount > 0) {
 
-				gridLayoutGroup.cellSize = new Vector2 (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1), (rect.rect.width*cv.scaleFactor/collumnCount - paddingX * (collumnCount-1))/ration);
+				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.width*cv.scaleFactor - paddingX * (collumnCount-1))/collumnCount, ((rect.rect.width*cv.scaleFactor - paddingX * (collumnCount-1))/collumnCount)/ration);
 
 			} else if (rowCount > 0 && collumnCount <= 0) {
 
-				gridLayoutGroup.cellSize = new Vector2 (rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1), rect.rect.height*cv.scaleFactor/rowCount - paddingX * (rowCount-1));
+				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount, (rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount);
 
 			}
 
