@@ -31,7 +31,7 @@ public class AutoGridLayout : MonoBehaviour {
 
 				// Example: width 1000, scaleFactor 1, 4 columns, paddingX 10 gives (1000 - 10*3)/4 =
 				// 242.5. In columns-only mode the height is 242.5/2.5 = 97.
-				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.width*cv.scaleFactor - paddingX * (collumnCount-1))/collumnCount, (rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount);
+				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.width*cv.scaleFactor - paddingX * (collumnCount-1))/collumnCount, (rect.rect.height*cv.scaleFactor - paddingY * (rowCount-1))/rowCount);
 
 			} else if (rowCount <= 0 && collumnCount > 0) {
 
@@ -39,7 +39,7 @@ public class AutoGridLayout : MonoBehaviour {
 
 			} else if (rowCount > 0 && collumnCount <= 0) {
 
-				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount, (rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount);
+				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.height*cv.scaleFactor - paddingY * (rowCount-1))/rowCount, (rect.rect.height*cv.scaleFactor - paddingY * (rowCount-1))/rowCount);
 
 			}
 
@@ -58,7 +58,7 @@ public class AutoGridLayout : MonoBehaviour {
 
 			if (rowCount > 0 && collumnCount > 0) {
 
-				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.width*cv.scaleFactor - paddingX * (collumnCount-1))/collumnCount, (rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount);
+				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.width*cv.scaleFactor - paddingX * (collumnCount-1))/collumnCount, (rect.rect.height*cv.scaleFactor - paddingY * (rowCount-1))/rowCount);
 
 			} else if (rowCount <= 0 && collumnCount > 0) {
 
@@ -66,7 +66,7 @@ public class AutoGridLayout : MonoBehaviour {
 
 			} else if (rowCount > 0 && collumnCount <= 0) {
 
-				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount, (rect.rect.height*cv.scaleFactor - paddingX * (rowCount-1))/rowCount);
+				gridLayoutGroup.cellSize = new Vector2 ((rect.rect.height*cv.scaleFactor - paddingY * (rowCount-1))/rowCount, (rect.rect.height*cv.scaleFactor - paddingY * (rowCount-1))/rowCount);
 
 			}
 
