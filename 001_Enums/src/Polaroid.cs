@@ -83,7 +83,7 @@ public class Polaroid : MonoBehaviour
 			while((playerScreenPoint.y - photoOffset) < 0)
 			{
 				playerScreenPoint = new Vector3(playerScreenPoint.x, playerScreenPoint.y + 20, playerScreenPoint.z);
-				yield return null;
+				yield return new WaitForEndOfFrame();
 			}
 
 			tex = new Texture2D(photoOffset * 2, photoOffset * 2, TextureFormat.RGB24, false);
