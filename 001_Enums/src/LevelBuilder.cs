@@ -173,8 +173,8 @@ public class LevelBuilder : MonoBehaviour
 			// below then takes the option whose range holds that point.
 			totalChance *= RandomGenerator.Instance.RandomDouble();
 
-			GameObject toSpawn = null;
-			// If the random fraction is 0, the loop never runs and toSpawn stays null.
+			GameObject toSpawn = _spawnOptions[0].Value;
+			// If the random fraction is 0, the loop never runs and the first option is taken.
 			for(int i = 0; i < _spawnOptions.Count && totalChance > 0; i++)
 			{
 				toSpawn = _spawnOptions[i].Value;
