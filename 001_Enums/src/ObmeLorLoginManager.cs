@@ -98,6 +98,13 @@ public class ObmeLorLoginManager : MonoBehaviour {
 
 	void GetFacebookResults(string text, FacebookMeResult result)
     {
+		if(result == null)
+		{
+			print("Facebook profile fetch failed with error: " + text);
+			SocialMediaManager.Instance.OtherAppFocus = false;
+			LoggingIn = false;
+			return;
+		}
 		print("Facebook Name: " + result.name);
 		CurrentUsername = result.name;
 
