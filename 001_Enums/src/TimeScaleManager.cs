@@ -22,6 +22,10 @@ public class TimeScaleManager : MonoBehaviour
         EventManager.OnStartGame -= GetPlayer;
         EventManager.OnStartGame -= CallManageTimeScale;
     }
+    void OnDestroy() {
+        // A running session's coroutine ends with this object, before it resets the speed.
+        Time.timeScale = 1f;
+    }
 
 
     /// <summary>
