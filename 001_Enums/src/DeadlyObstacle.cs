@@ -208,9 +208,9 @@ public class DeadlyObstacle : MonoBehaviour
         if(_anim != null && spawnInfo.SpriteCollection != null)
         {
             _anim.Library = spawnInfo.Library;
-            if(_anim.animation != null)
+            if(_anim.CurrentClip != null)
             {
-                id = _anim.animation.name;
+                id = _anim.CurrentClip.name;
                 _anim.Play(id);
             }
         }
