@@ -65,7 +65,7 @@ const string _androidPublicKey = "YOUR_ANDROID_PUBLIC_KEY";
 					Debug.Log("Product Id: " + product.productId);
 					Debug.Log("Currency Code: " + product.currencyCode);
 					Debug.Log("Price: " + product.price);
-					PriceLabels.Add(product.productId , product.price);
+					PriceLabels[product.productId] = product.price;
 					CurrencyCode = product.currencyCode;
 				}
 			}
