@@ -91,14 +91,14 @@ public class GhostPlayer : Player
         //more transparency!
         tk2dSprite normalSprite = _normal.GetComponent<tk2dSprite>();
         Color newColor = normalSprite.color;
-        // Multiplies the alpha, so each enable lowers it again: 1.0 becomes 0.3, then 0.09.
-        newColor.a *= _transparencyFactor;
+        // Sets the alpha of the opaque art, so every enable gives the same 0.3.
+        newColor.a = _transparencyFactor;
         normalSprite.color = newColor;
 
         //also this one. never forget
         tk2dSprite powerSprite = _powerUp.GetComponent<tk2dSprite>();
         newColor = powerSprite.color;
-        newColor.a *= _transparencyFactor;
+        newColor.a = _transparencyFactor;
         powerSprite.color = newColor;
     }
 
