@@ -178,6 +178,7 @@ public class GameManager : Photon.MonoBehaviour
     public List<GameObject> miniMapList;
     public bool isGameEnded;
     public bool isGameStarted;
+    public bool isStandBy;
     public int rank;
     public float mapLenght;
 
@@ -805,6 +806,7 @@ public class GameManager : Photon.MonoBehaviour
                 }
                 break;
             case "StandBy":
+                isStandBy = true;
                 foreach (GameObject go3 in GameObject.FindGameObjectsWithTag("Player").ToList())
                 {
                     if (!go3.Equals(player))
@@ -878,8 +880,8 @@ public class GameManager : Photon.MonoBehaviour
 
     public void OnPhotonPlayerDisconnected(PhotonPlayer pp)
     {
-        // if already start, don't perform this function
-        if (PhotonNetwork.isMasterClient && !isGameStarted)
+        // if the countdown has already begun, don't perform this function
+        if (PhotonNetwork.isMasterClient && !isStandBy)
         {
             if (GameObject.FindGameObjectsWithTag("Player").Count() >= PhotonNetwork.room.PlayerCount)
             {

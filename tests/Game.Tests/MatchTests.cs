@@ -335,6 +335,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARivalWhoLeavesDuringTheRacesCountdownStartsNoSecondOne()
+        {
+            using var run = new GameRun();
+            using var rival = Match(run);
+            Assert.True(Live(() => run.TextAt("Canvas/Guide/Text") == "GAME START IN 4S", 30), "the race's countdown");
+            rival.Send("quit");
+            Assert.True(Live(() => PhotonNetwork.room.PlayerCount == 1, 5), "the rival leaves");
+            Assert.False(Live(() => run.TextAt("Canvas/Guide/Text") == "GAME START IN 5S", 6), "no second countdown");
+        }
+
+        [Fact]
         public void LosingTheServerShowsTheDisconnectPanelAndReloadStartsAgain()
         {
             using var run = new GameRun();
