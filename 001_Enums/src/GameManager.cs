@@ -269,8 +269,8 @@ public class GameManager : Photon.MonoBehaviour
                         {
                             playerInRoom.RemoveAt(i);
                             miniMapList.RemoveAt(i);
+                            i = 0;
                         }
-                        i = 0;
                     }
                 }
             }
