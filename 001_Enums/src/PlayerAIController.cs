@@ -144,6 +144,7 @@ public class PlayerAIController : MonoBehaviour {
     public void StopCoroutines()
     {
 		StopAllCoroutines ();
+		if (!isGuide) StartCoroutine (UnStuck ());
 		speed = 1;
 		speedUpDelay = 0;
 		rb2d.velocity = Vector2.zero;
