@@ -239,9 +239,9 @@ public class AIManager : MonoBehaviour
             switch (item)
         {
             case "TELE":
-                // Random.Range with int bounds excludes the upper bound, so only indices 1 and 2
-                // can be picked here.
-                int i = UnityEngine.Random.Range(1, 3);
+                // A random offset of 1 to Count - 1 from the local player's index (Random.Range with
+                // int bounds excludes the upper bound) picks any of the other racers, never the player.
+                int i = (playerInRoom.IndexOf(player) + UnityEngine.Random.Range(1, playerInRoom.Count)) % playerInRoom.Count;
                 // Teleport is refused when the target is within 3 units of the flag, so it cannot
                 // be used to jump to the finish.
                 if (playerInRoom[i].transform.position.x < GameObject.Find("Flag").transform.position.x - 3)

@@ -182,6 +182,14 @@ namespace Game.Tests
             Click("Canvas/TrollBTN");
             Assert.Equal("ClickFail", Me.aSource.lastPlayed.name);
             Assert.Equal("MAGNET", TrollImage.name);
+            var reached = new HashSet<string>();
+            for (int i = 0; i < 30; i++)
+            {
+                TrollImage = StaticInfo.trollItemDict["TELE"];
+                Click("Canvas/TrollBTN");
+                reached.UnionWith(Aim.playerInRoom.Where(p => p.transform.position + Vector3.up == Aim.player.transform.position).Select(p => p.name));
+            }
+            Assert.Equal(new[] { "BOT01", "BOT02", "BOT03" }, reached.OrderBy(n => n)); // any of the three others
             TrollImage = StaticInfo.trollItemDict["LIGHTNING"];
             Click("Canvas/TrollBTN");
             Assert.Equal(1, StaticInfo.tp_kill);
