@@ -187,10 +187,10 @@ public class AIManager : MonoBehaviour
                 }
                 else
                 {
-                    // Slots 1..3 read playerInRoom[i], so this needs at least four entries in both
-                    // playerInRoom and miniMapList. mapLenght of zero (flag at x = 0) would give
-                    // infinite positions.
-                    miniMapList[i].GetComponent<RectTransform>().anchoredPosition = new Vector2(630 / mapLenght * playerInRoom[i].transform.position.x, 0);
+                    // Slots 1..3 read the racers of playerInRoom other than the local player, in list
+                    // order, so this needs at least four entries in both playerInRoom and miniMapList.
+                    // mapLenght of zero (flag at x = 0) would give infinite positions.
+                    miniMapList[i].GetComponent<RectTransform>().anchoredPosition = new Vector2(630 / mapLenght * playerInRoom.Where(o => !o.Equals(player)).ElementAt(i - 1).transform.position.x, 0);
                 }
             }
 
