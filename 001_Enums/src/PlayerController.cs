@@ -144,6 +144,7 @@ public class PlayerController : Photon.MonoBehaviour
     public void StopCoroutines()
     {
         StopAllCoroutines();
+        if (photonView.isMine) StartCoroutine(UnStuck());
         speed = 1f;
         speedUpDelay = 0;
         rb2d.velocity = Vector2.zero;
