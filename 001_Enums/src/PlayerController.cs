@@ -28,6 +28,7 @@ public class PlayerController : Photon.MonoBehaviour
         if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name.Equals("PWF") || UnityEngine.SceneManagement.SceneManager.GetActiveScene().name.Equals("LobbyAlt"))
         {
             Destroy(gameObject);
+            return;
         }
         if (PlayerPrefs.GetString("Music").Equals("NO"))
         {
