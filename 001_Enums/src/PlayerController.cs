@@ -38,9 +38,12 @@ public class PlayerController : Photon.MonoBehaviour
         {
             aSource.volume = 0;
         }
-        Camera.main.GetComponent<AudioSource>().loop = true;
-        Camera.main.GetComponent<AudioSource>().clip = StaticInfo.clipDict["BG" + UnityEngine.Random.Range(1, 5)];
-        Camera.main.GetComponent<AudioSource>().Play();
+        if (photonView.isMine)
+        {
+            Camera.main.GetComponent<AudioSource>().loop = true;
+            Camera.main.GetComponent<AudioSource>().clip = StaticInfo.clipDict["BG" + UnityEngine.Random.Range(1, 5)];
+            Camera.main.GetComponent<AudioSource>().Play();
+        }
 
         StartCoroutine(DeActivePhysic());
 
