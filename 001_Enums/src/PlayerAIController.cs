@@ -418,7 +418,10 @@ public class PlayerAIController : MonoBehaviour {
 			if(!GetComponent<PlayerAIController>().animState.Equals(PlayerAIController.AnimationState.isDying)&&!isAI){
 				GetComponent<Rigidbody2D>().AddForce(Vector3.left*1000);
 			}else if(!GetComponent<PlayerAIController>().animState.Equals(PlayerAIController.AnimationState.isDying)&&isAI){
-				JumpBTN ();
+				if (animState.Equals (AnimationState.isRunning)) {
+					animState = AnimationState.isJumping;
+					StartCoroutine ("Jump");
+				}
 			}
 			break;
 		case "Flag":
