@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Lives countDown seconds, then removes itself. Outside AI mode this uses PhotonNetwork.Destroy so
-/// every client drops it.
+/// Lives countDown seconds, then removes itself. Outside AI mode its owner uses PhotonNetwork.Destroy
+/// so every client drops it.
 /// </summary>
 public class LightningBehaviour : Photon.MonoBehaviour
 {
@@ -40,7 +40,7 @@ public class LightningBehaviour : Photon.MonoBehaviour
         {
             if (!StaticInfo.gameMode.Equals("AI"))
             {
-                PhotonNetwork.Destroy(this.gameObject);
+                if (photonView.isMine) PhotonNetwork.Destroy(this.gameObject);
             }
             else
             {
