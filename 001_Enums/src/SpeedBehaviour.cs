@@ -47,7 +47,7 @@ public class SpeedBehaviour : Photon.MonoBehaviour
         {
             if (!StaticInfo.gameMode.Equals("AI"))
             {
-                PhotonNetwork.Destroy(this.gameObject);
+                if (photonView.isMine) PhotonNetwork.Destroy(this.gameObject);
             }
             else
             {
