@@ -39,7 +39,7 @@ public class MagnetBehaviour : Photon.MonoBehaviour
         {
             if (!StaticInfo.gameMode.Equals("AI"))
             {
-                PhotonNetwork.Destroy(this.gameObject);
+                if (photonView.isMine) PhotonNetwork.Destroy(this.gameObject);
             }
             else
             {
