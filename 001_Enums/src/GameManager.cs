@@ -655,7 +655,7 @@ public class GameManager : Photon.MonoBehaviour
 
     public void SendChat()
     {
-        if (inputTXT.text.Length > 0)
+        if (inputTXT.text.Length > 0 && !inputTXT.text.Equals("Say something ..."))
         {
             object[] arr = { "Chat-" + inputTXT.text, PhotonNetwork.player };
             gameObject.GetComponent<PhotonView>().RPC("ServerCommand", PhotonTargets.Others, arr);
