@@ -282,7 +282,7 @@ public class PWFManager : MonoBehaviour {
 
     public void Chat()
     {
-        if(inputTXT.text.Length > 0)
+        if(inputTXT.text.Length > 0 && !inputTXT.text.Equals("Say something ..."))
         {
             object[] param = new object[2];
             param[0] = "Chat-" + inputTXT.text;
