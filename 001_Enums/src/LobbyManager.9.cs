@@ -93,7 +93,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
     private void OnFBCheckRespone(HTTPRequest request, HTTPResponse response)
     {
-        Newtonsoft.Json.Linq.JArray jsonA = (Newtonsoft.Json.Linq.JArray)JsonConvert.DeserializeObject(response.DataAsText);
+        Newtonsoft.Json.Linq.JArray jsonA = (Newtonsoft.Json.Linq.JArray)JsonConvert.DeserializeObject(response == null ? "[]" : response.DataAsText);
 
         JsonData jsonDeserialize = null;
         int i = 0;
@@ -200,7 +200,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
     private void OnTWCheckRespone(HTTPRequest request, HTTPResponse response)
     {
-        Newtonsoft.Json.Linq.JArray jsonA = (Newtonsoft.Json.Linq.JArray)JsonConvert.DeserializeObject(response.DataAsText);
+        Newtonsoft.Json.Linq.JArray jsonA = (Newtonsoft.Json.Linq.JArray)JsonConvert.DeserializeObject(response == null ? "[]" : response.DataAsText);
 
         JsonData jsonDeserialize = null;
         int i = 0;
@@ -295,7 +295,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
     private void OnGPCheckRespone(HTTPRequest request, HTTPResponse response)
     {
-        Newtonsoft.Json.Linq.JArray jsonA = (Newtonsoft.Json.Linq.JArray)JsonConvert.DeserializeObject(response.DataAsText);
+        Newtonsoft.Json.Linq.JArray jsonA = (Newtonsoft.Json.Linq.JArray)JsonConvert.DeserializeObject(response == null ? "[]" : response.DataAsText);
 
         JsonData jsonDeserialize = null;
         int i = 0;
@@ -390,7 +390,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
     private void OnGCCheckRespone(HTTPRequest request, HTTPResponse response)
     {
-        Newtonsoft.Json.Linq.JArray jsonA = (Newtonsoft.Json.Linq.JArray)JsonConvert.DeserializeObject(response.DataAsText);
+        Newtonsoft.Json.Linq.JArray jsonA = (Newtonsoft.Json.Linq.JArray)JsonConvert.DeserializeObject(response == null ? "[]" : response.DataAsText);
 
         JsonData jsonDeserialize = null;
         int i = 0;

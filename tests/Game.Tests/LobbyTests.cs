@@ -75,6 +75,13 @@ namespace Game.Tests
         static string SpriteAt(GameRun run, string path) => run.Find(path).GetComponent<Image>().sprite.name;
         static string Clip => Camera.main.GetComponent<AudioSource>().lastPlayed?.name;
 
+        /// <summary>Takes the web service out of the device's reach (requests fail as with no connection), or back.</summary>
+        static void Unreachable(GameRun run, bool off)
+        {
+            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + (off ? 1 : run.Web.Port));
+            Http.Reset();
+        }
+
         // ---------- J1 navigation ----------
 
         /// <summary>The panels open under the canvas (the top bar is always there).</summary>
@@ -495,6 +502,12 @@ namespace Game.Tests
             Lobby(run);
             const string button = "Canvas/SettingPanel/FBBTN";
             run.Do("click Canvas/TopBarPanel/SettingBTN");
+            Assert.Equal("CONNECT WITH FB", run.TextAt(button + "/Text"));
+            Unreachable(run, true);
+            run.Do("click " + button);
+            Assert.True(run.RunUntil(() => Interactable(run, button)), "a failed check gives the button back");
+            Unreachable(run, false);
+            run.Do("click " + button);
             Assert.Equal("CONNECT WITH FB", run.TextAt(button + "/Text"));
             run.Do("click " + button);
             Assert.True(run.RunUntil(() => Shown(run, Notes + "/SocialAccountLinkedPrefab(Clone)")), "the link is confirmed");
