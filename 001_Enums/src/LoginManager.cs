@@ -500,10 +500,10 @@ public class LoginManager : MonoBehaviour {
 	}
 	
 	void OnCreateAccountRespone(BestHTTP.HTTPRequest request, BestHTTP.HTTPResponse response){
-		Debug.Log("Request Finished! Text received: " + response.DataAsText);
+		Debug.Log("Request Finished! Text received: " + (response == null ? null : response.DataAsText));
 		bool isNewDay = false;
 		bool isNewWeek = false;
-		if(response.IsSuccess)
+		if(response != null && response.IsSuccess)
 		{
 			Debug.Log("Create Account Success");
 			GameObject.Find("PhotonChat").GetComponent<PhotonChatManager>().allowUpdateStatus = true;

@@ -1,5 +1,6 @@
 // The Login scene's jobs: the start, creating an account, logging in again, the second-device check, the missions'
 // rollover, the status heartbeat and the on-screen keyboard, run as a player would against the stand-in servers.
+using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -28,7 +29,18 @@ namespace Game.Tests
         public void CreateAccountMakesThePlayerAndOpensTheLobby()
         {
             using var run = new GameRun();
-            run.CreateAccount("Racer1");
+            run.Load("Login");
+            Assert.True(run.RunUntil(() => run.Find(Panel) != null), "the create-account panel shows");
+            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:1");
+            StubEngine.Http.Reset();
+            run.Do("type " + Panel + "/Username Racer1");
+            run.Do("click " + Panel + "/CreateBTN");
+            Assert.True(run.RunUntil(() => run.Find("Canvas/AccountExistPanel") != null), "a request that fails brings the form back");
+            run.Do("click Canvas/AccountExistPanel/CloseBTN");
+            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + run.Web.Port);
+            StubEngine.Http.Reset();
+            run.Do("click " + Panel + "/CreateBTN");
+            Assert.True(run.RunUntil(() => run.Scene("LobbyAlt")), "the lobby loads");
             var bundle = Bundle(run, "device-1");
             var player = bundle[0][0];
             Assert.Equal("Racer1", (string)player["_username"]);
