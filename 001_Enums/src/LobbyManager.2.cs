@@ -108,7 +108,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
             Debug.Log("SERVER TIME LOAD DONE");	
 		} else {
 			Debug.Log ("WWW LOAD SERVER TIME Error: " + www.error);
-			StartCoroutine (LoadServerTime (false));
+			StartCoroutine (LoadServerTime (type));
 		}
 	}
 

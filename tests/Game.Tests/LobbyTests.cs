@@ -343,7 +343,9 @@ namespace Game.Tests
             PlayerPrefs.SetString("DailySpin", "YES");
             Manager.timer_h = 0; Manager.timer_m = 0; Manager.timer_s = 3;
             Assert.True(run.RunUntil(() => run.TextAt(time) == "0:0:2"), "it counts down");
-            Assert.True(run.RunUntil(() => run.TextAt(time) == "0:0:1"));
+            Unreachable(run, true);
+            Assert.True(run.RunUntil(() => run.Log.ToString().Contains("WWW LOAD SERVER TIME Error")), "the reset's first request fails");
+            Unreachable(run, false);
             Assert.True(run.RunUntil(() => Bundle(run)[1].Where(t => (string)t["_resetTime"] == "DAY").All(t => (int)t["_progress"] == 0 && (string)t["_claimCheck"] == "NO")), "at 0:0:0 the daily missions start again");
             var daily = Bundle(run)[1].Where(t => (string)t["_resetTime"] == "DAY").ToList();
             Assert.Equal(ids, daily.Select(t => (int)t["_id"]));
