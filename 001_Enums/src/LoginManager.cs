@@ -108,7 +108,7 @@ public class LoginManager : MonoBehaviour {
 
 		loadingImage.transform.Rotate(Vector3.forward, -30 * Time.deltaTime);
 
-		if (isFBLoaded && isPhotonChatLoaded && isLobbyJoined && isTwitterLoaded && isDBLoadDone) {
+		if (isFBLoaded && isPhotonChatLoaded && isLobbyJoined && isTwitterLoaded && isDBLoadDone && !StaticInfo.playerName.Equals(string.Empty)) {
 			SceneManager.LoadScene ("LobbyAlt");
 		}
 	}

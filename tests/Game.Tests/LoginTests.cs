@@ -53,6 +53,13 @@ namespace Game.Tests
             Assert.Equal("Racer1", PlayerPrefs.GetString("Username"));
             Assert.Equal("False", PlayerPrefs.GetString("IsFirstUse"));
             Assert.True(run.RunUntil(() => (string)Bundle(run, "device-1")[0][0]["_status"] == "device-1Racer1"), "the heartbeat marks the account online");
+
+            // The account is gone from the server when the game goes back to its Login scene: the form shows again.
+            run.Post("delete from playerInfo where _username = 'Racer1';");
+            GameObject.Find("LobbyManager").GetComponent<LobbyManager>().LoadSaveAccount();
+            Assert.True(run.RunUntil(() => run.Find(Panel) != null), "the create-account panel shows");
+            run.Frames(60);
+            Assert.True(run.Scene("Login"));
         }
 
         [Theory]
