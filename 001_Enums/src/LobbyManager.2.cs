@@ -217,7 +217,12 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 
 		foreach (StaticInfo.TaskInfo tmp in StaticInfo.lifetimeTaskList) {
 			if (go.transform.Find ("ID").GetComponent<Text> ().text.Equals (tmp.id.ToString ())) {
-				tmp.isClaimed = true;
+				if (go.name.Contains ("LifetimeMission")) {
+					tmp.require *= 2;
+					tmp.reward = (int)(tmp.reward * 1.5f);
+				} else {
+					tmp.isClaimed = true;
+				}
 				break;
 			}
 		}

@@ -289,6 +289,12 @@ namespace Game.Tests
             Assert.True(run.RunUntil(() => (int)Task(run, "PLAY")["_level"] == 2), "the level-up is saved");
             Assert.Equal((20, 150, "NO"), ((int)Task(run, "PLAY")["_require"], (int)Task(run, "PLAY")["_reward"], (string)Task(run, "PLAY")["_claimCheck"]));
             Assert.Equal(2100 + first.reward, (int)Saved(run)["_gold"]);
+            run.Do("click Canvas/TopBarPanel/HomeBTN");
+            BackToTheLobby(run);
+            run.Do("click Canvas/TopBarPanel/MissionBTN");
+            run.Do("click " + Missions + "/LifetimeBTN");
+            Assert.Equal(("[10/20]", "150"), (run.TextAt(lifetime + "/Progress"), run.TextAt(lifetime + "/Quantity")));
+            Assert.False(Shown(run, lifetime + "/CompleteMask"), "back in the lobby the levelled mission is open at its next goal");
 
             // The social missions pay gems once done; not yet.
             run.Do("click " + Missions + "/EarnGemBTN");
