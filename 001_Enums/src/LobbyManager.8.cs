@@ -181,7 +181,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		    StaticInfo.myFBFriendInfo.Add(newFriend);
 		}
 
-		StaticInfo.myFBFriendInfo = StaticInfo.myFBFriendInfo.OrderByDescending(o => o.score).ToList();
+		StaticInfo.myFBFriendInfo = StaticInfo.myFBFriendInfo.OrderByDescending(o => int.Parse(o.score)).ToList();
 
 		index = 0;
 		for (int i = 0; i < StaticInfo.myFBFriendInfo.Count; i++)

@@ -610,13 +610,14 @@ namespace Game.Tests
         public void TheFacebookBoardListsTheFriendsWhoHaveAccounts()
         {
             using var run = new GameRun();
-            using var fb = new FacebookUser("fb-1", "FB_USER_FRIENDS", "fb-2,fb-3");
-            Lobby(run, NewPlayer("Pal1", league: 5), r => r.Post("update playerInfo set _fbID = 'fb-2' where _username = 'Pal1';"));
+            using var fb = new FacebookUser("fb-1", "FB_USER_FRIENDS", "fb-2,fb-3,fb-4");
+            Lobby(run, NewPlayer("Pal1", league: 5), NewPlayer("Pal2", league: 10),
+                r => r.Post("update playerInfo set _fbID = 'fb-2' where _username = 'Pal1';update playerInfo set _fbID = 'fb-4' where _username = 'Pal2';"));
             run.Do("click Canvas/TopBarPanel/SettingBTN");
             run.Do("click Canvas/SettingPanel/FBBTN");
             run.Do("click Canvas/TopBarPanel/HOFBTN");
             run.Do("click " + Hof + "/FBFriendsBTN");
-            Assert.True(run.RunUntil(() => RowTexts(run, Hof + "/TopFBFriendPanel/ListContainer/Content", "Name").SequenceEqual(new[] { "Pal1", "Racer1" })), "the board lists the player and the friend with an account");
+            Assert.True(run.RunUntil(() => RowTexts(run, Hof + "/TopFBFriendPanel/ListContainer/Content", "Name").SequenceEqual(new[] { "Pal2", "Pal1", "Racer1" })), "the board lists the player and the friends with an account, highest score first");
         }
 
         // ---------- J15 clans: create, view, chat ----------
