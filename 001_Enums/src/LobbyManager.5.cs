@@ -281,9 +281,9 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 	public void LoadClanInfo(){
 		string leaderName = string.Empty;
 
-		// int.Parse throws if the cached score is empty or not a number, and then the rest of the
+		// int.Parse throws if the cached league is empty or not a number, and then the rest of the
 		// panel is not updated.
-		StaticInfo.clanLeague = int.Parse(StaticInfo.myClanInfo.score);
+		StaticInfo.clanLeague = int.Parse(StaticInfo.myClanInfo.req);
 		StaticInfo.clanEmblem = StaticInfo.myClanInfo.icon;
 		clanInfoPanel.transform.Find ("Name").GetComponent<Text> ().text = "CLAN : " + StaticInfo.myClanInfo.name;
 		clanInfoPanel.transform.Find ("Leader").GetComponent<Text> ().text = "LEADER : " + StaticInfo.myClanInfo.leader;
@@ -330,7 +330,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 			// text and the parsed value are both kept, one for the panel and one for the cached
 			// clan info.
 			StaticInfo.clanLeague = int.Parse(jd [z] ["_league"] + "");
-			StaticInfo.myClanInfo.score = jd [z] ["_league"] + "";
+			StaticInfo.myClanInfo.req = jd [z] ["_league"] + "";
+			StaticInfo.myClanInfo.score = jd [z] ["_totalLeague"] + "";
 
 			StaticInfo.clanEmblem = jd [z] ["_emblem"] + "";
 			StaticInfo.myClanInfo.icon = jd [z] ["_emblem"] + "";

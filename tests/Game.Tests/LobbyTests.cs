@@ -705,6 +705,8 @@ namespace Game.Tests
             run.Do("click Canvas/TopBarPanel/ClanBTN");
             Assert.Equal(("CLAN : TEAM", "LEADER : Boss1", "TOTAL MEMBER : 2/50", "TOTAL SCORE : 50"),
                 (run.TextAt(ClanInfo + "/Name"), run.TextAt(ClanInfo + "/Leader"), run.TextAt(ClanInfo + "/Member"), run.TextAt(ClanInfo + "/Score")));
+            Manager.LoadClanInfo();
+            Assert.Equal("TOTAL SCORE : 50", run.TextAt(ClanInfo + "/Score"));
             Assert.Equal("3", SpriteAt(run, ClanInfo + "/Emblem"));
             foreach (var b in new[] { "InviteBTN", "KickBTN", "AppointBTN" }) Assert.False(Shown(run, ClanPanel + "/ClanButtonGroup/" + b), "only the leader may " + b);
             Assert.EndsWith("Racer1 HAS JOINED", Assert.Single(RowTexts(run, ClanPanel + "/ClanLogPanel/LogView/Content", "Activity")));
