@@ -347,7 +347,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 			clanInfoPanel.transform.Find ("Emblem").GetComponent<Image> ().sprite = StaticInfo.emblemSpriteDict[(string)jd [z] ["_emblem"]];
 
 			StaticInfo.myClanInfo.totalMember = jd [z] ["_totalMember"] + "";
-			if (jd [0] ["_totalMember"] + "" == string.Empty) {
+			if (jd [z] ["_totalMember"] + "" == string.Empty) {
 				StaticInfo.totalClanMember = 1;
 				clanInfoPanel.transform.Find ("Member").GetComponent<Text> ().text = "TOTAL MEMBER : 1/50" ;
 				clanInfoPanel.transform.Find ("Score").GetComponent<Text> ().text = "TOTAL SCORE : " + StaticInfo.league;
