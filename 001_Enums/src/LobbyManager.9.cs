@@ -100,7 +100,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
         fbBTN.GetComponent<Button>().interactable = true;
         foreach (Newtonsoft.Json.Linq.JToken token in jsonA)
         {
-            if (i > 0) break;
+            if (i++ > 0) break;
             try
             {
                 Debug.Log("FB RESPONE : " + response.DataAsText);
