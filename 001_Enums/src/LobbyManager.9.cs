@@ -397,7 +397,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
         gcBTN.GetComponent<Button>().interactable = true;
         foreach (Newtonsoft.Json.Linq.JToken token in jsonA)
         {
-            if (i > 0) break;
+            if (i++ > 0) break;
             try
             {
                 jsonDeserialize = JsonMapper.ToObject(jsonA[0].ToString());
