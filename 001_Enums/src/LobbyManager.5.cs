@@ -409,8 +409,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		}
 
 		StaticInfo.myClanLog.Clear ();
-		// The server array is read backwards and stored in that order, so myClanLog holds the
-		// reversed order. The no-argument overload reverses it again when it rebuilds the rows.
+		// The server array is read backwards and each entry is put in front, so myClanLog keeps the
+		// server's order, and the no-argument overload, also walking it backwards, builds the same rows.
 		for (int z = jd.Count - 1; z >= 0; z--) {
 			
 			StaticInfo.ClanLog cl = new StaticInfo.ClanLog ();
@@ -429,7 +429,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 			go.GetComponent<RectTransform> ().anchoredPosition = Vector2.zero;
 
 			StartCoroutine (this.AutoScroll (this.clanLogPrefab));
-			StaticInfo.myClanLog.Add (cl);
+			StaticInfo.myClanLog.Insert (0, cl);
 		}
 
 		Debug.Log ("DONE LOADING CLAN ACTIVITY");
