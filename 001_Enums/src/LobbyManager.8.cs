@@ -603,8 +603,8 @@ public partial class LobbyManager : Photon.MonoBehaviour
     }
     private void OnCreateClanRespone(BestHTTP.HTTPRequest request, BestHTTP.HTTPResponse response)
     {
-	Debug.Log("Request Finished! Text received: " + response.DataAsText);
-	if (response.IsSuccess)
+	Debug.Log("Request Finished! Text received: " + (response == null ? null : response.DataAsText));
+	if (response != null && response.IsSuccess)
 	{
 	    StopCoroutine("LoadHOFData");
 	    StartCoroutine("LoadHOFData");

@@ -685,6 +685,13 @@ namespace Game.Tests
             run.Do("click Canvas/CreateClanConfirmBox/ConfirmBTN");
             Assert.True(run.RunUntil(() => Shown(run, "Canvas/CreateClanErrorMessageBox")), "the name is taken");
             run.Do("click Canvas/CreateClanErrorMessageBox/CloseBTN");
+            Unreachable(run, true);
+            Type(run, "Canvas/CreateClanPanel/ClanName", "TEAM3");
+            run.Do("click Canvas/CreateClanConfirmBox/ConfirmBTN");
+            Assert.True(run.RunUntil(() => Shown(run, "Canvas/CreateClanErrorMessageBox")), "a request that fails is refused too");
+            Unreachable(run, false);
+            Assert.Equal(("$NA", 2000), (StaticInfo.clan, StaticInfo.gold));
+            run.Do("click Canvas/CreateClanErrorMessageBox/CloseBTN");
             Type(run, "Canvas/CreateClanPanel/ClanName", "TEAM2");
             run.Do("click Canvas/CreateClanConfirmBox/ConfirmBTN");
             Assert.True(run.RunUntil(() => (string)Saved(run)["_clan"] == "TEAM2"), "another name is free");
