@@ -444,7 +444,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
     }
     private void OnRequestFinished(BestHTTP.HTTPRequest request, BestHTTP.HTTPResponse response)
     {
-	Debug.Log("Request Finished! Text received: " + response.DataAsText);
+	Debug.Log("Request Finished! Text received: " + (response == null ? null : response.DataAsText));
     }
 
     private void OnAcceptFriendRespone(BestHTTP.HTTPRequest request, BestHTTP.HTTPResponse response)

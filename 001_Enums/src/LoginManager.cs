@@ -495,7 +495,7 @@ public class LoginManager : MonoBehaviour {
 	}
 	
 	void OnRequestFinished(BestHTTP.HTTPRequest request, BestHTTP.HTTPResponse response){
-		Debug.Log("Request Finished! Text received: " + response.DataAsText);
+		Debug.Log("Request Finished! Text received: " + (response == null ? null : response.DataAsText));
 		
 	}
 	

@@ -46,7 +46,7 @@ public class PhotonChatManager : MonoBehaviour,IChatClientListener {
 
 	private void OnRequestFinished(HTTPRequest request, HTTPResponse response)
 	{
-		Debug.Log("Request Finished! Text received: " + response.DataAsText);
+		Debug.Log("Request Finished! Text received: " + (response == null ? null : response.DataAsText));
 	}
 
 	public IEnumerator UpdateStatusToServer()
