@@ -424,7 +424,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 			StartCoroutine("LoadHOFData");
 			return;
 		}
-		else if(chatContent.Contains("#AppointLeader"))
+		else if(chatContent.Contains("#AppointLeader") && chatContent.Split('-').Length > 2)
 		{
 			string sender = chatContent.ToString().Split('-')[2];
 			string leader = chatContent.ToString().Split('-')[1];
