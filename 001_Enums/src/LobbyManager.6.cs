@@ -382,7 +382,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 	 */
 	public void SendClanChat()
 	{
-		if(inputTXT.text.Length <= 0)
+		if(inputTXT.text.Length <= 0 || inputTXT.text.Equals("Say something ..."))
 		{
 			Camera.main.GetComponent<AudioSource>().PlayOneShot(StaticInfo.clipDict["ClickFail"]);
 			return;
