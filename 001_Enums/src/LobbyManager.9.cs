@@ -509,7 +509,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
         go.GetComponent<Button>().interactable = false;
         if (go.transform.Find("Text").GetComponent<Text>().text.Equals("CONNECT WITH TW"))
         {
-            go.transform.Find("Text").GetComponent<Text>().text.Equals("CONNECTING...");
+            go.transform.Find("Text").GetComponent<Text>().text = "CONNECTING...";
             LoginTwitter();
 
         }
