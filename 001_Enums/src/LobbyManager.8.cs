@@ -248,6 +248,12 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
     public void FBLoginCallBackWithID(Facebook.Unity.IGraphResult result)
     {
+	if (!result.ToString().Contains("\"id\":\""))
+	{
+	    fbBTN.transform.Find("Text").GetComponent<Text>().text = "CONNECT WITH FB";
+	    fbBTN.GetComponent<Button>().interactable = true;
+	    return;
+	}
         fbBTN.transform.Find("Text").GetComponent<Text>().text = "CONNECTED";
 
 	string fbID = result.ToString().Split(new string[] { "\"id\":\"" }, StringSplitOptions.None)[1].Split('\"')[0];
