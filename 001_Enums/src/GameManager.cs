@@ -679,7 +679,7 @@ public class GameManager : Photon.MonoBehaviour
 
     public void OnRequestFinished(HTTPRequest request, HTTPResponse response)
     {
-        Debug.Log("Request Finished! Text received: " + response.DataAsText);
+        Debug.Log("Request Finished! Text received: " + (response == null ? null : response.DataAsText));
     }
 
     public void ExecuteQuery(string query, params object[] values)
