@@ -65,7 +65,7 @@ namespace UnityEngine
             if (register) Engine.RegisterRoot(this);
         }
 
-        public Transform transform => (Transform)components[0];
+        public Transform transform => destroyed ? throw new MissingReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.") : (Transform)components[0];
         public GameObject gameObject => this;
         public string tag { get => tagName; set => tagName = value ?? "Untagged"; }
         public int layer { get; set; }
@@ -165,6 +165,11 @@ namespace UnityEngine
         public AudioSource audio => GetComponent<AudioSource>();
         public Camera camera => GetComponent<Camera>();
         public Animation animation => GetComponent<Animation>();
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
     }
 
     public class Component : Object

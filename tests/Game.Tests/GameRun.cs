@@ -45,7 +45,7 @@ namespace Game.Tests
             HostGame.Boot();
         }
 
-        /// <summary>A new session's shared state, as the game has it when it starts.</summary>
+        /// <summary>A new session's shared state, as the game has it when it starts (no handler on the runner's events).</summary>
         static void ResetStaticInfo()
         {
             foreach (var f in typeof(StaticInfo).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
@@ -56,6 +56,8 @@ namespace Game.Tests
                     : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>) && f.Name != "friendList" ? Activator.CreateInstance(t) : null;
                 f.SetValue(null, v);
             }
+            foreach (var f in typeof(EventManager).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
             StaticInfo.isAvailable = true;
             StaticInfo.clanEmblem = "1";
             StaticInfo.myClanInfo = new StaticInfo.ClanInfo();

@@ -343,6 +343,7 @@ namespace Game.Tests
             rival.Send("quit");
             Assert.True(Live(() => PhotonNetwork.room.PlayerCount == 1, 5), "the rival leaves");
             Assert.False(Live(() => run.TextAt("Canvas/Guide/Text") == "GAME START IN 5S", 6), "no second countdown");
+            Assert.True(Manager.isGameStarted, "the race starts for the player who stayed");
         }
 
         [Fact]
