@@ -882,6 +882,7 @@ public class LoginManager : MonoBehaviour {
 	
 	public void FBLoginCallBackWithID(IGraphResult result)
 	{
+		if (!((object)result).ToString().Contains("\"id\":\"")) return;
 		PlayerPrefs.SetString("FBID",((object)result).ToString().Split(new string[]{"\"id\":\""},StringSplitOptions.None)[1].Split('"')[0]);
 	}
 	
