@@ -212,6 +212,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
     public void GetFbFriendsCallback(Facebook.Unity.IGraphResult result)
     {
 	Dictionary<string, object> resultDictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(result.RawResult);
+	if (resultDictionary == null || !resultDictionary.ContainsKey("data")) return;
 	List<StaticInfo.FBFriendInfo> decode_json = JsonConvert.DeserializeObject<List<StaticInfo.FBFriendInfo>>(resultDictionary["data"].ToString());
 	StartCoroutine(GetFBAvatarProcessing(decode_json));
     }
