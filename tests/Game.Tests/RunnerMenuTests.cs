@@ -73,6 +73,14 @@ namespace Game.Tests
             return challenge;
         }
 
+        /// <summary>A returning player on the server: the Facebook user fb-1 ("ann") and its player data.</summary>
+        static string ReturningPlayer(string data)
+        {
+            string user = ParseServer.Insert("_User", new Dictionary<string, object> { { "username", "ann" }, { "authData", new Dictionary<string, object> { { "facebook", new Dictionary<string, object> { { "id", "fb-1" } } } } } });
+            ParseServer.Insert("PlayerData", new Dictionary<string, object> { { "User", ParseServer.Pointer("_User", user) }, { "GameId", 2 }, { "Data", data } });
+            return user;
+        }
+
         /// <summary>Plays a run to at least the score to post (jumping), then to its end.</summary>
         static void PlayAPostableRun(RunnerPlay p)
         {
@@ -663,9 +671,7 @@ namespace Game.Tests
         [Fact]
         public void AReturningPlayerTakesTheServersDataOnLogin()
         {
-            string user = ParseServer.Insert("_User", new Dictionary<string, object> { { "username", "ann" }, { "authData", new Dictionary<string, object> { { "facebook", new Dictionary<string, object> { { "id", "fb-1" } } } } } });
-            ParseServer.Insert("PlayerData", new Dictionary<string, object> { { "User", ParseServer.Pointer("_User", user) }, { "GameId", 2 },
-                { "Data", "{\"Currency\":777,\"Unlocks\":{\"PlayerSkin_Classic\":0,\"LevelSkin_Classic\":0,\"PlayerSkin_Retired\":0,\"PlayerSkin_Elsa\":0,\"Powerup_Bear\":3},\"HighScore\":12}" } });
+            string user = ReturningPlayer("{\"Currency\":777,\"Unlocks\":{\"PlayerSkin_Classic\":0,\"LevelSkin_Classic\":0,\"PlayerSkin_Retired\":0,\"PlayerSkin_Elsa\":0,\"Powerup_Bear\":3},\"HighScore\":12}");
             using var p = new RunnerPlay(runsPlayed: 1);
             LogIn(p);
             Assert.Equal(user, ParseUser.CurrentUser.ObjectId);
@@ -682,8 +688,7 @@ namespace Game.Tests
         [Fact]
         public void AReturningPlayerWhoseDataCannotBeFetchedKeepsTheServersData()
         {
-            string user = ParseServer.Insert("_User", new Dictionary<string, object> { { "username", "ann" }, { "authData", new Dictionary<string, object> { { "facebook", new Dictionary<string, object> { { "id", "fb-1" } } } } } });
-            ParseServer.Insert("PlayerData", new Dictionary<string, object> { { "User", ParseServer.Pointer("_User", user) }, { "GameId", 2 }, { "Data", "{\"Currency\":777}" } });
+            ReturningPlayer("{\"Currency\":777}");
             using var p = new RunnerPlay(runsPlayed: 1);
             Environment.SetEnvironmentVariable("FB_USER_ID", "fb-1");
             Click(p, "ChallengeMenu/Leaderboard");
