@@ -65,6 +65,13 @@ namespace Game.Tests
 
         public void Load(string scene) => Engine.LoadSceneNow(scene);
 
+        /// <summary>Takes the web service out of the device's reach (requests fail as with no connection), or back.</summary>
+        public void Unreachable(bool off)
+        {
+            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + (off ? 1 : Web.Port));
+            Http.Reset();
+        }
+
         /// <summary>Runs frames (a thirtieth of a second each) until the condition holds; false after the timeout.</summary>
         public bool RunUntil(Func<bool> condition, float seconds = 15f)
         {

@@ -75,13 +75,6 @@ namespace Game.Tests
         static string SpriteAt(GameRun run, string path) => run.Find(path).GetComponent<Image>().sprite.name;
         static string Clip => Camera.main.GetComponent<AudioSource>().lastPlayed?.name;
 
-        /// <summary>Takes the web service out of the device's reach (requests fail as with no connection), or back.</summary>
-        static void Unreachable(GameRun run, bool off)
-        {
-            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + (off ? 1 : run.Web.Port));
-            Http.Reset();
-        }
-
         // ---------- J1 navigation ----------
 
         /// <summary>The panels open under the canvas (the top bar is always there).</summary>
@@ -349,9 +342,9 @@ namespace Game.Tests
             PlayerPrefs.SetString("DailySpin", "YES");
             Manager.timer_h = 0; Manager.timer_m = 0; Manager.timer_s = 3;
             Assert.True(run.RunUntil(() => run.TextAt(time) == "0:0:2"), "it counts down");
-            Unreachable(run, true);
+            run.Unreachable(true);
             Assert.True(run.RunUntil(() => run.Log.ToString().Contains("WWW LOAD SERVER TIME Error")), "the reset's first request fails");
-            Unreachable(run, false);
+            run.Unreachable(false);
             Assert.True(run.RunUntil(() => Bundle(run)[1].Where(t => (string)t["_resetTime"] == "DAY").All(t => (int)t["_progress"] == 0 && (string)t["_claimCheck"] == "NO")), "at 0:0:0 the daily missions start again");
             var daily = Bundle(run)[1].Where(t => (string)t["_resetTime"] == "DAY").ToList();
             Assert.Equal(ids, daily.Select(t => (int)t["_id"]));
@@ -511,10 +504,10 @@ namespace Game.Tests
             const string button = "Canvas/SettingPanel/FBBTN";
             run.Do("click Canvas/TopBarPanel/SettingBTN");
             Assert.Equal("CONNECT WITH FB", run.TextAt(button + "/Text"));
-            Unreachable(run, true);
+            run.Unreachable(true);
             run.Do("click " + button);
             Assert.True(run.RunUntil(() => Interactable(run, button)), "a failed check gives the button back");
-            Unreachable(run, false);
+            run.Unreachable(false);
             run.Do("click " + button);
             Assert.Equal("CONNECT WITH FB", run.TextAt(button + "/Text"));
             run.Do("click " + button);
@@ -685,11 +678,11 @@ namespace Game.Tests
             run.Do("click Canvas/CreateClanConfirmBox/ConfirmBTN");
             Assert.True(run.RunUntil(() => Shown(run, "Canvas/CreateClanErrorMessageBox")), "the name is taken");
             run.Do("click Canvas/CreateClanErrorMessageBox/CloseBTN");
-            Unreachable(run, true);
+            run.Unreachable(true);
             Type(run, "Canvas/CreateClanPanel/ClanName", "TEAM3");
             run.Do("click Canvas/CreateClanConfirmBox/ConfirmBTN");
             Assert.True(run.RunUntil(() => Shown(run, "Canvas/CreateClanErrorMessageBox")), "a request that fails is refused too");
-            Unreachable(run, false);
+            run.Unreachable(false);
             Assert.Equal(("$NA", 2000), (StaticInfo.clan, StaticInfo.gold));
             run.Do("click Canvas/CreateClanErrorMessageBox/CloseBTN");
             Type(run, "Canvas/CreateClanPanel/ClanName", "TEAM2");

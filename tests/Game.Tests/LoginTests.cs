@@ -31,14 +31,12 @@ namespace Game.Tests
             using var run = new GameRun();
             run.Load("Login");
             Assert.True(run.RunUntil(() => run.Find(Panel) != null), "the create-account panel shows");
-            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:1");
-            StubEngine.Http.Reset();
+            run.Unreachable(true);
             run.Do("type " + Panel + "/Username Racer1");
             run.Do("click " + Panel + "/CreateBTN");
             Assert.True(run.RunUntil(() => run.Find("Canvas/AccountExistPanel") != null), "a request that fails brings the form back");
             run.Do("click Canvas/AccountExistPanel/CloseBTN");
-            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + run.Web.Port);
-            StubEngine.Http.Reset();
+            run.Unreachable(false);
             run.Do("click " + Panel + "/CreateBTN");
             Assert.True(run.RunUntil(() => run.Scene("LobbyAlt")), "the lobby loads");
             var bundle = Bundle(run, "device-1");
