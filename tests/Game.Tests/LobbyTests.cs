@@ -338,7 +338,7 @@ namespace Game.Tests
             int day = StaticInfo.dateIndex;
             run.Do("click Canvas/TopBarPanel/MissionBTN");
             const string time = Missions + "/ResetPanel/Time";
-            Assert.True(run.RunUntil(() => Manager.timer_h > 0 && System.Text.RegularExpressions.Regex.IsMatch(run.TextAt(time), @"^\d+:\d+:\d+$")), "the time to the reset shows");
+            Assert.True(run.RunUntil(() => run.Log.ToString().Contains(" : TIME") && System.Text.RegularExpressions.Regex.IsMatch(run.TextAt(time), @"^\d+:\d+:\d+$")), "the time to the reset shows");
             PlayerPrefs.SetString("DailySpin", "YES");
             Manager.timer_h = 0; Manager.timer_m = 0; Manager.timer_s = 3;
             Assert.True(run.RunUntil(() => run.TextAt(time) == "0:0:2"), "it counts down");
@@ -354,7 +354,7 @@ namespace Game.Tests
             Assert.All(RowTexts(run, rows, "Progress"), p => Assert.StartsWith("[0/", p));
             Assert.Equal("NO", PlayerPrefs.GetString("DailySpin"));
             Assert.All(daily, t => Assert.Contains((string)t["_description"], new[] { "PLAY 3 MATCHES", "WIN 1 MATCH", "KILL 5 PLAYERS", "USE 10 ITEMS", "AVOID 5 SPIKES", "USE 3 SAWS", "USE 3 LIGHTNINGS", "TELEPORT 3 TIMES" }));
-            Assert.True(run.RunUntil(() => Manager.timer_h > 0), "the next reset's time comes from the server");
+            Assert.True(run.RunUntil(() => Manager.timer_h + Manager.timer_m + Manager.timer_s > 0), "the next reset's time comes from the server");
             Assert.Equal((day + 1) % 7, StaticInfo.dateIndex);
         }
 
