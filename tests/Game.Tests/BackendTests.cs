@@ -1,4 +1,4 @@
-// The backend library's jobs (002_ValraNix) against the Parse stand-in: the debug menu scene ParseTest clicked by its
+// The backend library's jobs (ValraNix) against the Parse stand-in: the debug menu scene ParseTest clicked by its
 // OnGUI labels, and the managers called as the runner calls them; then its rules: retry on 155, failure callbacks,
 // purchases refused, queries that find nothing.
 using System;
