@@ -90,17 +90,17 @@ namespace ValraNix
 		{
 			var levels = new List<T> {level};
 
-			UpdateProducts(levels);
+			UpdateLevels(levels);
 			successCallback.InvokeInMainUnityThread();
 		}
 		
 		private static void FetchAllLevelsSuccess(IEnumerable<T> levels, Action successCallback)
 		{
-			UpdateProducts(levels);
+			UpdateLevels(levels);
 			successCallback.InvokeInMainUnityThread();
 		}
 
-		private static void UpdateProducts(IEnumerable<T> levels)
+		private static void UpdateLevels(IEnumerable<T> levels)
 		{
 			foreach (var level in levels)
 			{
