@@ -119,8 +119,7 @@ namespace ValraNix
 		private static PlayerData GetPlayerDataFromCloudResponse(Dictionary<string, object> cloudResponse)
 		{
 			// A missing key throws KeyNotFoundException; a value of the wrong type yields null.
-			PlayerData playerData = cloudResponse["playerData"] as PlayerData;
-			return playerData;
+			return cloudResponse["playerData"] as PlayerData;
 		}
 
 		private static List<LeaderboardAndChallengeData> GetLeaderboardAndChallengeDataForCloudResponse(Dictionary<string, object> cloudResponse)
