@@ -32,7 +32,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		for(int i = jd.Count - 1; i >= 0; i--)
 		{
 			total++;
-			GameObject go = Instantiate (clanChatPrefab) as GameObject;
+			GameObject go = Instantiate (clanChatPrefab);
 			go.SetActive(true);
 			go.transform.SetParent(clanChatPrefab.transform.parent.transform,false);
 			if(((string)jd[i]["_username"]).Contains("#SYSTEM"))
@@ -74,7 +74,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		Destroy (go.transform.parent.gameObject);
 
 		//INSTANTIATE CLAN JOINED MESSAGE
-		GameObject joined = Instantiate(clanJoinedPrefab) as GameObject;
+		GameObject joined = Instantiate(clanJoinedPrefab);
 		joined.SetActive(true);
 		joined.transform.SetParent(notificationPanel.transform,false);
 		joined.transform.Find("Clan").GetComponent<Text>().text = StaticInfo.clan;
@@ -391,7 +391,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		string writeSTR = "insert into clanChat (_clan,_username,_content) values (@clan,@name,@content);";
 		ExecuteQuery (writeSTR, "@clan", StaticInfo.clan, "@name", StaticInfo.playerName, "@content", inputTXT.text);
 		pcm.cc.PublishMessage(StaticInfo.clan,inputTXT.text);
-		GameObject go = Instantiate(clanChatPrefab) as GameObject;
+		GameObject go = Instantiate(clanChatPrefab);
 		go.SetActive(true);
 		go.transform.SetParent(clanChatPrefab.transform.parent.transform,false);
 		go.GetComponent<Text>().text = StaticInfo.playerName+" : "+inputTXT.text;
@@ -433,7 +433,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 			{
 				notificationCount ++;
 				notificationPanel.SetActive(true);
-				GameObject bml = Instantiate(appointLeaderPrefab) as GameObject;
+				GameObject bml = Instantiate(appointLeaderPrefab);
 				bml.SetActive(true);
 				bml.transform.SetParent(notificationPanel.transform,false);
 				bml.transform.Find("Leader").GetComponent<Text>().text = leader;
@@ -445,7 +445,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 				StaticInfo.isClanMaster = true;
 				notificationCount ++;
 				notificationPanel.SetActive(true);
-				GameObject bbl = Instantiate(becomeLeaderPrefab) as GameObject;
+				GameObject bbl = Instantiate(becomeLeaderPrefab);
 				bbl.SetActive(true);
 				bbl.transform.SetParent(notificationPanel.transform,false);
 				StartCoroutine(LoadClanData());
@@ -455,7 +455,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		}
 		else if(!chatSender.Equals(StaticInfo.playerName))
 		{
-			GameObject go = Instantiate(clanChatPrefab) as GameObject;
+			GameObject go = Instantiate(clanChatPrefab);
 			go.SetActive(true);
 			go.transform.SetParent(clanChatPrefab.transform.parent.transform,false);
 			go.GetComponent<Text>().text = chatSender+" : "+chatContent;

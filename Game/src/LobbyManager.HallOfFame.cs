@@ -37,13 +37,13 @@ public partial class LobbyManager : Photon.MonoBehaviour
 			clanButtonGroup.transform.Find("AppointBTN").gameObject.SetActive(false);
 			clanButtonGroup.transform.Find("KickBTN").gameObject.SetActive(false);
 
-			GameObject log = (GameObject)Instantiate(clanLogPrefab);
+			GameObject log = Instantiate(clanLogPrefab);
 			log.SetActive(true);
 			log.transform.SetParent(clanLogPrefab.transform.parent, false);
 			log.transform.Find("Activity").GetComponent<Text>().text = inputTXT.text + " IS NEW LEADER";
 			log.transform.Find("Activity").GetComponent<RectTransform>().sizeDelta = new Vector2(log.transform.Find("Activity").GetComponent<RectTransform>().rect.width, log.transform.Find("Activity").GetComponent<Text>().preferredHeight);
 
-			GameObject chat = (GameObject)Instantiate(clanChatPrefab);
+			GameObject chat = Instantiate(clanChatPrefab);
 			chat.SetActive(true);
 			chat.transform.SetParent(clanChatPrefab.transform.parent, false);
 			chat.GetComponent<Text>().text = "SYSTEM : " + inputTXT.text + " HAS BEEN APOINTED AS NEW LEADER";
@@ -293,7 +293,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		for(int i = 0 ; i < StaticInfo.topPlayerInfo.Count; i++)
 		{
 			rank++;
-			GameObject go = (GameObject)Instantiate(topPlayerPrefab);
+			GameObject go = Instantiate(topPlayerPrefab);
 			go.SetActive(true);
 			go.transform.SetParent(topPlayerPrefab.transform.parent, false);
 			go.transform.Find("Rank").GetComponent<Text>().text = rank + "";
@@ -333,7 +333,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
 			StaticInfo.topPlayerInfo.Add(info);
 
-			GameObject go = (GameObject)Instantiate(topPlayerPrefab);
+			GameObject go = Instantiate(topPlayerPrefab);
 			go.SetActive(true);
 			go.transform.SetParent(topPlayerPrefab.transform.parent, false);
 			go.transform.Find("Rank").GetComponent<Text>().text = rank + "";
@@ -359,7 +359,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 				{	
 					notificationCount++;
 					notificationPanel.SetActive(true);
-					GameObject clanRequest = (GameObject)Instantiate(clanRequestPrefab);
+					GameObject clanRequest = Instantiate(clanRequestPrefab);
 					clanRequest.SetActive(true);
 					clanRequest.transform.SetParent(notificationPanel.transform, false);
 					clanRequest.transform.Find("RequestName").GetComponent<Text>().text = jd[i]["_username"] + "";
@@ -387,7 +387,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		for(int i = 0 ; i < StaticInfo.topClanInfo.Count; i++)
 		{
 			rank++;
-			GameObject go = (GameObject)Instantiate(topClanPrefab);
+			GameObject go = Instantiate(topClanPrefab);
 			go.SetActive(true);
 			go.transform.SetParent(topClanPrefab.transform.parent, false);
 			go.transform.Find("Rank").GetComponent<Text>().text = rank + "";
@@ -447,7 +447,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
 			StaticInfo.topClanInfo.Add(info);
 
-			GameObject go = (GameObject)Instantiate(topClanPrefab);
+			GameObject go = Instantiate(topClanPrefab);
 			go.SetActive(true);
 			go.transform.SetParent(topClanPrefab.transform.parent, false);
 			go.transform.Find("Rank").GetComponent<Text>().text = rank + "";
@@ -496,7 +496,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		{
 
 			rank++;
-			GameObject go = (GameObject)Instantiate(topFriendPrefab);
+			GameObject go = Instantiate(topFriendPrefab);
 			go.SetActive(true);
 			go.transform.SetParent(topFriendPrefab.transform.parent, false);
 			go.transform.Find("Rank").GetComponent<Text>().text = rank + "";
@@ -544,7 +544,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		for(int i = 0 ; i < StaticInfo.topFriendInfo.Count; i++)
 		{
 			rank++;
-			GameObject go = (GameObject)Instantiate(topFriendPrefab);
+			GameObject go = Instantiate(topFriendPrefab);
 			go.SetActive(true);
 			go.transform.SetParent(topFriendPrefab.transform.parent, false);
 			go.transform.Find("Rank").GetComponent<Text>().text = rank + "";

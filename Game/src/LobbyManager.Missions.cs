@@ -257,7 +257,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 
 		//daily
 		foreach (StaticInfo.TaskInfo tmp in StaticInfo.dailyTaskList) {
-			GameObject clone = Instantiate (dailyTaskPrefab) as GameObject;
+			GameObject clone = Instantiate (dailyTaskPrefab);
 			clone.SetActive (true);
 			clone.transform.SetParent (dailyTaskPrefab.transform.parent, false);
 			clone.transform.Find("Description").GetComponent<Text>().text = tmp.description;
@@ -278,7 +278,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		}
 		//Weekly
 		foreach (StaticInfo.TaskInfo tmp in StaticInfo.weeklyTaskList) {
-			GameObject clone = Instantiate (weeklyTaskPrefab) as GameObject;
+			GameObject clone = Instantiate (weeklyTaskPrefab);
 			clone.SetActive (true);
 			clone.transform.SetParent (weeklyTaskPrefab.transform.parent, false);
 			clone.transform.Find("Description").GetComponent<Text>().text = tmp.description;
@@ -422,7 +422,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 					}
 				}
 			}else {
-				GameObject clone = Instantiate (lifetimeTaskPrefab) as GameObject;
+				GameObject clone = Instantiate (lifetimeTaskPrefab);
 				clone.SetActive (true);
 				clone.transform.SetParent (lifetimeTaskPrefab.transform.parent, false);
 				clone.transform.Find("Description").GetComponent<Text>().text = tmp.description;

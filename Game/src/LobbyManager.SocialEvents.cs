@@ -45,7 +45,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
 	    Debug.Log("RECEIVE BY LOAD REQUEST");
 	    notificationPanel.SetActive(true);
-	    GameObject FR = (GameObject)Instantiate(friendInvitePrefab);
+	    GameObject FR = Instantiate(friendInvitePrefab);
 	    FR.SetActive(true);
 	    FR.transform.SetParent(notificationPanel.transform, false);
 	    FR.transform.Find("RequestName").GetComponent<Text>().text = jd[i]["_sender"] + string.Empty;
@@ -69,7 +69,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	for (int i = 0; i < StaticInfo.myFBFriendInfo.Count; i++)
 	{
 	    rank += 1;
-	    GameObject FPanel = (GameObject)Instantiate(topFBFriendPrefab);
+	    GameObject FPanel = Instantiate(topFBFriendPrefab);
 	    FPanel.SetActive(true);
 	    FPanel.transform.SetParent(topFBFriendPrefab.transform.parent, false);
 	    FPanel.transform.Find("Name").GetComponent<Text>().text = StaticInfo.myFBFriendInfo[i].name;
@@ -187,7 +187,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 		for (int i = 0; i < StaticInfo.myFBFriendInfo.Count; i++)
 		{
 		    index++;
-		    GameObject FPanel = (GameObject)Instantiate(topFBFriendPrefab);
+		    GameObject FPanel = Instantiate(topFBFriendPrefab);
 		    FPanel.SetActive(true);
 		    FPanel.transform.SetParent(topFBFriendPrefab.transform.parent, false);
 		    FPanel.transform.Find("Name").GetComponent<Text>().text = StaticInfo.myFBFriendInfo[i].name;
@@ -340,7 +340,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	{
 	    notificationCount++;
 	    notificationPanel.SetActive(true);
-	    GameObject FR = (GameObject)Instantiate(roomInvitePrefab);
+	    GameObject FR = Instantiate(roomInvitePrefab);
 	    FR.SetActive(true);
 	    FR.transform.SetParent(notificationPanel.transform, false);
 	    FR.transform.Find("RequestName").GetComponent<Text>().text = requestor;
@@ -357,7 +357,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	    Debug.Log("RECEIVE BY CHAT");
 	    notificationCount++;
 	    notificationPanel.SetActive(true);
-	    GameObject FR = (GameObject)Instantiate(friendInvitePrefab);
+	    GameObject FR = Instantiate(friendInvitePrefab);
 	    FR.SetActive(true);
 	    FR.transform.SetParent(notificationPanel.transform, false);
 	    FR.transform.Find("RequestName").GetComponent<Text>().text = requestName;
@@ -371,7 +371,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	{
 	    notificationCount++;
 	    notificationPanel.SetActive(true);
-	    GameObject FR = (GameObject)Instantiate(clanRequestPrefab);
+	    GameObject FR = Instantiate(clanRequestPrefab);
 	    FR.SetActive(true);
 	    FR.transform.SetParent(notificationPanel.transform, false);
 	    FR.transform.Find("RequestName").GetComponent<Text>().text = requestName;
@@ -388,7 +388,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	StartCoroutine("LoadHOFData");
         notificationCount++;
         notificationPanel.SetActive(true);
-        GameObject FR = (GameObject)Instantiate(clanRequestAcceptedPrefab);
+        GameObject FR = Instantiate(clanRequestAcceptedPrefab);
         FR.SetActive(true);
         FR.transform.SetParent(notificationPanel.transform, false);
         FR.transform.Find("Clan").GetComponent<Text>().text = clan;
@@ -403,7 +403,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	{
 	    notificationCount++;
 	    notificationPanel.SetActive(true);
-	    GameObject FR = (GameObject)Instantiate(friendRequestAcceptedPrefab);
+	    GameObject FR = Instantiate(friendRequestAcceptedPrefab);
 	    FR.SetActive(true);
 	    FR.transform.SetParent(notificationPanel.transform, false);
 	    FR.transform.Find("RequestName").GetComponent<Text>().text = requestName;
@@ -417,7 +417,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
     {
         notificationCount++;
         notificationPanel.SetActive(true);
-        GameObject FR = (GameObject)Instantiate(clanKickPrefab);
+        GameObject FR = Instantiate(clanKickPrefab);
         FR.SetActive(true);
         FR.transform.SetParent(notificationPanel.transform, false);
         FR.transform.Find("Clan").GetComponent<Text>().text = clan;
@@ -442,7 +442,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	{
 	    notificationCount++;
 	    notificationPanel.SetActive(true);
-	    GameObject FR = (GameObject)Instantiate(clanInvitePrefab);
+	    GameObject FR = Instantiate(clanInvitePrefab);
 	    FR.SetActive(true);
 	    FR.transform.SetParent(notificationPanel.transform, false);
 	    FR.transform.Find("RequestName").GetComponent<Text>().text = requestName;
