@@ -19,7 +19,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 		return value == null ? null : value.Replace ("'", "''");
 	}
 
-	public IEnumerator LoadServerTime(bool type){
+	public IEnumerator LoadServerTime(bool generateNewTasks){
 		string url = "http://game-server.example/LIG2WS/api/IO/"+ StaticInfo.playerName +"/"+WWW.EscapeURL(StaticInfo.clan)+"/Time";
 		WWW www = new WWW(url);
 		yield return www;
@@ -42,18 +42,18 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 					timer_m = int.Parse (ser_.Split (':') [1]);
 					timer_h = int.Parse (ser_.Split (':') [0]);
 
-					if (type) {
+					if (generateNewTasks) {
 						//generate new task
-						List<int> lstTaskID1 = new List<int> ();
-						lstTaskID1.Add (StaticInfo.dailyTaskList [0].id);
-						lstTaskID1.Add (StaticInfo.dailyTaskList [1].id);
-						lstTaskID1.Add (StaticInfo.dailyTaskList [2].id);
-						lstTaskID1.Add (StaticInfo.dailyTaskList [3].id);
-						List<int> lstTaskID2 = new List<int> ();
-						lstTaskID2.Add (StaticInfo.weeklyTaskList [0].id);
-						lstTaskID2.Add (StaticInfo.weeklyTaskList [1].id);
-						lstTaskID2.Add (StaticInfo.weeklyTaskList [2].id);
-						lstTaskID2.Add (StaticInfo.weeklyTaskList [3].id);
+						List<int> dailyTaskIDs = new List<int> ();
+						dailyTaskIDs.Add (StaticInfo.dailyTaskList [0].id);
+						dailyTaskIDs.Add (StaticInfo.dailyTaskList [1].id);
+						dailyTaskIDs.Add (StaticInfo.dailyTaskList [2].id);
+						dailyTaskIDs.Add (StaticInfo.dailyTaskList [3].id);
+						List<int> weeklyTaskIDs = new List<int> ();
+						weeklyTaskIDs.Add (StaticInfo.weeklyTaskList [0].id);
+						weeklyTaskIDs.Add (StaticInfo.weeklyTaskList [1].id);
+						weeklyTaskIDs.Add (StaticInfo.weeklyTaskList [2].id);
+						weeklyTaskIDs.Add (StaticInfo.weeklyTaskList [3].id);
 
 						Debug.Log ("GENERATE NEW TASK");
 						StaticInfo.dailyTaskList.Clear ();
@@ -72,8 +72,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 								"',_action ='" + SqlEscape (StaticInfo.dailyTaskList [i].action) +
 								"',_target='" + SqlEscape (StaticInfo.dailyTaskList [i].target) +
 								"',_require=" + StaticInfo.dailyTaskList [i].require +
-								",_reward = " + StaticInfo.dailyTaskList [i].reward + ",_claimCheck = 'NO', _progress = 0 where _id =" + lstTaskID1 [i] + ";";
-							StaticInfo.dailyTaskList [i].id = lstTaskID1 [i];
+								",_reward = " + StaticInfo.dailyTaskList [i].reward + ",_claimCheck = 'NO', _progress = 0 where _id =" + dailyTaskIDs [i] + ";";
+							StaticInfo.dailyTaskList [i].id = dailyTaskIDs [i];
 						}
 						StaticInfo.dateIndex++;
 						if (StaticInfo.dateIndex.Equals (7)) {
@@ -90,8 +90,8 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 								"',_action ='" + SqlEscape (StaticInfo.weeklyTaskList [i].action) +
 								"',_target='" + SqlEscape (StaticInfo.weeklyTaskList [i].target) +
 								"',_require=" + StaticInfo.weeklyTaskList [i].require +
-								",_reward = " + StaticInfo.weeklyTaskList [i].reward + ",_claimCheck = 'NO', _progress = 0 where _id =" + lstTaskID2 [i] + ";";
-								StaticInfo.weeklyTaskList [i].id = lstTaskID2 [i];
+								",_reward = " + StaticInfo.weeklyTaskList [i].reward + ",_claimCheck = 'NO', _progress = 0 where _id =" + weeklyTaskIDs [i] + ";";
+								StaticInfo.weeklyTaskList [i].id = weeklyTaskIDs [i];
 							}
 						}
 
@@ -108,7 +108,7 @@ public partial class LobbyManager : Photon.MonoBehaviour {
             Debug.Log("SERVER TIME LOAD DONE");	
 		} else {
 			Debug.Log ("WWW LOAD SERVER TIME Error: " + www.error);
-			StartCoroutine (LoadServerTime (type));
+			StartCoroutine (LoadServerTime (generateNewTasks));
 		}
 	}
 
