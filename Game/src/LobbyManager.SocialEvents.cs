@@ -93,10 +93,10 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
     IEnumerator UserImage(string id)
     {
-	var url = new WWW("https://graph.facebook.com/" + id + "/picture?type=square");
+	var www = new WWW("https://graph.facebook.com/" + id + "/picture?type=square");
 	Texture2D textFb = new Texture2D(128, 128, TextureFormat.DXT1, false);
-	yield return url;
-	url.LoadImageIntoTexture(textFb);
+	yield return www;
+	www.LoadImageIntoTexture(textFb);
 	yield return Sprite.Create(textFb, new Rect(0, 0, textFb.width, textFb.height), new Vector2(0.5f, 0.5f));
     }
 
@@ -263,12 +263,12 @@ public partial class LobbyManager : Photon.MonoBehaviour
         PlayerPrefs.SetString("FBID", fbID);
 
 	string qe = "select * from playerInfo where _fbID =@id";
-	string UpDateQueryRQ = StaticInfo.PostData(qe, "FB", fbID, StaticInfo.clan, "@id", fbID);
+	string jsonQuery = StaticInfo.PostData(qe, "FB", fbID, StaticInfo.clan, "@id", fbID);
 
 	BestHTTP.HTTPRequest post_request = new BestHTTP.HTTPRequest(new Uri("http://game-server.example/LIG2WS/api/IO/Post"), BestHTTP.HTTPMethods.Post, OnFBCheckRespone);
 	post_request.SetHeader("Content-Type", "application/json");
 	post_request.SetHeader("Accept", "application/json");
-	post_request.RawData = Encoding.UTF8.GetBytes(UpDateQueryRQ);
+	post_request.RawData = Encoding.UTF8.GetBytes(jsonQuery);
 	post_request.Send();
 
 	LoadFBFriendList();
