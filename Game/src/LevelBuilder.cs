@@ -119,7 +119,7 @@ public class LevelBuilder : MonoBehaviour
 
 	private void SpawnLevelComponent(float difficulty, GameObject toSpawn)
 	{
-		LevelComponent newLevel = ((GameObject)Instantiate(toSpawn)).GetComponent<LevelComponent>();
+		LevelComponent newLevel = Instantiate(toSpawn).GetComponent<LevelComponent>();
 
 		newLevel.gameObject.SetActive(true);
 		newLevel.SetToPoint(CurrentPoint);
@@ -206,7 +206,7 @@ public class LevelBuilder : MonoBehaviour
 		}
 
 		//else, instantiate a copy
-		GameObject toRet = (GameObject)Instantiate(toSpawn.transform.GetChild(0).gameObject);
+		GameObject toRet = Instantiate(toSpawn.transform.GetChild(0).gameObject);
 		toRet.transform.parent = toSpawn.transform;
 		Debug.LogError("Not enough "+toRet.name+".  Instantiating a new one.");
 		return toRet;

@@ -93,7 +93,7 @@ public class LevelComponent : MonoBehaviour
 				}
 				if(spawnObject)
 				{
-					GameObject clone = (GameObject)Instantiate(g.GObj);
+					GameObject clone = Instantiate(g.GObj);
 					clone.transform.parent = transform;
 					clone.transform.localPosition = g.Position;
 				}
