@@ -191,7 +191,7 @@ public class LevelBuilder : MonoBehaviour
 
 	private Vector3 SimplifyV3(Vector3 v)
 	{
-		return new Vector3((float)((int)v.x), (float)((int)v.y), (float)((int)v.z));
+		return new Vector3((int)v.x, (int)v.y, (int)v.z);
 	}
 
 	private GameObject FindOrInstantiate(GameObject toSpawn)
