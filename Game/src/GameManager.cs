@@ -415,9 +415,9 @@ public class GameManager : Photon.MonoBehaviour
             case "BALLOON":
                 break;
             case "MAGNET":
-                List<GameObject> npList0 = GameObject.FindGameObjectsWithTag("Player").ToList();
-                List<GameObject> npList1 = new List<GameObject>();
-                foreach (GameObject p in npList0)
+                List<GameObject> magnetCandidates = GameObject.FindGameObjectsWithTag("Player").ToList();
+                List<GameObject> magnetTargets = new List<GameObject>();
+                foreach (GameObject p in magnetCandidates)
                 {
                     if ((!p.Equals(player)
                         && (p.GetComponent<PlayerController>().rank.Equals(0)))
@@ -425,17 +425,17 @@ public class GameManager : Photon.MonoBehaviour
                     {
                         if (p.transform.position.x < GameObject.Find("Flag").transform.position.x - 3)
                         {
-                            npList1.Add(p);
+                            magnetTargets.Add(p);
                         }
                     }
                 }
-                if (npList1.Count > 0)
+                if (magnetTargets.Count > 0)
                 {
                     player.GetComponent<PlayerController>().aSource.PlayOneShot(StaticInfo.clipDict["Item"]);
                     GameObject go0 = PhotonNetwork.Instantiate("TrollItems/" + PhotonNetwork.player.CustomProperties["Magnet"], player.transform.Find("MagnetMark").position, Quaternion.Euler(0, 0, -90), 0, arr);
                     go0.transform.SetParent(player.transform.Find("MagnetMark"));
 
-                    foreach (GameObject p in npList1)
+                    foreach (GameObject p in magnetTargets)
                     {
                         if (Vector2.Distance((Vector2)player.transform.position, (Vector2)p.transform.position) < 20)
                         {
@@ -482,9 +482,9 @@ public class GameManager : Photon.MonoBehaviour
                 StaticInfo.tp_use_spike++;
                 break;
             case "LIGHTNING":
-                List<GameObject> np1List0 = GameObject.FindGameObjectsWithTag("Player").ToList();
-                List<GameObject> np1List1 = new List<GameObject>();
-                foreach (GameObject p in np1List0)
+                List<GameObject> lightningCandidates = GameObject.FindGameObjectsWithTag("Player").ToList();
+                List<GameObject> lightningTargets = new List<GameObject>();
+                foreach (GameObject p in lightningCandidates)
                 {
                     if ((!p.Equals(player)
                         && (p.GetComponent<PlayerController>().rank.Equals(0)))
@@ -492,15 +492,15 @@ public class GameManager : Photon.MonoBehaviour
                     {
                         if (p.transform.position.x < GameObject.Find("Flag").transform.position.x - 3)
                         {
-                            np1List1.Add(p);
+                            lightningTargets.Add(p);
                         }
                     }
                 }
-                if (np1List1.Count > 0)
+                if (lightningTargets.Count > 0)
                 {
                     player.GetComponent<PlayerController>().aSource.PlayOneShot(StaticInfo.clipDict["Item"]);
                     player.GetComponent<PlayerController>().aSource.PlayOneShot(StaticInfo.clipDict["Thunder"]);
-                    GameObject go0 = np1List1[UnityEngine.Random.Range(0, np1List1.Count)];
+                    GameObject go0 = lightningTargets[UnityEngine.Random.Range(0, lightningTargets.Count)];
                     foreach (PhotonPlayer pp in PhotonNetwork.playerList)
                     {
                         if (pp.NickName.Contains(go0.name))
