@@ -366,8 +366,7 @@ public class GameManager : Photon.MonoBehaviour
                         {
                             player.GetComponent<PlayerController>().aSource.PlayOneShot(StaticInfo.clipDict["Item"]);
                             player.GetComponent<PlayerController>().aSource.PlayOneShot(StaticInfo.clipDict["Tele"]);
-                            Vector3 tv = p.GetComponent<NetworkSync>().realPosition;
-                            player.transform.position = tv;
+                            player.transform.position = p.GetComponent<NetworkSync>().realPosition;
                             trollBTN.transform.Find("Image").GetComponent<Image>().sprite = blank;
                             StaticInfo.tp_use_item++;
                             StaticInfo.tp_use_teleport++;
