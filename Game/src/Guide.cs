@@ -576,8 +576,7 @@ public class Guide : MonoBehaviour
                 aSource.PlayOneShot(StaticInfo.clipDict["Tele"]);
 
                 // Teleport places the player 1 unit to the left of the bot.
-                Vector3 x = target.transform.position - new Vector3(1, 0, 0);
-                player.transform.position = x;
+                player.transform.position = target.transform.position - new Vector3(1, 0, 0);
 
                 trollBTN.transform.Find("Image").GetComponent<Image>().sprite = blank;
 
