@@ -175,7 +175,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
 		notificationCount++;
 		notificationPanel.SetActive(true);
-		GameObject spinMessage = Instantiate(spinMessagePrefab) as GameObject;
+		GameObject spinMessage = Instantiate(spinMessagePrefab);
 		spinMessage.transform.SetParent(notificationPanel.transform, false);
 		spinMessage.transform.Find("Text").GetComponent<Text>().text = "GRATZ!\nYOU JUST GOT " + balance + " GEMS";
 		spinMessage.transform.Find("Coin").gameObject.SetActive(false);

@@ -500,7 +500,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
         notificationCount++;
         notificationPanel.SetActive(true);
 
-        GameObject spinMessage = Instantiate(spinMessagePrefab) as GameObject;
+        GameObject spinMessage = Instantiate(spinMessagePrefab);
         spinMessage.transform.SetParent(notificationPanel.transform, false);
         spinMessage.SetActive(true);
 
@@ -696,7 +696,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
                 notificationCount++;
                 notificationPanel.SetActive(true);
 
-                GameObject spinMessage = Instantiate(spinMessagePrefab) as GameObject;
+                GameObject spinMessage = Instantiate(spinMessagePrefab);
                 spinMessage.transform.SetParent(notificationPanel.transform, false);
 
                 spinMessage.transform.Find("Text").GetComponent<Text>().text = "GRATZ!\nYOU JUST GOT 5 GEMS";
@@ -721,7 +721,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
                 notificationCount++;
                 notificationPanel.SetActive(true);
 
-                GameObject watchFullVideo = Instantiate(watchFullVideoPrefab) as GameObject;
+                GameObject watchFullVideo = Instantiate(watchFullVideoPrefab);
                 watchFullVideo.transform.SetParent(notificationPanel.transform, false);
                 watchFullVideo.SetActive(true);
             }
