@@ -602,8 +602,7 @@ public partial class LobbyManager : Photon.MonoBehaviour
             }
             catch(System.Exception ex)
             {
-                string msg = ex.Message;
-                Debug.Log(msg);
+                Debug.Log(ex.Message);
             }
 
             yield return null;
