@@ -107,8 +107,7 @@ public class NetworkSync : Photon.MonoBehaviour
     {
         pos1 = new Vector3(pos1.x, 0, 0);
         pos2 = new Vector3(pos2.x, 0, 0);
-        float temp = Vector3.Distance(pos1, pos2);
-        return temp;
+        return Vector3.Distance(pos1, pos2);
     }
 
     // serialize my own data and pass to (all) other player(!)
