@@ -882,8 +882,8 @@ public class LoginManager : MonoBehaviour {
 	
 	public void FBLoginCallBackWithID(IGraphResult result)
 	{
-		if (!((object)result).ToString().Contains("\"id\":\"")) return;
-		PlayerPrefs.SetString("FBID",((object)result).ToString().Split(new string[]{"\"id\":\""},StringSplitOptions.None)[1].Split('"')[0]);
+		if (!result.ToString().Contains("\"id\":\"")) return;
+		PlayerPrefs.SetString("FBID",result.ToString().Split(new string[]{"\"id\":\""},StringSplitOptions.None)[1].Split('"')[0]);
 	}
 	
 	public void TwitterInitDone(TWResult twr) {
