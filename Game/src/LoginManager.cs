@@ -696,13 +696,13 @@ public class LoginManager : MonoBehaviour {
 	}
 	
 	public void ExecuteQuery(string query, params object[] values) {
-		string empty = StaticInfo.PostData(query, "", StaticInfo.playerName, StaticInfo.clan, values);
+		string postData = StaticInfo.PostData(query, "", StaticInfo.playerName, StaticInfo.clan, values);
 		
 		BestHTTP.HTTPRequest request = new BestHTTP.HTTPRequest(new Uri("http://api.example/LIG2WS/api/IO/Post"), BestHTTP.HTTPMethods.Post, OnRequestFinished);
 		
 		request.SetHeader("Content-Type","application/json");
 		request.SetHeader("Accept","application/json");
-		request.RawData = System.Text.Encoding.UTF8.GetBytes(empty);
+		request.RawData = System.Text.Encoding.UTF8.GetBytes(postData);
 		request.Send();
 		
 		
@@ -832,13 +832,13 @@ public class LoginManager : MonoBehaviour {
 		createAccountPanel.SetActive(false);
 		loadingIndicator.SetActive(true);
 		
-		string empty = StaticInfo.PostData(newQuery, "DeviceID", StaticInfo.uniqueID, inputTXT.text, "@name", inputTXT.text, "@device", StaticInfo.uniqueID);
+		string postData = StaticInfo.PostData(newQuery, "DeviceID", StaticInfo.uniqueID, inputTXT.text, "@name", inputTXT.text, "@device", StaticInfo.uniqueID);
 		
 		BestHTTP.HTTPRequest request = new BestHTTP.HTTPRequest(new Uri("http://api.example/LIG2WS/api/IO/Post"), BestHTTP.HTTPMethods.Post, OnCreateAccountRespone);
 		
 		request.SetHeader("Content-Type","application/json");
 		request.SetHeader("Accept","application/json");
-		request.RawData = System.Text.Encoding.UTF8.GetBytes(empty);
+		request.RawData = System.Text.Encoding.UTF8.GetBytes(postData);
 		request.Send();
 		
 	}
