@@ -37,9 +37,9 @@ public class StartCollider : MonoBehaviour
 
     private void LogUpsightBegin()
     {
-        string level = GetSt1();
-        string playerSkin = GetSt2();
-        string powerUp = GetSt3();
+        string level = GetLevelName();
+        string playerSkin = GetPlayerSkinName();
+        string powerUp = GetPowerUpName();
 
         // The four calls log the same values; the Comparison events list each choice under its own
         // category.
@@ -52,7 +52,7 @@ public class StartCollider : MonoBehaviour
     /// <summary>
     /// These names are logged as they are; a type not listed gives an empty string.
     /// </summary>
-    private string GetSt1()
+    private string GetLevelName()
     {
         switch (UnlockManager.Instance.CurrentLevelSkin)
         {
@@ -66,7 +66,7 @@ public class StartCollider : MonoBehaviour
         return string.Empty;
     }
 
-    private string GetSt2()
+    private string GetPlayerSkinName()
     {
         switch (UnlockManager.Instance.CurrentPlayerSkin)
         {
@@ -88,7 +88,7 @@ public class StartCollider : MonoBehaviour
         return string.Empty;
     }
 
-    private string GetSt3()
+    private string GetPowerUpName()
     {
         switch (LocalPlayer.Instance.CurrentPowerUp) {
             case Enums.PowerUpType.Bear:
