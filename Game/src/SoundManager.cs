@@ -74,7 +74,7 @@ public class SoundManager : MonoBehaviour {
             _source.Play();
         } else {//instantiates a prefab to play the clip if something is already playing
 			//frees up the original audiosource to play other things
-            GameObject oneShotSound = Instantiate(_oneShotSoundPrefab, Vector3.zero, Quaternion.identity) as GameObject; 
+            GameObject oneShotSound = Instantiate(_oneShotSoundPrefab, Vector3.zero, Quaternion.identity); 
             // Parenting to this object keeps the one-shot alive across scene loads along with the
             // manager.
             oneShotSound.transform.parent = transform;
@@ -96,7 +96,7 @@ public class SoundManager : MonoBehaviour {
                 _source.loop = loop;
                 _source.Play();
             } else {
-                GameObject oneShotSound = Instantiate(_oneShotSoundPrefab, Vector3.zero, Quaternion.identity) as GameObject; 
+                GameObject oneShotSound = Instantiate(_oneShotSoundPrefab, Vector3.zero, Quaternion.identity); 
                 oneShotSound.transform.parent = transform;
                 OneShotSound sched = oneShotSound.GetComponent<OneShotSound>();
                 sched.Source.clip = clip;

@@ -9,7 +9,7 @@ public class UIInstantiatePopup : MonoBehaviour {
 	/// Creates a copy of the assigned popup prefab each time.
 	/// </summary>
 	public void ClickCreateEvent() {
-		_copy = (GameObject)Instantiate(_popup);
+		_copy = Instantiate(_popup);
 	}
 
 	public void ClickDestroyEvent() {

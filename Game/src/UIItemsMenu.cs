@@ -229,7 +229,7 @@ public class UIItemsMenu : UIPopup {
 	public void ClickedBuy() {
 		UIMenuItem buyButton = UIButton.current.gameObject.transform.parent.GetComponent<UIMenuItem>();
 		string id = buyButton.ID;
-		GameObject temp = (GameObject)Instantiate(BuyPopup, new Vector3(-50.5f, 0f, 0f), Quaternion.identity);
+		GameObject temp = Instantiate(BuyPopup, new Vector3(-50.5f, 0f, 0f), Quaternion.identity);
 		temp.GetComponent<UIBuyPopup>().SetUnlockable(id, buyButton);
 
 		if(EventManager.OnUIButtonClicked != null) {
@@ -305,7 +305,7 @@ public class UIItemsMenu : UIPopup {
 	}
 
 	private void ShowEquipEffect() {
-		var tempHolder = (GameObject)Instantiate(_equipEffect); 
+		var tempHolder = Instantiate(_equipEffect); 
 		// The effect is offset on z by the camera flip control so it lands in front of the player.
 		tempHolder.transform.position = new Vector3(_playerTransform.position.x, _playerTransform.position.y, _playerTransform.position.z - CameraRunnerScript.Instance.ControlForZFlip.z);
 		tempHolder.GetComponent<ParticleSystem>().Play();

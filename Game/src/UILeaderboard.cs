@@ -43,7 +43,7 @@ public class UILeaderboard : MonoBehaviour {
 			var sortedChallenges = list.OrderByDescending(o => o.Score).ToList();
 			
 			foreach (GoatChallenge challenge in sortedChallenges) {	
-				GameObject challengeItem = (GameObject)Instantiate(_leaderboardItem);
+				GameObject challengeItem = Instantiate(_leaderboardItem);
 				challengeItem.transform.parent = this.gameObject.transform;
 				challengeItem.transform.localScale = Vector3.one;
 				challengeItem.GetComponent<UILeaderboardItem>().Initialize(challenge);

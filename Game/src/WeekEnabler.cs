@@ -163,7 +163,7 @@ public class WeekEnabler : MonoBehaviour
 
         _rewardText.SetActive(true);
 
-        GameObject sparkleClone = Instantiate(_sparkle) as GameObject;
+        GameObject sparkleClone = Instantiate(_sparkle);
         sparkleClone.transform.parent = _bigReward.transform;
         sparkleClone.transform.localPosition = new Vector3(0f, 1.1f, -.3f);
         sparkleClone.transform.localScale *= _bigReward.transform.localScale.x;
@@ -180,7 +180,7 @@ public class WeekEnabler : MonoBehaviour
         if (_myRewards.Powerup > 0)
             SetNewPowerup();
 
-        GameObject partClone = Instantiate(_myRewards.Gems > 0 ? _gemBurst : _goatBurst, new Vector3(_bigReward.transform.position.x, _bigReward.transform.position.y, gameObject.transform.position.z - 1f), Quaternion.identity) as GameObject; 
+        GameObject partClone = Instantiate(_myRewards.Gems > 0 ? _gemBurst : _goatBurst, new Vector3(_bigReward.transform.position.x, _bigReward.transform.position.y, gameObject.transform.position.z - 1f), Quaternion.identity); 
         ParticleSystem prt = partClone.GetComponent<ParticleSystem>();
         prt.Emit(_myRewards.Gems > 0 ? _myRewards.Gems : _myRewards.Powerup * 40);
         float wait = prt.startLifetime;
