@@ -138,7 +138,7 @@ public class UIContinuePopup : MonoBehaviour
 			{
 				_timerRunning = false;
 				
-				ObmeLorAdManager.Instance.ShowNativeXAd("ContinueVideo".ToString());
+				ObmeLorAdManager.Instance.ShowNativeXAd(ObmeLorAdManager.NATIVEX_PLACEMENT_CONTINUE_VIDEO);
 				
 				// The ready state is shown once the ad stops playing, whether or not it was
 				// watched to the end.
