@@ -128,12 +128,11 @@ public class SoundManager : MonoBehaviour {
     void PlayMusic() {
         if (MusicEnabled) {
             foreach (LevelMusic soundtrack in _levelMusics) {
-                Enums.LevelSkinType level = _activeLevel;
                 foreach (Enums.LevelSkinType soundtrackLevel in soundtrack.Levels) {
 
                     // If several entries list the same skin, each one replaces the clip, so the
                     // last match in the array wins.
-                    if (soundtrackLevel == level) {
+                    if (soundtrackLevel == _activeLevel) {
                         //only set this if we aren't re-entering the level from the pause menu
                         //this causes the music to repeat from the beginning
                         if (!_paused) {

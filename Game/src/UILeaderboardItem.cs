@@ -69,8 +69,6 @@ public class UILeaderboardItem : MonoBehaviour {
 	/// </summary>
 	private double GetHoursRemaining(DateTime createdDate) {
 		DateTime exp = createdDate.AddDays(2);
-		double hours = Math.Ceiling((exp - DateTime.UtcNow).TotalHours);
-
-		return hours;
+		return Math.Ceiling((exp - DateTime.UtcNow).TotalHours);
 	}
 }

@@ -183,9 +183,8 @@ public class WeekEnabler : MonoBehaviour
         GameObject partClone = Instantiate(_myRewards.Gems > 0 ? _gemBurst : _goatBurst, new Vector3(_bigReward.transform.position.x, _bigReward.transform.position.y, gameObject.transform.position.z - 1f), Quaternion.identity); 
         ParticleSystem prt = partClone.GetComponent<ParticleSystem>();
         prt.Emit(_myRewards.Gems > 0 ? _myRewards.Gems : _myRewards.Powerup * 40);
-        float wait = prt.startLifetime;
 
-        yield return new WaitForSeconds(wait);
+        yield return new WaitForSeconds(prt.startLifetime);
 
         Destroy(partClone);
 
