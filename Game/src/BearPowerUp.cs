@@ -18,7 +18,7 @@ public class BearPowerUp : PowerUp
         if (_player.OnEquipPowerUp != null)
             _player.OnEquipPowerUp(Enums.PowerUpType.PowerBall);
 
-        GameObject wil = GameObject.Instantiate(_wilPrefab, _components.goatTransform.position, Quaternion.identity) as GameObject;
+        GameObject wil = GameObject.Instantiate(_wilPrefab, _components.goatTransform.position, Quaternion.identity);
 
         // set the transparency if, it's a ghost
         CheckSetGhostAlpha(wil);
@@ -34,7 +34,7 @@ public class BearPowerUp : PowerUp
         if (_player.OnEquipPowerUp != null)
             _player.OnEquipPowerUp(Enums.PowerUpType.PowerBall);
 
-        GameObject wil = GameObject.Instantiate(_wilPrefab, _components.goatTransform.position, Quaternion.identity) as GameObject;
+        GameObject wil = GameObject.Instantiate(_wilPrefab, _components.goatTransform.position, Quaternion.identity);
 
         // set the transparency if, it's a ghost
         CheckSetGhostAlpha(wil);
@@ -50,7 +50,7 @@ public class BearPowerUp : PowerUp
         if (_player.OnEquipPowerUp != null)
             _player.OnEquipPowerUp(Enums.PowerUpType.PowerBall);
 
-        GameObject wil = GameObject.Instantiate(_wilPrefab, _components.goatTransform.position, Quaternion.identity) as GameObject;
+        GameObject wil = GameObject.Instantiate(_wilPrefab, _components.goatTransform.position, Quaternion.identity);
 
         // set the transparency if, it's a ghost
         CheckSetGhostAlpha(wil);

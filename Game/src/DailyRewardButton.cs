@@ -99,7 +99,7 @@ public class DailyRewardButton : UIButtonBase
         collider.enabled = false;
         SoundManager.Instance.Play(_click);
 
-        GameObject bigReward    = Instantiate(transform.GetChild(0).gameObject) as GameObject;
+        GameObject bigReward    = Instantiate(transform.GetChild(0).gameObject);
         Transform bigTrans      = bigReward.transform;
 
         Transform _anchorTrans = _anchoredParent.transform;
@@ -114,12 +114,12 @@ public class DailyRewardButton : UIButtonBase
         _rewardText.GetComponent<tk2dTextMesh>().text = "x " + (_myRewards.Gems > 0 ? _myRewards.Gems.ToString() : _myRewards.Powerup.ToString());
         _rewardText.SetActive(true);
 
-        GameObject sparkleClone = Instantiate(_sparkle) as GameObject;
+        GameObject sparkleClone = Instantiate(_sparkle);
         sparkleClone.transform.parent = _anchorTrans;
         sparkleClone.transform.localPosition = new Vector3(0f, 1.1f, -.3f);
         sparkleClone.transform.localScale *= _anchorTrans.localScale.x;
 
-        GameObject checkClone = Instantiate(_checkMark) as GameObject;
+        GameObject checkClone = Instantiate(_checkMark);
         checkClone.transform.parent = transform;
         checkClone.transform.localPosition = _checkMarkLocalPlacement;
         checkClone.transform.localScale *= _anchorTrans.localScale.x;
@@ -128,7 +128,7 @@ public class DailyRewardButton : UIButtonBase
         Interface.Instance.GemScore += _myRewards.Gems;
         Interface.Instance.PowerSuitCount += _myRewards.Powerup;
 
-        GameObject partClone = Instantiate(_myRewards.Gems > 0 ? _gemBurst : _goatBurst, new Vector3(bigReward.transform.position.x, bigReward.transform.position.y, gameObject.transform.position.z - 1f), Quaternion.identity) as GameObject; 
+        GameObject partClone = Instantiate(_myRewards.Gems > 0 ? _gemBurst : _goatBurst, new Vector3(bigReward.transform.position.x, bigReward.transform.position.y, gameObject.transform.position.z - 1f), Quaternion.identity); 
         ParticleSystem prt = partClone.GetComponent<ParticleSystem>();
         // A power-up prize emits 40 particles per power-up; a gem prize emits one per gem.
         prt.Emit(_myRewards.Gems > 0 ? _myRewards.Gems : _myRewards.Powerup * 40);

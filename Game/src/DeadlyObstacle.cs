@@ -513,7 +513,7 @@ public class DeadlyObstacle : MonoBehaviour
     /// </summary>
     public GameObject DetachHead()
     {
-        GameObject trash = Instantiate(_doubleRightTrash, transform.position, Quaternion.identity) as GameObject;
+        GameObject trash = Instantiate(_doubleRightTrash, transform.position, Quaternion.identity);
         switch (Night)
         {
             case NightType.Single:

@@ -21,7 +21,7 @@ public class FlagButton : MonoBehaviour
             {
                 if (UserManager.IsLoggedIn)
                 {
-                    GameObject clone = (GameObject)Instantiate(_popupPrefab);
+                    GameObject clone = Instantiate(_popupPrefab);
                     var flagRecord = clone.GetComponent<UIFlagRecordPopup>();
 
                     // Only a successful post sets the flag; closing the popup does not.
