@@ -69,7 +69,7 @@ public class BragBoard : MonoBehaviour
 
 		// For example, with padding 100, a cell width of 80 and two buttons, the width is 260.
 		int width = _padding + ((int)_grid.cellWidth * containedObjectCount);
-		_anchor.rightAnchor.absolute = (int)(_anchor.leftAnchor.absolute + width);
+		_anchor.rightAnchor.absolute = _anchor.leftAnchor.absolute + width;
 	}
 	#endregion
 }

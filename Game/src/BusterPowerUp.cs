@@ -64,7 +64,7 @@ public class BusterPowerUp : PowerUp
     {
         RaycastHit2D ray = Physics2D.Raycast(new Vector2(transform.position.x, transform.position.y),
                                         new Vector2(0, -1), // Directly below the player
-                                        Mathf.Infinity, (int)_whatIsGround);
+                                        Mathf.Infinity, _whatIsGround);
         if (ray)
         {
             return transform.position.y - ray.collider.transform.position.y;
