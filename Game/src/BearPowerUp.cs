@@ -83,17 +83,17 @@ public class BearPowerUp : PowerUp
 
     Enums.PlayerSkinType CurrentPlayersSkin()
     {
-        Enums.PlayerSkinType playerType;
+        Enums.PlayerSkinType skin;
         if (_player.Type == PlayerType.Ghost)
         {
             GhostPlayer ghostPlayer = _player as GhostPlayer;
-            playerType = ghostPlayer.PlayerSkin;
+            skin = ghostPlayer.PlayerSkin;
         }
         else
         {
-            playerType = UnlockManager.Instance.CurrentPlayerSkin;
+            skin = UnlockManager.Instance.CurrentPlayerSkin;
         }
-        return playerType;
+        return skin;
     }
 
     IEnumerator WaitAndCallEvent(DeathType type, DeadlyObstacle obstacle = null)
