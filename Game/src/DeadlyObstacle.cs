@@ -407,14 +407,14 @@ public class DeadlyObstacle : MonoBehaviour
     /// </summary>
     private DeadlyObstacle CloseSpike(Vector2 direction)
     {
-        float offsetX = _transform.position.x;
+        float spikeX = _transform.position.x;
 
         RaycastHit2D hit = Physics2D.Raycast(new Vector3(_transform.position.x + direction.x * 0.5f, _transform.position.y + 0.1f, _transform.position.z),
             direction, 2f, _spikes);
 
         // When nothing is hit, hit.point is zero, so this distance depends on where the spike
         // sits. The null transform check below still rejects a miss.
-        float distance = Mathf.Abs(hit.point.x - offsetX);
+        float distance = Mathf.Abs(hit.point.x - spikeX);
 
         if (distance > 1.01)
         {
