@@ -14,9 +14,7 @@ public class FirstSpike : DeadlyObstacle
             LocalPlayer player;
             if ((player = other.GetComponent<LocalPlayer>()) != null)
             {
-                var playerState = player.CurrentPlayerState;
-
-                switch (playerState)
+                switch (player.CurrentPlayerState)
                 {
                     case PlayerState.Running:
                         switch (player.CurrentPowerUp)
