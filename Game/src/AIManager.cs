@@ -55,7 +55,6 @@ public class AIManager : MonoBehaviour
         // The flag's x is taken as the race length; the minimap scale and the "not past the flag"
         // checks in TrollBTN and AIUseItem all compare against it.
         mapLenght = GameObject.Find("Flag").transform.position.x;
-        object[] o = { "#SYSTEM" };
 
 
         if (spawnMark != null)
