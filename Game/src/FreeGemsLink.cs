@@ -19,7 +19,7 @@ public class FreeGemsLink : UIButtonBase
         {
             _purchaseMenu.SetActive(true);
         } else {
-			// Every no-connectivity popup in these files is spawned at x -50.5.
+			// Every no-connectivity popup is spawned at x -50.5.
 			Instantiate(Interface.Instance.PopupNoConnectivity, new Vector3(-50.5f, 0, 0), Quaternion.identity);
         }
     }
