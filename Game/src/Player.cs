@@ -649,7 +649,7 @@ public class Player : MonoBehaviour
         switch (info.Type)
         {
             case DeathType.Missile:
-                GameObject smoke = (GameObject)Instantiate(_smoke);
+                GameObject smoke = Instantiate(_smoke);
                 smoke.transform.parent = transform;
                 smoke.transform.localPosition = new Vector3(0, 0, -1);
                 smoke.GetComponent<ScoreThresholdFlames>().Smoke.Play();
@@ -888,7 +888,7 @@ public class Player : MonoBehaviour
 
     protected float Round(float value, int digits)
     {
-        float mult = Mathf.Pow(10.0f, (float)digits);
+        float mult = Mathf.Pow(10.0f, digits);
         return Mathf.Round(value * mult) / mult;
     }
 
