@@ -58,7 +58,7 @@ public class PowerUpSetup
 
         // Parenting and Init follow instantiation, so the handler hooks into the player before any
         // sprite or animation changes.
-        currentPowerUp = GameObject.Instantiate(PowerUpEventHandler) as GameObject;
+        currentPowerUp = GameObject.Instantiate(PowerUpEventHandler);
         var powerUpScript = currentPowerUp.GetComponent<PowerUp>();
         powerUpScript.transform.parent = powerUp;
         powerUpScript.Init(player);
@@ -94,7 +94,7 @@ public class PowerUpSetup
 
         if (OnEquipEffect != null)
         {
-            GameObject particleEffect = GameObject.Instantiate(OnEquipEffect) as GameObject;
+            GameObject particleEffect = GameObject.Instantiate(OnEquipEffect);
             // The effect is offset along z by the camera's flip control so it draws on the correct
             // side of the runner.
             particleEffect.transform.position = new Vector3(goat.position.x, goat.position.y, goat.position.z - CameraRunnerScript.Instance.ControlForZFlip.z);

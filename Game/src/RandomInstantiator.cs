@@ -37,7 +37,7 @@ public class InstantiateOption
 					timer--;
 				}
 				
-				GameObject clone = (GameObject)Object.Instantiate(goPos.GObj);
+				GameObject clone = Object.Instantiate(goPos.GObj);
 				clone.transform.parent = parent;
 				clone.transform.localPosition = goPos.Position;
 				addedObjects.Add(clone);

@@ -66,7 +66,7 @@ public class ReplayPlayer : MonoBehaviour
 			if (top.ID == challenge.ID) Top100 = true;
 		}
 
-		GameObject ghost = (GameObject)Instantiate(_ghostPrefab, LocalPlayer.Instance.transform.position, Quaternion.identity);
+		GameObject ghost = Instantiate(_ghostPrefab, LocalPlayer.Instance.transform.position, Quaternion.identity);
 		_ghost = ghost.GetComponent<GhostPlayer>();
 		_ghost.Init(Parse(challenge.Skin, Enums.PlayerSkinType.Classic), Parse(challenge.Level, Enums.LevelSkinType.Classic), Parse(challenge.Powerup, Enums.PowerUpType.None));
 	}
