@@ -878,8 +878,7 @@ public class Player : MonoBehaviour
         {
             // This is the height above the hit collider's transform origin, not above the hit
             // point, so the result depends on where each ground piece has its pivot.
-            float dist = Components.parentTransform.position.y - hit.collider.transform.position.y;
-            return dist;
+            return Components.parentTransform.position.y - hit.collider.transform.position.y;
         }
         // With no ground below, the result is infinity, which is larger than any distance
         // threshold.

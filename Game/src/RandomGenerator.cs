@@ -54,8 +54,7 @@ public class RandomGenerator {
 
 	public double RandomDouble()
 	{
-		double val = _doubleGenerator.NextDouble ();
-		return val;
+		return _doubleGenerator.NextDouble ();
 	}
 
 	public int RangeInt(int a, int b)
