@@ -597,8 +597,8 @@ public class PlayerAIController : MonoBehaviour {
 					// an item index from 0 to 8.
 					int rand = Random.Range (0, 100);
 					if (rand <= 60) {
-						int rand2 = Random.Range (0, 9);
-						gm.AIUseItem (rand2, this.gameObject);
+						int itemIndex = Random.Range (0, 9);
+						gm.AIUseItem (itemIndex, this.gameObject);
 					}
 				}
 			}
