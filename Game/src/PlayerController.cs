@@ -258,7 +258,7 @@ public class PlayerController : Photon.MonoBehaviour
         }
 
 
-        ExitGames.Client.Photon.Hashtable ht3 = new ExitGames.Client.Photon.Hashtable();
+        ExitGames.Client.Photon.Hashtable rankProps = new ExitGames.Client.Photon.Hashtable();
 
         switch (rank)
         {
@@ -273,9 +273,9 @@ public class PlayerController : Photon.MonoBehaviour
                 }
 
                 destination = GameObject.Find("Pedestal").transform.Find("1st").position;
-                ht3 = new ExitGames.Client.Photon.Hashtable();
-                ht3.Add("Rank", 1);
-                PhotonNetwork.player.SetCustomProperties(ht3);
+                rankProps = new ExitGames.Client.Photon.Hashtable();
+                rankProps.Add("Rank", 1);
+                PhotonNetwork.player.SetCustomProperties(rankProps);
                 break;
             case 2:
                 goldEarned = 20;
@@ -286,9 +286,9 @@ public class PlayerController : Photon.MonoBehaviour
                     gm.canvasInGame.transform.Find("ResultPanel").Find("SummaryLeague").Find("Text").GetComponent<Text>().text = "+15";
                 }
                 destination = GameObject.Find("Pedestal").transform.Find("2nd").position;
-                ht3 = new ExitGames.Client.Photon.Hashtable();
-                ht3.Add("Rank", 2);
-                PhotonNetwork.player.SetCustomProperties(ht3);
+                rankProps = new ExitGames.Client.Photon.Hashtable();
+                rankProps.Add("Rank", 2);
+                PhotonNetwork.player.SetCustomProperties(rankProps);
                 break;
             case 3:
                 goldEarned = 10;
@@ -300,9 +300,9 @@ public class PlayerController : Photon.MonoBehaviour
                 }
                 destination = GameObject.Find("Pedestal").transform.Find("3rd").position;
 
-                ht3 = new ExitGames.Client.Photon.Hashtable();
-                ht3.Add("Rank", 3);
-                PhotonNetwork.player.SetCustomProperties(ht3);
+                rankProps = new ExitGames.Client.Photon.Hashtable();
+                rankProps.Add("Rank", 3);
+                PhotonNetwork.player.SetCustomProperties(rankProps);
 
                 break;
             case 4:
@@ -314,9 +314,9 @@ public class PlayerController : Photon.MonoBehaviour
                 }
 
                 destination = GameObject.Find("Pedestal").transform.Find("4th").position;
-                ht3 = new ExitGames.Client.Photon.Hashtable();
-                ht3.Add("Rank", 4);
-                PhotonNetwork.player.SetCustomProperties(ht3);
+                rankProps = new ExitGames.Client.Photon.Hashtable();
+                rankProps.Add("Rank", 4);
+                PhotonNetwork.player.SetCustomProperties(rankProps);
                 break;
         }
         gm.canvasInGame.transform.Find("ResultPanel").Find("SummaryTime").Find("Text").GetComponent<Text>().text = StaticInfo.raceTime.ToString("0.00") + string.Empty;
@@ -518,13 +518,13 @@ public class PlayerController : Photon.MonoBehaviour
                         isFinished = true;
                         isGameEnd = true;
                         isPausing = true;
-                        ExitGames.Client.Photon.Hashtable ht3 = new ExitGames.Client.Photon.Hashtable();
-                        ht3.Add("RaceTime", StaticInfo.raceTime);
-                        ht3.Add("Status", "Playing");
-						PhotonNetwork.player.SetCustomProperties(ht3);
-                        ht3.Clear();
-                        ht3.Add("Player-" + StaticInfo.playerName, StaticInfo.raceTime);
-                        PhotonNetwork.room.SetCustomProperties(ht3);
+                        ExitGames.Client.Photon.Hashtable raceTimeProps = new ExitGames.Client.Photon.Hashtable();
+                        raceTimeProps.Add("RaceTime", StaticInfo.raceTime);
+                        raceTimeProps.Add("Status", "Playing");
+						PhotonNetwork.player.SetCustomProperties(raceTimeProps);
+                        raceTimeProps.Clear();
+                        raceTimeProps.Add("Player-" + StaticInfo.playerName, StaticInfo.raceTime);
+                        PhotonNetwork.room.SetCustomProperties(raceTimeProps);
 
                         if(PlayerPrefs.GetString("SFX").Equals("ON"))
                         {
