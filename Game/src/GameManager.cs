@@ -233,9 +233,9 @@ public class GameManager : Photon.MonoBehaviour
         player.GetComponent<PlayerController>().PlayAnimation("Run", PhotonNetwork.player);
         player.GetComponent<PlayerController>().isPausing = false;
 
-        ExitGames.Client.Photon.Hashtable ht3 = new ExitGames.Client.Photon.Hashtable();
-        ht3.Add("RaceTime", 0);
-        PhotonNetwork.player.SetCustomProperties(ht3);
+        ExitGames.Client.Photon.Hashtable raceTimeProps = new ExitGames.Client.Photon.Hashtable();
+        raceTimeProps.Add("RaceTime", 0);
+        PhotonNetwork.player.SetCustomProperties(raceTimeProps);
 
         StaticInfo.raceTime = 0f;
 
