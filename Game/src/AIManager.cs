@@ -352,7 +352,7 @@ public class AIManager : MonoBehaviour
             case "MAGNET":
 
 
-                List<GameObject> candidate2 = new List<GameObject>();
+                List<GameObject> magnetTargets = new List<GameObject>();
 
                 foreach (GameObject o in playerInRoom)
                 {
@@ -364,15 +364,15 @@ public class AIManager : MonoBehaviour
                         {
                             if (o.transform.position.x < GameObject.Find("Flag").transform.position.x - 3)
                             {
-                                candidate2.Add(o);
+                                magnetTargets.Add(o);
                             }
                         }
                     }
                 }
 
-                Debug.Log(candidate2.Count + " : TARGET COUNT");
+                Debug.Log(magnetTargets.Count + " : TARGET COUNT");
 
-                if (candidate2.Count > 0)
+                if (magnetTargets.Count > 0)
                 {
                     player.GetComponent<PlayerAIController>().aSource.PlayOneShot(StaticInfo.clipDict["Item"]);
 
@@ -388,7 +388,7 @@ public class AIManager : MonoBehaviour
                         string s = e.Message;
                     }
 
-                    foreach (GameObject o in candidate2)
+                    foreach (GameObject o in magnetTargets)
                     {
                         // Of those, only racers within 20 units are pushed back, and not while
                         // they are dying.
@@ -464,48 +464,48 @@ public class AIManager : MonoBehaviour
 
             case "LIGHTNING":
 
-                List<GameObject> candidate4 = new List<GameObject>();
+                List<GameObject> lightningTargets = new List<GameObject>();
 
                 foreach (GameObject o in playerInRoom)
                 {
                     if (!o.Equals(player) && o.GetComponent<PlayerAIController>().rank.Equals(0))
                     {
-                        candidate4.Add(o);
+                        lightningTargets.Add(o);
                     }
                 }
-                GameObject target3 = null;
-                if (candidate4.Count > 0)
+                GameObject lightningTarget = null;
+                if (lightningTargets.Count > 0)
                 {
                     player.GetComponent<PlayerAIController>().aSource.PlayOneShot(StaticInfo.clipDict["Item"]);
                     player.GetComponent<PlayerAIController>().aSource.PlayOneShot(StaticInfo.clipDict["Thunder"]);
-                    target3 = candidate4[UnityEngine.Random.Range(0, candidate4.Count)];
+                    lightningTarget = lightningTargets[UnityEngine.Random.Range(0, lightningTargets.Count)];
 
                     try
                     {
-                        Instantiate(Resources.Load<GameObject>("TrollItems/" + PhotonNetwork.player.CustomProperties["Lightning"]), target3.transform.Find("LightningMark").position, Quaternion.identity);
-                        Instantiate(Resources.Load<GameObject>("TrollItems/Bam"), target3.transform.Find("Bam").position, Quaternion.identity);
+                        Instantiate(Resources.Load<GameObject>("TrollItems/" + PhotonNetwork.player.CustomProperties["Lightning"]), lightningTarget.transform.Find("LightningMark").position, Quaternion.identity);
+                        Instantiate(Resources.Load<GameObject>("TrollItems/Bam"), lightningTarget.transform.Find("Bam").position, Quaternion.identity);
                         // A kill is announced only when the target is not invincible; the thunder
                         // hit itself is applied to the target either way below.
-                        if (!target3.GetComponent<PlayerAIController>().isInvincible)
+                        if (!lightningTarget.GetComponent<PlayerAIController>().isInvincible)
                         {
-                            GetKill(player.name + "-" + target3.name);
+                            GetKill(player.name + "-" + lightningTarget.name);
                             
                         }
                     }
                     catch (Exception e)
                     {
-                        Instantiate(Resources.Load<GameObject>("TrollItems/LIGHTNING"), target3.transform.Find("LightningMark").position, Quaternion.identity);
-                        Instantiate(Resources.Load<GameObject>("TrollItems/Bam"), target3.transform.Find("Bam").position, Quaternion.identity);
-                        if (!target3.GetComponent<PlayerAIController>().isInvincible)
+                        Instantiate(Resources.Load<GameObject>("TrollItems/LIGHTNING"), lightningTarget.transform.Find("LightningMark").position, Quaternion.identity);
+                        Instantiate(Resources.Load<GameObject>("TrollItems/Bam"), lightningTarget.transform.Find("Bam").position, Quaternion.identity);
+                        if (!lightningTarget.GetComponent<PlayerAIController>().isInvincible)
                         {
-                            GetKill(player.name + "-" + target3.name);
+                            GetKill(player.name + "-" + lightningTarget.name);
 
                         }
                         string s = e.Message;
                     }
                     // Called after the effects and announcement, whether or not the target was
                     // shielded.
-                    target3.GetComponent<PlayerAIController>().HitByThunder();
+                    lightningTarget.GetComponent<PlayerAIController>().HitByThunder();
                     trollBTN.transform.Find("Image").GetComponent<Image>().sprite = blank;
 
                 }
@@ -598,7 +598,7 @@ public class AIManager : MonoBehaviour
             case 6:
 
 
-                List<GameObject> candidate2 = new List<GameObject>();
+                List<GameObject> magnetTargets = new List<GameObject>();
 
                 foreach (GameObject o in playerInRoom)
                 {
@@ -608,17 +608,17 @@ public class AIManager : MonoBehaviour
                         {
                             if (o.transform.position.x < GameObject.Find("Flag").transform.position.x - 3)
                             {
-                                candidate2.Add(o);
+                                magnetTargets.Add(o);
                             }
                         }
                     }
                 }
 
-                if (candidate2.Count > 0)
+                if (magnetTargets.Count > 0)
                 {
                     GameObject a4 = Instantiate(Resources.Load<GameObject>("TrollItems/MAGNET"), owner.transform.Find("MagnetMark").position, Quaternion.Euler(0, 0, -90));
                     a4.transform.SetParent(owner.transform.Find("MagnetMark"), true);
-                    foreach (GameObject o in candidate2)
+                    foreach (GameObject o in magnetTargets)
                     {
                         if (Vector2.Distance(owner.transform.position, o.transform.position) < 20)
                         {
@@ -658,30 +658,30 @@ public class AIManager : MonoBehaviour
 
             case 0:
 
-                List<GameObject> candidate4 = new List<GameObject>();
+                List<GameObject> lightningTargets = new List<GameObject>();
 
                 foreach (GameObject o in playerInRoom)
                 {
                     if (!o.Equals(owner) && o.GetComponent<PlayerAIController>().rank.Equals(0))
                     {
-                        candidate4.Add(o);
+                        lightningTargets.Add(o);
                     }
                 }
-                GameObject target3 = null;
-                if (candidate4.Count > 0)
+                GameObject lightningTarget = null;
+                if (lightningTargets.Count > 0)
                 {
                     // The thunder sound plays through the local player's audio source so the human
                     // hears bot lightning too.
                     player.GetComponent<PlayerAIController>().aSource.PlayOneShot(StaticInfo.clipDict["Thunder"]);
-                    target3 = candidate4[UnityEngine.Random.Range(0, candidate4.Count)];
-                    Instantiate(Resources.Load<GameObject>("TrollItems/LIGHTNING"), target3.transform.Find("LightningMark").position, Quaternion.identity);
-                    Instantiate(Resources.Load<GameObject>("TrollItems/Bam"), target3.transform.Find("Bam").position, Quaternion.identity);
-                    if (!target3.GetComponent<PlayerAIController>().isInvincible)
+                    lightningTarget = lightningTargets[UnityEngine.Random.Range(0, lightningTargets.Count)];
+                    Instantiate(Resources.Load<GameObject>("TrollItems/LIGHTNING"), lightningTarget.transform.Find("LightningMark").position, Quaternion.identity);
+                    Instantiate(Resources.Load<GameObject>("TrollItems/Bam"), lightningTarget.transform.Find("Bam").position, Quaternion.identity);
+                    if (!lightningTarget.GetComponent<PlayerAIController>().isInvincible)
                     {
-                        GetKill(owner.name + "-" + target3.name);
+                        GetKill(owner.name + "-" + lightningTarget.name);
                     }
 
-                    target3.GetComponent<PlayerAIController>().HitByThunder();
+                    lightningTarget.GetComponent<PlayerAIController>().HitByThunder();
                 }
 
                 break;
