@@ -335,48 +335,48 @@ public partial class LobbyManager : Photon.MonoBehaviour
     public void ReceiveRoomInvite(string requestor, string roomName)
     {
 
-	Transform alreadyReceiveReqFriend = notificationPanel.transform.Find("ROOM-REQUEST-"+requestor);
-	if(alreadyReceiveReqFriend == null)
+	Transform alreadyReceived = notificationPanel.transform.Find("ROOM-REQUEST-"+requestor);
+	if(alreadyReceived == null)
 	{
 	    notificationCount++;
 	    notificationPanel.SetActive(true);
-	    GameObject FR = Instantiate(roomInvitePrefab);
-	    FR.SetActive(true);
-	    FR.transform.SetParent(notificationPanel.transform, false);
-	    FR.transform.Find("RequestName").GetComponent<Text>().text = requestor;
-	    FR.transform.Find("RoomName").GetComponent<Text>().text = roomName;
-	    FR.name = "ROOM-REQUEST-"+requestor;
+	    GameObject notification = Instantiate(roomInvitePrefab);
+	    notification.SetActive(true);
+	    notification.transform.SetParent(notificationPanel.transform, false);
+	    notification.transform.Find("RequestName").GetComponent<Text>().text = requestor;
+	    notification.transform.Find("RoomName").GetComponent<Text>().text = roomName;
+	    notification.name = "ROOM-REQUEST-"+requestor;
 	}
     }
     public void ReceiveFriendRequest(string requestName)
     {
 
-	Transform alreadyReceiveFR = notificationPanel.transform.Find("FRIEND-REQUEST-"+requestName);
-        if (alreadyReceiveFR == null && !StaticInfo.friendList.Contains(requestName))
+	Transform alreadyReceived = notificationPanel.transform.Find("FRIEND-REQUEST-"+requestName);
+        if (alreadyReceived == null && !StaticInfo.friendList.Contains(requestName))
         {
 	    Debug.Log("RECEIVE BY CHAT");
 	    notificationCount++;
 	    notificationPanel.SetActive(true);
-	    GameObject FR = Instantiate(friendInvitePrefab);
-	    FR.SetActive(true);
-	    FR.transform.SetParent(notificationPanel.transform, false);
-	    FR.transform.Find("RequestName").GetComponent<Text>().text = requestName;
-	    FR.name = "FRIEND-REQUEST-"+requestName;
+	    GameObject notification = Instantiate(friendInvitePrefab);
+	    notification.SetActive(true);
+	    notification.transform.SetParent(notificationPanel.transform, false);
+	    notification.transform.Find("RequestName").GetComponent<Text>().text = requestName;
+	    notification.name = "FRIEND-REQUEST-"+requestName;
 	}
     }
     public void ReceiveClanApplication(string requestName , int score)
     {
-	Transform alreadyReceiveFR = notificationPanel.transform.Find("CLAN-REQUEST-"+requestName);
-	if (alreadyReceiveFR == null)
+	Transform alreadyReceived = notificationPanel.transform.Find("CLAN-REQUEST-"+requestName);
+	if (alreadyReceived == null)
 	{
 	    notificationCount++;
 	    notificationPanel.SetActive(true);
-	    GameObject FR = Instantiate(clanRequestPrefab);
-	    FR.SetActive(true);
-	    FR.transform.SetParent(notificationPanel.transform, false);
-	    FR.transform.Find("RequestName").GetComponent<Text>().text = requestName;
-            FR.transform.Find("Score").GetComponent<Text>().text = "SCORE : " + score;
-	    FR.name = "CLAN-REQUEST-" + requestName;
+	    GameObject notification = Instantiate(clanRequestPrefab);
+	    notification.SetActive(true);
+	    notification.transform.SetParent(notificationPanel.transform, false);
+	    notification.transform.Find("RequestName").GetComponent<Text>().text = requestName;
+            notification.transform.Find("Score").GetComponent<Text>().text = "SCORE : " + score;
+	    notification.name = "CLAN-REQUEST-" + requestName;
 	}
     }
     public void ReceiveClanRequestAccepted(string clan)
@@ -388,26 +388,26 @@ public partial class LobbyManager : Photon.MonoBehaviour
 	StartCoroutine("LoadHOFData");
         notificationCount++;
         notificationPanel.SetActive(true);
-        GameObject FR = Instantiate(clanRequestAcceptedPrefab);
-        FR.SetActive(true);
-        FR.transform.SetParent(notificationPanel.transform, false);
-        FR.transform.Find("Clan").GetComponent<Text>().text = clan;
+        GameObject notification = Instantiate(clanRequestAcceptedPrefab);
+        notification.SetActive(true);
+        notification.transform.SetParent(notificationPanel.transform, false);
+        notification.transform.Find("Clan").GetComponent<Text>().text = clan;
     }
 
     public void ReceiveFriendRequestAccepted(string requestName)
     {
 
 
-	Transform alreadyReceiveFR = notificationPanel.transform.Find("FRACCEPTED-"+requestName);
-	if (alreadyReceiveFR == null)
+	Transform alreadyReceived = notificationPanel.transform.Find("FRACCEPTED-"+requestName);
+	if (alreadyReceived == null)
 	{
 	    notificationCount++;
 	    notificationPanel.SetActive(true);
-	    GameObject FR = Instantiate(friendRequestAcceptedPrefab);
-	    FR.SetActive(true);
-	    FR.transform.SetParent(notificationPanel.transform, false);
-	    FR.transform.Find("RequestName").GetComponent<Text>().text = requestName;
-	    FR.name = "FRACCEPTED-"+requestName;
+	    GameObject notification = Instantiate(friendRequestAcceptedPrefab);
+	    notification.SetActive(true);
+	    notification.transform.SetParent(notificationPanel.transform, false);
+	    notification.transform.Find("RequestName").GetComponent<Text>().text = requestName;
+	    notification.name = "FRACCEPTED-"+requestName;
 	    StopCoroutine("LoadHOFData");
 	    StartCoroutine("LoadHOFData");
 	}
@@ -417,10 +417,10 @@ public partial class LobbyManager : Photon.MonoBehaviour
     {
         notificationCount++;
         notificationPanel.SetActive(true);
-        GameObject FR = Instantiate(clanKickPrefab);
-        FR.SetActive(true);
-        FR.transform.SetParent(notificationPanel.transform, false);
-        FR.transform.Find("Clan").GetComponent<Text>().text = clan;
+        GameObject notification = Instantiate(clanKickPrefab);
+        notification.SetActive(true);
+        notification.transform.SetParent(notificationPanel.transform, false);
+        notification.transform.Find("Clan").GetComponent<Text>().text = clan;
         StaticInfo.clan = "$NA";
         if (clanPanel.activeInHierarchy)
         {
@@ -437,16 +437,16 @@ public partial class LobbyManager : Photon.MonoBehaviour
 
     public void ReceiveClanInvite(string requestName)
     {
-	Transform alreadyReceiveFR = notificationPanel.transform.Find("CLAN-INVITE-"+requestName);
-	if (alreadyReceiveFR == null)
+	Transform alreadyReceived = notificationPanel.transform.Find("CLAN-INVITE-"+requestName);
+	if (alreadyReceived == null)
 	{
 	    notificationCount++;
 	    notificationPanel.SetActive(true);
-	    GameObject FR = Instantiate(clanInvitePrefab);
-	    FR.SetActive(true);
-	    FR.transform.SetParent(notificationPanel.transform, false);
-	    FR.transform.Find("RequestName").GetComponent<Text>().text = requestName;
-	    FR.name = "CLAN-INVITE-"+requestName;
+	    GameObject notification = Instantiate(clanInvitePrefab);
+	    notification.SetActive(true);
+	    notification.transform.SetParent(notificationPanel.transform, false);
+	    notification.transform.Find("RequestName").GetComponent<Text>().text = requestName;
+	    notification.name = "CLAN-INVITE-"+requestName;
 	}
     }
     private void OnRequestFinished(BestHTTP.HTTPRequest request, BestHTTP.HTTPResponse response)
