@@ -433,10 +433,10 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 			{
 				notificationCount ++;
 				notificationPanel.SetActive(true);
-				GameObject bml = Instantiate(appointLeaderPrefab);
-				bml.SetActive(true);
-				bml.transform.SetParent(notificationPanel.transform,false);
-				bml.transform.Find("Leader").GetComponent<Text>().text = leader;
+				GameObject notification = Instantiate(appointLeaderPrefab);
+				notification.SetActive(true);
+				notification.transform.SetParent(notificationPanel.transform,false);
+				notification.transform.Find("Leader").GetComponent<Text>().text = leader;
 				StartCoroutine(LoadClanData());
 				StartCoroutine("LoadHOFData");
 			}
@@ -445,9 +445,9 @@ public partial class LobbyManager : Photon.MonoBehaviour {
 				StaticInfo.isClanMaster = true;
 				notificationCount ++;
 				notificationPanel.SetActive(true);
-				GameObject bbl = Instantiate(becomeLeaderPrefab);
-				bbl.SetActive(true);
-				bbl.transform.SetParent(notificationPanel.transform,false);
+				GameObject notification = Instantiate(becomeLeaderPrefab);
+				notification.SetActive(true);
+				notification.transform.SetParent(notificationPanel.transform,false);
 				StartCoroutine(LoadClanData());
 				StartCoroutine("LoadHOFData");
 			}
