@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using Parse;
+using ValraNix.Constants;
 
 namespace ValraNix
 {
@@ -70,7 +71,7 @@ namespace ValraNix
 				{"runs", RunsListToDictionary(runs)}
 			};
 
-			ValraNixManager.CallCloudFunction("GoatBatchSync", cloudFunctionInput, (response) => 
+			ValraNixManager.CallCloudFunction(CloudFunctionNames.GOAT_BATCH_SYNC, cloudFunctionInput, (response) => 
 				{
 					SyncSuccessCallback(response, successCallback);
 				}, failureCallback);
@@ -102,7 +103,7 @@ namespace ValraNix
 			{
 			};
 
-			ValraNixManager.CallCloudFunction("GoatBatchFetch", cloudFunctionInput, (response) => 
+			ValraNixManager.CallCloudFunction(CloudFunctionNames.GOAT_BATCH_FETCH, cloudFunctionInput, (response) => 
 				{
 					FetchSuccessCallback(response, successCallback);
 				}, failureCallback);
@@ -164,7 +165,7 @@ namespace ValraNix
 				{"runs", RunsListToDictionary(runs)}
 			};
 
-			ValraNixManager.CallCloudFunction("GoatBatchStore", cloudFunctionInput, (response) => 
+			ValraNixManager.CallCloudFunction(CloudFunctionNames.GOAT_BATCH_STORE, cloudFunctionInput, (response) => 
 				{
 					StoreSuccessCallback(response, successCallback);
 				}, failureCallback);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using Parse;
+using ValraNix.Constants;
 
 namespace ValraNix
 {
@@ -17,7 +18,7 @@ namespace ValraNix
 				{"score", score}
 			};
 
-			ValraNixManager.CallCloudFunction("GoatSearchByScore", cloudFunctionInput, (response) => 
+			ValraNixManager.CallCloudFunction(CloudFunctionNames.GOAT_SEARCH_SCORE, cloudFunctionInput, (response) => 
 				{
 					SearchSuccessCallback(response, successCallback);
 				}, failureCallback);
@@ -30,7 +31,7 @@ namespace ValraNix
 				{"name", name}
 			};
 
-			ValraNixManager.CallCloudFunction("GoatSearchByName", cloudFunctionInput, (response) => 
+			ValraNixManager.CallCloudFunction(CloudFunctionNames.GOAT_SEARCH_NAME, cloudFunctionInput, (response) => 
 				{
 					SearchSuccessCallback(response, successCallback);
 				}, failureCallback);

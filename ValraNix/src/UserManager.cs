@@ -4,6 +4,7 @@ namespace ValraNix {
 	using System.Collections.Generic;
 
 	using Parse;
+	using ValraNix.Constants;
 
 	/// <summary>
 	/// Logged-in state is whatever ParseUser.CurrentUser holds.
@@ -51,7 +52,7 @@ namespace ValraNix {
 					Dictionary<string, object> parameters = new Dictionary<string, object>();
 					// Sign-up counts as successful only after the InitializeUser cloud function
 					// succeeds; if it fails, failureCallback runs even though the account exists.
-					ValraNixManager.CallCloudFunction("InitializeUser", parameters, (_) => {
+					ValraNixManager.CallCloudFunction(CloudFunctionNames.INITIALIZE_USER, parameters, (_) => {
 						// UserLoggedIn handlers run on the cloud task thread, not the main thread.
 						if(_userLoggedIn != null) {
 							_userLoggedIn();
