@@ -26,7 +26,7 @@ public static class LifetimeStatsManager
 
 		public int TotalJumps
 		{
-			get { return (int)_totalJumps; }
+			get { return _totalJumps; }
 			set
 			{
 				if (value > 0)
@@ -40,7 +40,7 @@ public static class LifetimeStatsManager
 		
 		public int TotalRuns
 		{
-			get { return (int)_totalRuns; }
+			get { return _totalRuns; }
 			set
 			{
 				if (value > 0)
@@ -54,7 +54,7 @@ public static class LifetimeStatsManager
 		
 		public int TotalScore
 		{
-			get { return (int)_totalScore; }
+			get { return _totalScore; }
 			set
 			{
 				if (value > 0)
@@ -68,7 +68,7 @@ public static class LifetimeStatsManager
 		
 		public int TotalGems
 		{
-			get { return (int)_totalGems; }
+			get { return _totalGems; }
 			set
 			{
 				if (value > 0)
@@ -82,7 +82,7 @@ public static class LifetimeStatsManager
 		
 		public int TotalDeathSpike
 		{
-			get { return (int)_totalDeathSpike; }
+			get { return _totalDeathSpike; }
 			set
 			{
 				if (value > 0)
@@ -96,7 +96,7 @@ public static class LifetimeStatsManager
 		
 		public int TotalDeathZombie
 		{
-			get { return (int)_totalDeathZombie; }
+			get { return _totalDeathZombie; }
 			set
 			{
 				if (value > 0)
@@ -110,7 +110,7 @@ public static class LifetimeStatsManager
 		
 		public int TotalDeathWall
 		{
-			get { return (int)_totalDeathWall; }
+			get { return _totalDeathWall; }
 			set
 			{
 				if (value > 0)
@@ -124,7 +124,7 @@ public static class LifetimeStatsManager
 
 		public int TotalDeathFall
 		{
-			get { return (int)_totalDeathFall; }
+			get { return _totalDeathFall; }
 			set
 			{
 				if (value > 0)
